@@ -260,6 +260,11 @@ namespace Nordalio.Config
         {
             // Must run before doc.Save. Otherwise the document still holds the values read at load
             // time rather than the current property values.
+            if (doc.RootNode == null)
+            {
+                // Nothing was loaded: start the file from an empty root.
+                doc.LoadXml("<logcb/>");
+            }
             UpdateNodeInfo(doc.RootNode);
             doc.Save(this.ConfigPath);
         }
