@@ -514,7 +514,7 @@ namespace GarteLix
             using (var client = GetJsonServiceClient())
             {
                 var encryptedClient = client.GetEncryptedClient(ServicesEncryptionKey);
-                encryptedClient.SendAsync(new CheckPINCodeREQ()
+                encryptedClient.SendAsync<CheckPINCodeANS>(new CheckPINCodeREQ()
                 {
                     PinCode = code,
                     PhoneNumber = phoneNumber,
@@ -611,7 +611,7 @@ namespace GarteLix
                 userName = userName.ToLower();
                 string md5 = PRILATO.Common.Utils.EncryptHelper.GetMD5Hash_bhService(password);
                 string encryptedPwd = PRILATO.Common.Utils.EncryptHelper.AESEncrypt(md5, userName);
-                encryptedClient.SendAsync(new LogInREQ()
+                encryptedClient.SendAsync<LogInANS>(new LogInREQ()
                 {
                     UserName = userName,
                     Password = encryptedPwd
@@ -647,7 +647,7 @@ namespace GarteLix
         {
             using (var client = GetJsonServiceClient())
             {
-                client.Timeout = new TimeSpan(0, timeoutS, 0);
+                client.Timeout = new TimeSpan(0, 0, timeoutS);
                 var encryptedClient = client.GetEncryptedClient(ServicesEncryptionKey);
 
                 userName = userName.ToLower();
@@ -662,7 +662,7 @@ namespace GarteLix
                 {
                     try
                     {
-                        var result = encryptedClient.Send(new LogInREQ()
+                        var result = encryptedClient.Send<LogInANS>(new LogInREQ()
                              {
                                  UserName = userName,
                                  Password = encryptedPwd
@@ -702,7 +702,7 @@ namespace GarteLix
         {
             using (var client = GetJsonServiceClient())
             {
-                client.SendAsync(new QueryADREQ()
+                client.SendAsync<QueryADANS>(new QueryADREQ()
                 {
                     OnlyOnline = true
                 }).ContinueWith(p =>
@@ -744,7 +744,7 @@ namespace GarteLix
         {
             using (var client = GetJsonServiceClient())
             {
-                client.SendAsync(new GetContentREQ()
+                client.SendAsync<GetContentANS>(new GetContentREQ()
                 {
                     MD5 = md5,
                 }).ContinueWith(p =>
@@ -837,7 +837,7 @@ namespace GarteLix
                     SymbolCode = symbolCode
                 };
 
-                client.SendAsync(req).ContinueWith(p =>
+                client.SendAsync<QueryReportNoticeANS>(req).ContinueWith(p =>
                     {
                         if (p.Status == TaskStatus.RanToCompletion)
                         {
@@ -883,7 +883,7 @@ namespace GarteLix
                     UserName = userName
                 };
 
-                client.SendAsync(req).ContinueWith(p =>
+                client.SendAsync<GenerateNewOrderANS>(req).ContinueWith(p =>
                 {
                     if (p.Status == TaskStatus.RanToCompletion)
                     {

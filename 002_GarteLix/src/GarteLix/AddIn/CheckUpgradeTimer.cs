@@ -131,7 +131,7 @@ namespace GarteLix.Addin
                                 result = sr.ReadLine();
                             }
                             Regex reg = new Regex(@">.*?<");
-                            result = reg.Match(result).Value.Remove(0,9);
+                            result = reg.Match(result).Value.Remove(0,1);
                             result = result.Remove(result.Count() - 1);
                         }
                     }
