@@ -4,8 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Drawing.Imaging;
+namespace Evviria;
 
-internal partial class GlobalModule
+internal static partial class Module1
 {
     ///<summary>
     ///@brief Set state of annotation should have the same type with state model.
@@ -16,7 +17,7 @@ internal partial class GlobalModule
     internal static unsafe void FSPDF_AnnotUtil_SetState(Int64 annotPointer, Evviria.PDF.Annotations.State state)
     {
         // Check the module is valid.
-        int ret = FSCRT_CheckAnnotFeature(0, 2);
+        int ret = FSCRT_CheckAnnotFeature(null, 2);
 
         // Every annot call checks the feature first; its nonzero code is stored in gRet and the
         // call does nothing.
@@ -37,7 +38,7 @@ internal partial class GlobalModule
         if (1 <= (int)state && 7 >= (int)state)
         {
             Util_SetErrorCodeFromGSDK(
-                FSPDF_Annot_SetState((int)annotPointer, Util_GetStateModelByState(state),
+                FSPDF_Annot_SetState((_FSCRT_ANNOT*)annotPointer, Util_GetStateModelByState(state),
                     Util_TransformMacros2GSDK_State(state)));
         }
         else
@@ -55,7 +56,7 @@ internal partial class GlobalModule
     internal static unsafe void FSPDF_AnnotUtil_SetAttachment(Int64 annotPointer, Evviria.PDF.Attachment attachment)
     {
         // Check the module is valid.
-        int ret = FSCRT_CheckAnnotFeature(0, 2);
+        int ret = FSCRT_CheckAnnotFeature(null, 2);
 
         if (0 != ret)
         {
@@ -75,8 +76,8 @@ internal partial class GlobalModule
             return;
         }
 
-        Util_SetErrorCodeFromGSDK(FSPDF_Annot_SetAttachment((int)annotPointer,
-            (int)attachment.pointer));
+        Util_SetErrorCodeFromGSDK(FSPDF_Annot_SetAttachment((_FSCRT_ANNOT*)annotPointer,
+            (_FSPDF_ATTACHMENT*)attachment.pointer));
     }
 
     ///<summary>
@@ -89,7 +90,7 @@ internal partial class GlobalModule
         Evviria.PDF.Annotations.HighlightingMode highlightingMode)
     {
         // Check the module is valid.
-        int ret = FSCRT_CheckAnnotFeature(0, 2);
+        int ret = FSCRT_CheckAnnotFeature(null, 2);
 
         if (0 != ret)
         {
@@ -102,7 +103,7 @@ internal partial class GlobalModule
             return;
         }
 
-        Util_SetErrorCodeFromGSDK(FSPDF_Annot_SetHighlightingMode((int)annotPointer,
+        Util_SetErrorCodeFromGSDK(FSPDF_Annot_SetHighlightingMode((_FSCRT_ANNOT*)annotPointer,
             (int)highlightingMode));
 
     }
@@ -117,7 +118,7 @@ internal partial class GlobalModule
     internal static unsafe bool FSPDF_AnnotUtil_RemoveAction(Int64 annotPointer, Evviria.PDF.Annotations.ActionTrigger trigger, int index)
     {
         // Check the module is valid.
-        int gsdkRet, ret = FSCRT_CheckAnnotFeature(0, 2);
+        int gsdkRet, ret = FSCRT_CheckAnnotFeature(null, 2);
         if (0 != ret)
         {
             Util_SetErrorCodeFromGSDK(ret);
@@ -131,7 +132,7 @@ internal partial class GlobalModule
         }
 
 
-        gsdkRet = FSPDF_Annot_RemoveAction((int)annotPointer,
+        gsdkRet = FSPDF_Annot_RemoveAction((_FSCRT_ANNOT*)annotPointer,
             (int)trigger, index);
 
         Util_SetErrorCodeFromGSDK(gsdkRet);
@@ -150,7 +151,7 @@ internal partial class GlobalModule
          Evviria.PDF.Annotations.ActionTrigger trigger)
     {
         // Check the module is valid.
-        int gsdkRet, ret = FSCRT_CheckAnnotFeature(0, 2);
+        int gsdkRet, ret = FSCRT_CheckAnnotFeature(null, 2);
         if (0 != ret)
         {
             Util_SetErrorCodeFromGSDK(ret);
@@ -164,7 +165,7 @@ internal partial class GlobalModule
         }
 
 
-        gsdkRet = FSPDF_Annot_RemoveAllActions((int)annotPointer, (int)trigger);
+        gsdkRet = FSPDF_Annot_RemoveAllActions((_FSCRT_ANNOT*)annotPointer, (int)trigger);
 
 
         Util_SetErrorCodeFromGSDK(gsdkRet);
@@ -191,9 +192,9 @@ internal partial class GlobalModule
         }
 
         CFSPDFIconProvider* pCallbacks;
-        // 40 bytes are allocated for the native callback table; if the constructor step throws,
+        // Ten pointer-sized slots are allocated for the native callback table; if the constructor step throws,
         // the finally block frees them.
-        CFSPDFIconProvider* pMemory = (CFSPDFIconProvider*)@new(40u);
+        CFSPDFIconProvider* pMemory = (CFSPDFIconProvider*)@new((uint)(10 * sizeof(IntPtr)));
         bool constructed = false;
         try
         {
@@ -235,19 +236,19 @@ internal partial class GlobalModule
 
     internal static unsafe void GetfileInfo(CFS_FileHandler* pFileHandler, FileInfo pFile)
     {
-        // Slot 7 of the handler (byte offset 28) holds a GCHandle for the FileInfo and slot 8
-        // (offset 32) one for the stream; the other file callbacks read these same offsets, so the
+        // Slot 7 of the handler (pointer-sized slots) holds a GCHandle for the FileInfo and slot 8
+        // one for the stream; the other file callbacks read these same offsets, so the
         // layout must stay fixed.
-        IntPtr handle = (IntPtr)(*(int*)((byte*)pFileHandler + 7 * sizeof(Int32)));
+        IntPtr handle = (*(IntPtr*)((byte*)pFileHandler + 7 * sizeof(IntPtr)));
         GCHandle gCHandle = (GCHandle)handle;
         gCHandle.Target = pFile;
 
         //read steam
-        IntPtr fileInfoPointer = (IntPtr)(*(int*)((byte*)pFileHandler + 7 * sizeof(Int32)));
+        IntPtr fileInfoPointer = (*(IntPtr*)((byte*)pFileHandler + 7 * sizeof(IntPtr)));
         GCHandle gchFileInfo = (GCHandle)fileInfoPointer;
         if (null != gchFileInfo.Target)
         {
-            IntPtr steamPointer = (IntPtr)(*(int*)((byte*)pFileHandler + 8 * sizeof(Int32)));
+            IntPtr steamPointer = (*(IntPtr*)((byte*)pFileHandler + 8 * sizeof(IntPtr)));
             GCHandle gchSteam = (GCHandle)steamPointer;
             // The stream is opened here and kept in slot 8; ComRelease closes it only while slot 7
             // still holds a target.
@@ -261,7 +262,7 @@ internal partial class GlobalModule
     {
         if (null != stream)
         {
-            IntPtr steamPointer = (IntPtr)(*(int*)((byte*)pFileHandler + 8 * sizeof(Int32)));
+            IntPtr steamPointer = (*(IntPtr*)((byte*)pFileHandler + 8 * sizeof(IntPtr)));
             GCHandle gchSteam = (GCHandle)steamPointer;
             // The cast throws InvalidCastException for any Stream that is not a FileStream, and
             // GetSize and IsFlush also cast slot 8 to FileStream.
@@ -272,40 +273,40 @@ internal partial class GlobalModule
     internal static unsafe void ComRelease(CFS_FileHandler* FileHandler)
     {
         //read steam
-        IntPtr fileInfoPointer = (IntPtr)(*(int*)((byte*)FileHandler + 7 * sizeof(Int32)));
+        IntPtr fileInfoPointer = (*(IntPtr*)((byte*)FileHandler + 7 * sizeof(IntPtr)));
         GCHandle gchFileInfo = (GCHandle)fileInfoPointer;
         if (null != gchFileInfo.Target)
         {
-            IntPtr steamPointer = (IntPtr)(*(int*)((byte*)FileHandler + 8 * sizeof(Int32)));
+            IntPtr steamPointer = (*(IntPtr*)((byte*)FileHandler + 8 * sizeof(IntPtr)));
             GCHandle gchSteam = (GCHandle)steamPointer;
             Stream steEam = ((Stream)gchSteam.Target);
             // Closing happens before slot 7 is cleared; in the reverse order the check above would
             // fail on a later call and the stream would stay open.
             steEam.Close();
 
-            IntPtr filePointer = (IntPtr)(*(int*)((byte*)FileHandler + 7 * sizeof(Int32)));
+            IntPtr filePointer = (*(IntPtr*)((byte*)FileHandler + 7 * sizeof(IntPtr)));
             GCHandle fileHandle = (GCHandle)filePointer;
             fileHandle.Target = null;
         }
 
         // Slot 8 is cleared in every case, so GetSize then returns 0 and IsFlush returns -8.
-        IntPtr consolePointer = (IntPtr)(*(int*)((byte*)FileHandler + 8 * sizeof(Int32)));
+        IntPtr consolePointer = (*(IntPtr*)((byte*)FileHandler + 8 * sizeof(IntPtr)));
         GCHandle gchConsole = (GCHandle)consolePointer;
         gchConsole.Target = null;
     }
 
     internal static unsafe UInt32 GetSize(CFS_FileHandler* FileHandler)
     {
-        IntPtr consolePointer = (IntPtr)(*(int*)((byte*)FileHandler + 8 * sizeof(Int32)));
+        IntPtr consolePointer = (*(IntPtr*)((byte*)FileHandler + 8 * sizeof(IntPtr)));
         GCHandle gchsConsole = (GCHandle)consolePointer;
         if (null != gchsConsole.Target)
         {
-            IntPtr steamPointer = (IntPtr)(*(int*)((byte*)FileHandler + 8 * sizeof(Int32)));
+            IntPtr steamPointer = (*(IntPtr*)((byte*)FileHandler + 8 * sizeof(IntPtr)));
             GCHandle gchSteam = (GCHandle)steamPointer;
             FileStream steEam = ((FileStream)gchSteam.Target);
             if (true == steEam.CanSeek)
             {
-                IntPtr steamPointerp = (IntPtr)(*(int*)((byte*)FileHandler + 8 * sizeof(Int32)));
+                IntPtr steamPointerp = (*(IntPtr*)((byte*)FileHandler + 8 * sizeof(IntPtr)));
                 GCHandle gchSteamp = (GCHandle)steamPointerp;
                 // Length is cut to 32 bits, so files of 4 GB or more report a wrapped size.
                 // Streams that cannot seek report 0.
@@ -318,7 +319,7 @@ internal partial class GlobalModule
 
     internal static unsafe Int32 IsFlush(CFS_FileHandler* FileHandler)
     {
-        IntPtr consolePointer = (IntPtr)(*(int*)((byte*)FileHandler + 8 * sizeof(Int32)));
+        IntPtr consolePointer = (*(IntPtr*)((byte*)FileHandler + 8 * sizeof(IntPtr)));
         GCHandle gchsConsole = (GCHandle)consolePointer;
         if (null == gchsConsole.Target)
         {
@@ -326,7 +327,7 @@ internal partial class GlobalModule
             return -8;
         }
 
-        IntPtr steamPointer = (IntPtr)(*(int*)((byte*)FileHandler + 8 * sizeof(Int32)));
+        IntPtr steamPointer = (*(IntPtr*)((byte*)FileHandler + 8 * sizeof(IntPtr)));
         GCHandle gchSteam = (GCHandle)steamPointer;
         FileStream steEam = ((FileStream)gchSteam.Target);
         steEam.Flush();
@@ -367,8 +368,8 @@ internal partial class GlobalModule
 
     internal static unsafe int CFSPause_NeedPauseNow(CFSPause* pPause)
     {
-        // Slot 2 of the pause struct (byte offset 8) holds a GCHandle to the managed Pause object.
-        IntPtr pausePointer = (IntPtr)(*(int*)((byte*)pPause + 2 * sizeof(Int32)));
+        // Slot 2 of the pause struct (pointer-sized slots) holds a GCHandle to the managed Pause object.
+        IntPtr pausePointer = (*(IntPtr*)((byte*)pPause + 2 * sizeof(IntPtr)));
         GCHandle gchPause = (GCHandle)pausePointer;
         Evviria.Pause pause = (Evviria.Pause)gchPause.Target;
         if (null != pause.NeedPauseNowFunc)
@@ -702,9 +703,9 @@ internal partial class GlobalModule
 
     internal static unsafe void CFSPDFPath_Clear(CFSPDFPath* path)
     {
-        // The first int of the path struct is a GCHandle to the managed List of points that backs
-        // every path call below.
-        GCHandle gchPoints = (GCHandle)(IntPtr)(*(int*)path);
+        // The first pointer-sized slot of the path struct is a GCHandle to the managed List of
+        // points that backs every path call below.
+        GCHandle gchPoints = (GCHandle)(*(IntPtr*)path);
         ((List<Evviria.PathPoint>)gchPoints.Target).Clear();
     }
 
@@ -716,7 +717,7 @@ internal partial class GlobalModule
         }
 
         *iCount = 0;
-        GCHandle gchPoints = (GCHandle)(IntPtr)(*(int*)path);
+        GCHandle gchPoints = (GCHandle)(*(IntPtr*)path);
         List<Evviria.PathPoint> points = (List<Evviria.PathPoint>)gchPoints.Target;
         *iCount = points.Count;
         return 0;
@@ -730,12 +731,12 @@ internal partial class GlobalModule
         }
 
         *errRet = -1;
-        GCHandle gchPoints = (GCHandle)(IntPtr)(*(int*)path);
+        GCHandle gchPoints = (GCHandle)(*(IntPtr*)path);
         int count = ((List<Evviria.PathPoint>)gchPoints.Target).Count;
         if (index >= 0 && index < count)
         {
             *errRet = 0;
-            GCHandle gchList = (GCHandle)(IntPtr)(*(int*)path);
+            GCHandle gchList = (GCHandle)(*(IntPtr*)path);
             // ToArray copies the whole list on each lookup, so reading every point is quadratic in
             // the point count.
             return ((List<Evviria.PathPoint>)gchList.Target).ToArray()[index];
@@ -755,18 +756,18 @@ internal partial class GlobalModule
         // The stored point is a new PathPoint built from the caller's type and points, not the
         // caller's own object.
         Evviria.PathPoint pathPoint = new Evviria.PathPoint(newPathPoint.Type, newPathPoint.Points);
-        GCHandle gchPoints = (GCHandle)(IntPtr)(*(int*)path);
+        GCHandle gchPoints = (GCHandle)(*(IntPtr*)path);
         ((List<Evviria.PathPoint>)gchPoints.Target).Add(pathPoint);
         return 0;
     }
 
     internal static unsafe int CFSPDFPath_RemovePoint(CFSPDFPath* path, int index)
     {
-        GCHandle gchPoints = (GCHandle)(IntPtr)(*(int*)path);
+        GCHandle gchPoints = (GCHandle)(*(IntPtr*)path);
         int count = ((List<Evviria.PathPoint>)gchPoints.Target).Count;
         if (index >= 0 && index < count)
         {
-            GCHandle gchList = (GCHandle)(IntPtr)(*(int*)path);
+            GCHandle gchList = (GCHandle)(*(IntPtr*)path);
             ((List<Evviria.PathPoint>)gchList.Target).RemoveAt(index);
             return 0;
         }

@@ -59,7 +59,7 @@ namespace Evviria
             // freeing the handler directly.
             if (0 != m_pFile)
             {
-                int iRet = Module1.FSCRT_File_Release((int)m_pFile);
+                int iRet = Module1.FSCRT_File_Release((_FSCRT_FILE*)m_pFile);
                 Module1.Util_SetErrorCodeFromGSDK(iRet);
                 if ((int)ErrorCode.Success != iRet)
                 {

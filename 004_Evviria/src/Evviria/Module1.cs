@@ -408,12 +408,12 @@ namespace Evviria
             }
 
             CFSPDFIconProvider* pIconProvider = (CFSPDFIconProvider*)pData;
-            // The slot at byte offset 36 holds the GCHandle that ties this native block to its
+            // Slot 9 (pointer-sized slots) holds the GCHandle that ties this native block to its
             // managed provider. The handle is freed and the slot zeroed before the block is
             // deleted, so no later read finds a stale handle.
-            GCHandle gch = (GCHandle)((IntPtr)(*(int*)((long)pData + 36)));
+            GCHandle gch = (GCHandle)(*(IntPtr*)((long)pData + 9 * IntPtr.Size));
             gch.Free();
-            *(int*)((long)pData + 36) = 0;
+            *(IntPtr*)((long)pData + 9 * IntPtr.Size) = IntPtr.Zero;
             _delete(pData);
         }
         /// <summary>
@@ -422,10 +422,10 @@ namespace Evviria
         /// </summary>
         unsafe internal static void* FS_IconProvider_Free(CFSPDFIconProvider* iconProvider, uint flags)
         {
-            int* user = (int*)((long)iconProvider + 36);
-            GCHandle gch = (GCHandle)((IntPtr)(*(int*)user));
+            IntPtr* user = (IntPtr*)((long)iconProvider + 9 * IntPtr.Size);
+            GCHandle gch = (GCHandle)(*user);
             gch.Free();
-            *(int*)user = 0;
+            *user = IntPtr.Zero;
 
             // Bit 0 decides ownership. Without it, the caller keeps the memory and only the handle
             // is released.
@@ -437,43 +437,43 @@ namespace Evviria
         }
         /// <summary>
         /// Every provider block must pass through here before SetCFSPDFIconProvider or any
-        /// callback. Those all cast the value at offset 36 back to a GCHandle and assume it is
+        /// callback. Those all cast the value in slot 9 back to a GCHandle and assume it is
         /// allocated.
         /// </summary>
         unsafe internal static CFSPDFIconProvider* FS_InitIconProvider(CFSPDFIconProvider* iconProvider)
         {
-            *(int*)((long)iconProvider + 36) = (int)(IntPtr)GCHandle.Alloc(null);
+            *(IntPtr*)((long)iconProvider + 9 * IntPtr.Size) = (IntPtr)GCHandle.Alloc(null);
             return iconProvider;
         }
         /// <summary>
-        /// Frees only the handle at offset 36 and leaves the native block alive. Calling this twice
+        /// Frees only the handle in slot 9 and leaves the native block alive. Calling this twice
         /// on the same block would convert the zeroed slot into a handle a second time.
         /// </summary>
         unsafe internal static void FreeCFSPDFIconProvider(CFSPDFIconProvider* iconProvider)
         {
-            int* user = (int*)((long)iconProvider + 36);
-            GCHandle gch = (GCHandle)((IntPtr)(*(int*)user));
+            IntPtr* user = (IntPtr*)((long)iconProvider + 9 * IntPtr.Size);
+            GCHandle gch = (GCHandle)(*user);
             gch.Free();
-            *(int*)user = 0;
+            *user = IntPtr.Zero;
         }
         /// <summary>
         /// Attaches the managed provider and fills the native function table. FS_InitIconProvider
-        /// must have run first, because the Target is set on the handle already stored at offset
-        /// 36.
+        /// must have run first, because the Target is set on the handle already stored in slot
+        /// 9.
         /// </summary>
         unsafe internal static void SetCFSPDFIconProvider(CFSPDFIconProvider* iconProvider, Evviria.PDF.Annotations.AnnotIconProvider iconProviderObj)
         {
-            GCHandle gch = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+            GCHandle gch = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
             gch.Target = iconProviderObj;
 
-            *(int*)((long)iconProvider + 4) = (int)iconProvider;
-            *(int*)((long)iconProvider + 8) = (int)pfnIconProviderRelease;
-            *(int*)((long)iconProvider + 12) = (int)pfnIconProviderGetProviderID;
-            *(int*)((long)iconProvider + 16) = (int)pfnIconProviderHasIcon;
-            *(int*)((long)iconProvider + 20) = (int)pfnIconProviderCanChangeColor;
-            *(int*)((long)iconProvider + 24) = (int)pfnIconProviderGetIcon;
-            *(int*)((long)iconProvider + 28) = (int)pfnIconProviderSetShadingColor;
-            *(int*)((long)iconProvider + 32) = (int)pfnIconProviderGetDisplaySize;
+            *(IntPtr*)((long)iconProvider + 1 * IntPtr.Size) = (IntPtr)iconProvider;
+            *(IntPtr*)((long)iconProvider + 2 * IntPtr.Size) = pfnIconProviderRelease;
+            *(IntPtr*)((long)iconProvider + 3 * IntPtr.Size) = pfnIconProviderGetProviderID;
+            *(IntPtr*)((long)iconProvider + 4 * IntPtr.Size) = pfnIconProviderHasIcon;
+            *(IntPtr*)((long)iconProvider + 5 * IntPtr.Size) = pfnIconProviderCanChangeColor;
+            *(IntPtr*)((long)iconProvider + 6 * IntPtr.Size) = pfnIconProviderGetIcon;
+            *(IntPtr*)((long)iconProvider + 7 * IntPtr.Size) = pfnIconProviderSetShadingColor;
+            *(IntPtr*)((long)iconProvider + 8 * IntPtr.Size) = pfnIconProviderGetDisplaySize;
         }
         /// <summary>
         /// Returns 0 only when a provider is attached, it has a ReleaseFunc, and that function
@@ -482,15 +482,15 @@ namespace Evviria
         unsafe internal static int defaultDelegateRelease(CFSPDFIconProvider* iconProvider)
         {
             bool bTrue = true;
-            GCHandle gch = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+            GCHandle gch = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
             if (null != gch.Target)
             {
-                GCHandle tmpGCH = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                GCHandle tmpGCH = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                 if (null != ((Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH.Target).ReleaseFunc)
                 {
-                    GCHandle tmpGCH1 = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                    GCHandle tmpGCH1 = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                     Evviria.PDF.Annotations.AnnotIconProvider tmpProvider1 = (Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH1.Target;
-                    GCHandle tmpGCH2 = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                    GCHandle tmpGCH2 = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                     Evviria.PDF.Annotations.AnnotIconProvider tmpProvider2 = (Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH2.Target;
                     return bTrue == tmpProvider2.ReleaseFunc(tmpProvider1.ClientData) ? 0 : -1;
                 }
@@ -505,10 +505,10 @@ namespace Evviria
         /// </summary>
         unsafe internal static int defaultDelegateGetInfo(CFSPDFIconProvider* iconProvider, _FSCRT_BSTR* str, uint* ver)
         {
-            GCHandle gch = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+            GCHandle gch = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
             if (null != gch.Target)
             {
-                GCHandle tmpGCH = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                GCHandle tmpGCH = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                 if (null != ((Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH.Target).GetInfoFunc)
                 {
                     if ((0 == (long)str) || (0 == (long)ver))
@@ -516,9 +516,9 @@ namespace Evviria
                         return -9;
                     }
 
-                    GCHandle tmpGCH1 = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                    GCHandle tmpGCH1 = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                     Evviria.PDF.Annotations.AnnotIconProvider tmpProvider1 = (Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH1.Target;
-                    GCHandle tmpGCH2 = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                    GCHandle tmpGCH2 = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                     Evviria.PDF.Annotations.AnnotIconProvider tmpProvider2 = (Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH2.Target;
                     Evviria.PDF.Annotations.IconProviderInfo tmpInfo = tmpProvider2.GetInfoFunc(tmpProvider1.ClientData);
                     // A null info object or a null IDName is a failure, so the engine never
@@ -548,10 +548,10 @@ namespace Evviria
         /// </summary>
         unsafe internal static int defaultDelegateHasIcon(CFSPDFIconProvider* iconProvider, _FSCRT_BSTR* iconType, _FSCRT_BSTR* iconID, int* hasIcon)
         {
-            GCHandle gch = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+            GCHandle gch = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
             if (null != gch.Target)
             {
-                GCHandle tmpGCH = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                GCHandle tmpGCH = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                 if (null != ((Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH.Target).HasIconFunc)
                 {
                     if ((0 == (long)iconType) || (0 == (long)iconID) || (0 == (long)hasIcon))
@@ -571,9 +571,9 @@ namespace Evviria
                     }
                     string strID = Tools_BStrToString(*iconID);
 
-                    GCHandle tmpGCH1 = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                    GCHandle tmpGCH1 = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                     Evviria.PDF.Annotations.AnnotIconProvider tmpProvider1 = (Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH1.Target;
-                    GCHandle tmpGCH2 = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                    GCHandle tmpGCH2 = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                     Evviria.PDF.Annotations.AnnotIconProvider tmpProvider2 = (Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH2.Target;
                     *hasIcon = (true == tmpProvider2.HasIconFunc(tmpProvider1.ClientData, annotType, strID)) ? 1 : 0;
 
@@ -585,10 +585,10 @@ namespace Evviria
         }
         unsafe internal static int defaultDelegateCanChangeColor(CFSPDFIconProvider* iconProvider, _FSCRT_BSTR* iconType, _FSCRT_BSTR* iconID, int* canChange)
         {
-            GCHandle gch = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+            GCHandle gch = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
             if (null != gch.Target)
             {
-                GCHandle tmpGCH = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                GCHandle tmpGCH = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                 if (null != ((Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH.Target).CanChangeColorFunc)
                 {
                     if ((0 == (long)iconType) || (0 == (long)iconID) || (0 == (long)canChange))
@@ -605,9 +605,9 @@ namespace Evviria
                     }
                     string strID = Tools_BStrToString(*iconID);
 
-                    GCHandle tmpGCH1 = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                    GCHandle tmpGCH1 = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                     Evviria.PDF.Annotations.AnnotIconProvider tmpProvider1 = (Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH1.Target;
-                    GCHandle tmpGCH2 = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                    GCHandle tmpGCH2 = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                     Evviria.PDF.Annotations.AnnotIconProvider tmpProvider2 = (Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH2.Target;
                     *canChange = (true == tmpProvider2.CanChangeColorFunc(tmpProvider1.ClientData, annotType, strID)) ? 1 : 0;
 
@@ -619,10 +619,10 @@ namespace Evviria
         }
         unsafe internal static int defaultDelegateGetIcon(CFSPDFIconProvider* iconProvider, _FSCRT_BSTR* iconType, _FSCRT_BSTR* iconID, uint color, _FSCRT_PAGE** page)
         {
-            GCHandle gch = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+            GCHandle gch = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
             if (null != gch.Target)
             {
-                GCHandle tmpGCH = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                GCHandle tmpGCH = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                 if (null != ((Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH.Target).GetIconFunc)
                 {
                     if ((0 == (long)iconType) || (0 == (long)iconID) || (0 == (long)page))
@@ -639,9 +639,9 @@ namespace Evviria
                     }
                     string strID = Tools_BStrToString(*iconID);
 
-                    GCHandle tmpGCH1 = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                    GCHandle tmpGCH1 = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                     Evviria.PDF.Annotations.AnnotIconProvider tmpProvider1 = (Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH1.Target;
-                    GCHandle tmpGCH2 = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                    GCHandle tmpGCH2 = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                     Evviria.PDF.Annotations.AnnotIconProvider tmpProvider2 = (Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH2.Target;
                     Evviria.PDF.Page tmpPage = tmpProvider2.GetIconFunc(tmpProvider1.ClientData, annotType, strID, color);
                     // A page with a zero native pointer is treated like no page, so the engine
@@ -651,7 +651,7 @@ namespace Evviria
                         return -1;
                     }
 
-                    *((int*)page) = (int)tmpPage.pointer;
+                    *page = (_FSCRT_PAGE*)tmpPage.pointer;
 
                     return 0;
                 }
@@ -661,10 +661,10 @@ namespace Evviria
         }
         unsafe internal static int defaultDelegateSetShadingColor(CFSPDFIconProvider* iconProvider, _FSCRT_BSTR* iconType, _FSCRT_BSTR* iconID, uint refColor, int shadingIndex, uint* c1, uint* c2)
         {
-            GCHandle gch = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+            GCHandle gch = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
             if (null != gch.Target)
             {
-                GCHandle tmpGCH = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                GCHandle tmpGCH = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                 if (null != ((Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH.Target).SetShadingColorFunc)
                 {
                     if ((0 == (long)iconType) || (0 == (long)iconID) || (0 == (long)c1) || (0 == (long)c2))
@@ -681,9 +681,9 @@ namespace Evviria
                     }
                     string strID = Tools_BStrToString(*iconID);
 
-                    GCHandle tmpGCH1 = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                    GCHandle tmpGCH1 = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                     Evviria.PDF.Annotations.AnnotIconProvider tmpProvider1 = (Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH1.Target;
-                    GCHandle tmpGCH2 = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                    GCHandle tmpGCH2 = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                     Evviria.PDF.Annotations.AnnotIconProvider tmpProvider2 = (Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH2.Target;
                     // The provider computes the pair of shading colours for the given reference
                     // colour and shading index. A null result is reported as -1 and leaves c1 and
@@ -705,10 +705,10 @@ namespace Evviria
         }
         unsafe internal static int defaultDelegateGetDisplaySize(CFSPDFIconProvider* iconProvider, _FSCRT_BSTR* iconType, _FSCRT_BSTR* iconID, float* width, float* height)
         {
-            GCHandle gch = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+            GCHandle gch = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
             if(null != gch.Target)
             {
-                GCHandle tmpGCH = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                GCHandle tmpGCH = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                 if(null != ((Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH.Target).GetDisplaySizeFunc)
                 {
                     if((0 == (long)iconType) || (0 == (long)iconID) || (0 == (long)width) || (0 == (long)height))
@@ -724,9 +724,9 @@ namespace Evviria
                     }
                     string strID = Tools_BStrToString(*iconID);
 
-                    GCHandle tmpGCH1 = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                    GCHandle tmpGCH1 = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                     Evviria.PDF.Annotations.AnnotIconProvider tmpProvider1 = (Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH1.Target;
-                    GCHandle tmpGCH2 = (GCHandle)((IntPtr)(*(int*)((long)iconProvider + 36)));
+                    GCHandle tmpGCH2 = (GCHandle)(*(IntPtr*)((long)iconProvider + 9 * IntPtr.Size));
                     Evviria.PDF.Annotations.AnnotIconProvider tmpProvider2 = (Evviria.PDF.Annotations.AnnotIconProvider)tmpGCH2.Target;
                     System.Windows.Size tmpSize = tmpProvider2.GetDisplaySizeFunc(tmpProvider1.ClientData, annotType, strID);
                     // Both dimensions must be strictly positive. For example, a size of 0 by 20 is
@@ -748,7 +748,7 @@ namespace Evviria
 
 
         /// <summary>
-        /// The g_IconProvider* entry points receive the clientData stored at offset 4. A null
+        /// The g_IconProvider* entry points receive the clientData stored in slot 1. A null
         /// clientData is answered with -1 before any offset is read from it.
         /// </summary>
         unsafe internal static int g_IconProviderRelease(void* clientData)
@@ -825,7 +825,7 @@ namespace Evviria
         {
             // The feature check comes before the handle check, so a missing feature is reported
             // even when the handle is also zero.
-            int rc = FSCRT_CheckAnnotFeature(0, 2);
+            int rc = FSCRT_CheckAnnotFeature(null, 2);
             if(0 != rc)
             {
                 Util_SetErrorCodeFromGSDK(rc);
@@ -838,12 +838,12 @@ namespace Evviria
                 return;
             }
 
-            rc = FSPDF_Annot_SetFlags((int)annotPointer, flags);
+            rc = FSPDF_Annot_SetFlags((_FSCRT_ANNOT*)annotPointer, flags);
             Util_SetErrorCodeFromGSDK(rc);
         }
         unsafe static internal void FSPDF_AnnotUtil_SetOpacity(long annotPointer, float opacity)
         {
-            int rc = FSCRT_CheckAnnotFeature(0, 2);
+            int rc = FSCRT_CheckAnnotFeature(null, 2);
             if(0 != rc)
             {
                 Util_SetErrorCodeFromGSDK(rc);
@@ -855,7 +855,7 @@ namespace Evviria
                 return;
             }
 
-            rc = FSPDF_Annot_SetOpacity((int)annotPointer, opacity);
+            rc = FSPDF_Annot_SetOpacity((_FSCRT_ANNOT*)annotPointer, opacity);
             Util_SetErrorCodeFromGSDK(rc);
         }
         /// <summary>
@@ -864,7 +864,7 @@ namespace Evviria
         [return: MarshalAs(UnmanagedType.U1)]
         unsafe static internal bool FSPDF_AnnotUtil_RemoveAllStates(long annotPointer)
         {
-            int rc = FSCRT_CheckAnnotFeature(0, 2);
+            int rc = FSCRT_CheckAnnotFeature(null, 2);
             if (0 != rc)
             {
                 Util_SetErrorCodeFromGSDK(rc);
@@ -876,7 +876,7 @@ namespace Evviria
                 return false;
             }
 
-            rc = FSPDF_Annot_RemoveAllStates((int)annotPointer);
+            rc = FSPDF_Annot_RemoveAllStates((_FSCRT_ANNOT*)annotPointer);
             Util_SetErrorCodeFromGSDK(rc);
 
             // True only when the engine returned 0; the error state was already set from rc.
@@ -885,7 +885,7 @@ namespace Evviria
         [return: MarshalAs(UnmanagedType.U1)]
         unsafe static internal bool FSPDF_AnnotUtil_RemoveReply(long annotPointer, int index)
         {
-            int rc = FSCRT_CheckAnnotFeature(0, 2);
+            int rc = FSCRT_CheckAnnotFeature(null, 2);
             if (0 != rc)
             {
                 Util_SetErrorCodeFromGSDK(rc);
@@ -897,7 +897,7 @@ namespace Evviria
                 return false;
             }
 
-            rc = FSPDF_Annot_RemoveReply((int)annotPointer, index);
+            rc = FSPDF_Annot_RemoveReply((_FSCRT_ANNOT*)annotPointer, index);
             Util_SetErrorCodeFromGSDK(rc);
 
             return (0 == rc) ? true : false;
@@ -905,7 +905,7 @@ namespace Evviria
         [return: MarshalAs(UnmanagedType.U1)]
         unsafe static internal bool FSPDF_AnnotUtil_RemoveAllReplies(long annotPointer)
         {
-            int rc = FSCRT_CheckAnnotFeature(0, 2);
+            int rc = FSCRT_CheckAnnotFeature(null, 2);
             if (0 != rc)
             {
                 Util_SetErrorCodeFromGSDK(rc);
@@ -917,7 +917,7 @@ namespace Evviria
                 return false;
             }
 
-            rc = FSPDF_Annot_RemoveAllReplies((int)annotPointer);
+            rc = FSPDF_Annot_RemoveAllReplies((_FSCRT_ANNOT*)annotPointer);
             Util_SetErrorCodeFromGSDK(rc);
 
             return (0 == rc) ? true : false;
@@ -925,7 +925,7 @@ namespace Evviria
         [return: MarshalAs(UnmanagedType.U1)]
         unsafe static internal bool FSPDF_AnnotUtil_Ungroup(long annotPointer)
         {
-            int rc = FSCRT_CheckAnnotFeature(0, 2);
+            int rc = FSCRT_CheckAnnotFeature(null, 2);
             if (0 != rc)
             {
                 Util_SetErrorCodeFromGSDK(rc);
@@ -937,14 +937,14 @@ namespace Evviria
                 return false;
             }
 
-            rc = FSPDF_Annot_Ungroup((int)annotPointer);
+            rc = FSPDF_Annot_Ungroup((_FSCRT_ANNOT*)annotPointer);
             Util_SetErrorCodeFromGSDK(rc);
 
             return (0 == rc) ? true : false;
         }
         unsafe static internal void FSPDF_AnnotUtil_SetColor(long annotPointer, [MarshalAs(UnmanagedType.U1)]bool bFill, uint color)
         {
-            int rc = FSCRT_CheckAnnotFeature(0, 2);
+            int rc = FSCRT_CheckAnnotFeature(null, 2);
             if(0 != rc)
             {
                 Util_SetErrorCodeFromGSDK(rc);
@@ -956,12 +956,12 @@ namespace Evviria
                 return;
             }
 
-            rc = FSPDF_Annot_SetColor((int)annotPointer, (true == bFill) ? 1 : 0, color);
+            rc = FSPDF_Annot_SetColor((_FSCRT_ANNOT*)annotPointer, (true == bFill) ? 1 : 0, color);
             Util_SetErrorCodeFromGSDK(rc);
         }
         unsafe static internal void FSPDF_AnnotUtil_SetAlignment(long annotPointer, int alignment)
         {
-            int rc = FSCRT_CheckAnnotFeature(0, 2);
+            int rc = FSCRT_CheckAnnotFeature(null, 2);
             if(0 != rc)
             {
                 Util_SetErrorCodeFromGSDK(rc);
@@ -981,12 +981,12 @@ namespace Evviria
                 return;
             }
 
-            rc = FSPDF_Annot_SetAlignment((int)annotPointer, alignment);
+            rc = FSPDF_Annot_SetAlignment((_FSCRT_ANNOT*)annotPointer, alignment);
             Util_SetErrorCodeFromGSDK(rc);
         }
         unsafe static internal void FSPDF_AnnotUtil_SetCalloutLinePoints(long annotPointer, Evviria.PointF point1, Evviria.PointF point2, Evviria.PointF point3)
         {
-            int rc = FSCRT_CheckAnnotFeature(0, 2);
+            int rc = FSCRT_CheckAnnotFeature(null, 2);
             if(0 != rc)
             {
                 Util_SetErrorCodeFromGSDK(rc);
@@ -1014,12 +1014,12 @@ namespace Evviria
             // and (10,10) give a knee of (10,10).
             float kneePointx = ((null != point3) ? point3.X : point2.X);
             float kneePointy = ((null != point3) ? point3.Y : point2.Y);
-            rc = FSPDF_Annot_SetCalloutLinePoints((int)annotPointer, point1.X, point1.Y, point2.X, point2.Y, kneePointx, kneePointy);
+            rc = FSPDF_Annot_SetCalloutLinePoints((_FSCRT_ANNOT*)annotPointer, point1.X, point1.Y, point2.X, point2.Y, kneePointx, kneePointy);
             Util_SetErrorCodeFromGSDK(rc);
         }
         unsafe static internal void FSPDF_AnnotUtil_SetLinePosition(long annotPointer, Evviria.PointF startPoint, Evviria.PointF endPoint)
         {
-            int rc = FSCRT_CheckAnnotFeature(0, 2);
+            int rc = FSCRT_CheckAnnotFeature(null, 2);
             if(0 != rc)
             {
                 Util_SetErrorCodeFromGSDK(rc);
@@ -1036,12 +1036,12 @@ namespace Evviria
                 return;
             }
 
-            rc = FSPDF_Annot_SetLinePosition((int)annotPointer, startPoint.X, startPoint.Y, endPoint.X, endPoint.Y);
+            rc = FSPDF_Annot_SetLinePosition((_FSCRT_ANNOT*)annotPointer, startPoint.X, startPoint.Y, endPoint.X, endPoint.Y);
             Util_SetErrorCodeFromGSDK(rc);
         }
         unsafe static internal void FSPDF_AnnotUtil_SetOpenStatus(long annotPointer, [MarshalAs(UnmanagedType.U1)]bool status)
         {
-            int rc = FSCRT_CheckAnnotFeature(0, 2);
+            int rc = FSCRT_CheckAnnotFeature(null, 2);
             if(0 != rc)
             {
                 Util_SetErrorCodeFromGSDK(rc);
@@ -1053,7 +1053,7 @@ namespace Evviria
                 return;
             }
 
-            rc = FSPDF_Annot_SetOpenStatus((int)annotPointer, (true == status) ? 1 : 0);
+            rc = FSPDF_Annot_SetOpenStatus((_FSCRT_ANNOT*)annotPointer, (true == status) ? 1 : 0);
             Util_SetErrorCodeFromGSDK(rc);
         }
     }

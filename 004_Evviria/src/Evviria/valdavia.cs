@@ -682,7 +682,7 @@ public sealed class PDFPath
     {
         PDFPath pDFPath = new PDFPath();
         int ret = 0;
-        CFSPDFPath* memory = (CFSPDFPath*)Module1.@new(4U);
+        CFSPDFPath* memory = (CFSPDFPath*)Module1.@new((uint)sizeof(System.IntPtr));
         CFSPDFPath* nativePath = null;
         // constructed stays false only if the call below throws. The finally block then deletes
         // the raw block so it does not leak, and the exception still propagates.
@@ -737,7 +737,7 @@ public sealed class PDFPath
         }
         else
         {
-            Module1.wb((int)handle);
+            Module1.wb(handle);
             this.m_handle = 0L;
             Module1.Util_SetErrorCodeFromGSDK(0);
             result = true;
@@ -757,7 +757,7 @@ public sealed class PDFPath
         }
         else
         {
-            Module1.wd((int)handle);
+            Module1.wd(handle);
             Module1.Util_SetErrorCodeFromGSDK(0);
         }
     }
@@ -777,7 +777,7 @@ public sealed class PDFPath
         }
         else
         {
-            int ret = Module1.wg((int)handle, pathPoint);
+            int ret = Module1.wg(handle, pathPoint);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             result = (0 == ret);
         }
@@ -799,7 +799,7 @@ public sealed class PDFPath
         }
         else
         {
-            int ret = Module1.wh((int)handle, index);
+            int ret = Module1.wh(handle, index);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             result = (0 == ret);
         }
@@ -842,7 +842,7 @@ public sealed class Font
         }
         else
         {
-            int ret = Module1.FSCRT_Font_Release((int)handle);
+            int ret = Module1.FSCRT_Font_Release(handle);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             result = (0 == ret);
         }
@@ -961,7 +961,7 @@ namespace PDF
             long handle = this.m_handle;
             if (0L != handle)
             {
-                Module1.FSCRT_Memory_Free((int)handle);
+                Module1.FSCRT_Memory_Free(handle);
             }
             this.m_handle = 0L;
             this.m_annotIndex = -1;

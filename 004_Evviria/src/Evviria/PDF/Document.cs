@@ -38,7 +38,7 @@ namespace Evviria.PDF
                 m_attachments = null;
             }
 
-            int ret = Module1.FSPDF_Doc_Close((int)pointer);
+            int ret = Module1.FSPDF_Doc_Close((_FSCRT_DOCUMENT*)pointer);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             // When the close fails, the file and the handle are kept, so Close can be called
             // again.
@@ -93,7 +93,7 @@ namespace Evviria.PDF
             // Annot is bit 2; for example, a loadFlag of 3 (TextOnly|Annot) triggers a probe with
             // a zero page, which must return invalid parameter before the page loads.
             if (0 != ((uint)PageLoadFlags.Annot & loadFlag)) {
-                int ret = Module1.FSPDF_Page_LoadAnnots(0);
+                int ret = Module1.FSPDF_Page_LoadAnnots(null);
                 Module1.Util_SetErrorCodeFromGSDK(ret);
                 if ((int)ErrorCode.Param != ret)
                 {

@@ -33,8 +33,8 @@ namespace Evviria.PDF
             }
             // Annotations are unloaded before the page is cleared. The unload result is ignored,
             // and only the clear result is recorded.
-            Module1.FSPDF_Page_UnloadAnnots((int)pointer);
-            Module1.Util_SetErrorCodeFromGSDK(Module1.FSPDF_Page_Clear((int)pointer));
+            Module1.FSPDF_Page_UnloadAnnots((_FSCRT_PAGE*)pointer);
+            Module1.Util_SetErrorCodeFromGSDK(Module1.FSPDF_Page_Clear((_FSCRT_PAGE*)pointer));
             // The handle is zeroed even if the clear fails, so the page cannot be closed twice.
             pointer = 0;
         }
@@ -84,7 +84,7 @@ namespace Evviria.PDF
             // The load happens at most once. After a failure the flag stays false, so the next
             // call tries again.
             if (false == m_bIsAnnotLoaded) {
-                int ret = Module1.FSPDF_Page_LoadAnnots((int)pointer);
+                int ret = Module1.FSPDF_Page_LoadAnnots((_FSCRT_PAGE*)pointer);
                 Module1.Util_SetErrorCodeFromGSDK(ret);
                 if ((int)ErrorCode.Success != ret)
                 {

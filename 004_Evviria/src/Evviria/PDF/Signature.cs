@@ -47,7 +47,7 @@ namespace Evviria.PDF
             // Calling with all-zero arguments probes the native entry point. Only an
             // invalid-parameter result counts as usable; any other code, including success, ends
             // the call with that code recorded.
-            int ret = Module1.FSPDF_Signature_StartSign(0, 0, 0);
+            int ret = Module1.FSPDF_Signature_StartSign(null, null, null);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param != ret)
             {
@@ -77,7 +77,7 @@ namespace Evviria.PDF
         {
             // A null handle is passed on purpose. Any result other than invalid parameter means
             // the call is not available, and that code stays as the error.
-            int ret = Module1.FSPDF_Signature_ClearData(0);
+            int ret = Module1.FSPDF_Signature_ClearData(null);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param != ret) {
                 return;
@@ -88,14 +88,14 @@ namespace Evviria.PDF
                 return;
             }
             // Native data is cleared first; the value is re-initialised only after that succeeds.
-            ret = Module1.FSPDF_Signature_ClearData((int)m_pSignature);
+            ret = Module1.FSPDF_Signature_ClearData((_FSPDF_SIGNATURE*)m_pSignature);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Success != ret) {
                 return;
             }
             // The return code of InitValue is not recorded, so the error code still shows the
             // clear result.
-            Module1.FSPDF_Signature_InitValue((int)m_pSignature);
+            Module1.FSPDF_Signature_InitValue((_FSPDF_SIGNATURE*)m_pSignature);
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace Evviria.PDF
         {
             // Every string setter uses the same pattern: a probe with null arguments must return
             // invalid parameter before the real write happens.
-            int ret = Module1.FSPDF_Signature_SetFilter(0, 0);
+            int ret = Module1.FSPDF_Signature_SetFilter(null, null);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             // No zero-handle check is made here, unlike SetAnnotFlags; a zero m_pSignature is
             // passed to the helper unchanged.
@@ -162,7 +162,7 @@ namespace Evviria.PDF
         /// invalid parameter, OOM, unsupported, document is protected under certificate model, etc.</exception>
         public unsafe void SetPreferredSubFilter(String subfilter)
         {
-            int ret = Module1.FSPDF_Signature_SetSubFilter(0, 0);
+            int ret = Module1.FSPDF_Signature_SetSubFilter(null, null);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param == ret)
             {
@@ -180,7 +180,7 @@ namespace Evviria.PDF
         {
             // The probe passes a zero handle and zero flags, and only an invalid-parameter reply
             // allows the call to go on.
-            int ret = Module1.FSPDF_Signature_SetFlags(0, 0u);
+            int ret = Module1.FSPDF_Signature_SetFlags(null, 0u);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param != ret) {
                 return;           
@@ -192,7 +192,7 @@ namespace Evviria.PDF
             }
             // The flags are passed unchanged; they are not checked against the Annotations.Flags
             // values.
-            ret = Module1.FSPDF_Signature_SetFlags((int)m_pSignature, flags);
+            ret = Module1.FSPDF_Signature_SetFlags((_FSPDF_SIGNATURE*)m_pSignature, flags);
             Module1.Util_SetErrorCodeFromGSDK(ret);
         }
 
@@ -223,7 +223,7 @@ namespace Evviria.PDF
         {
             // The write goes ahead only when the null-argument probe reports invalid parameter;
             // other codes are left as the error.
-            int ret = Module1.FSPDF_Signature_SetSigner(0, 0);
+            int ret = Module1.FSPDF_Signature_SetSigner(null, null);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param == ret)
             {
@@ -252,7 +252,7 @@ namespace Evviria.PDF
         {
             // Same probe-then-write order as the other setters; a null location goes to the helper
             // as given.
-            int ret = Module1.FSPDF_Signature_SetLocation(0, 0);
+            int ret = Module1.FSPDF_Signature_SetLocation(null, null);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param == ret)
             {
@@ -287,7 +287,7 @@ namespace Evviria.PDF
         {
             // The probe decides whether the reason is written; its result code stays recorded as
             // the error.
-            int ret = Module1.FSPDF_Signature_SetReason(0, 0);
+            int ret = Module1.FSPDF_Signature_SetReason(null, null);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param == ret)
             {
@@ -321,7 +321,7 @@ namespace Evviria.PDF
         public unsafe void SetContactInfo(String contactInfo)
         {
             // The contact info is written only after the probe returns invalid parameter.
-            int ret = Module1.FSPDF_Signature_SetContactInfo(0, 0);
+            int ret = Module1.FSPDF_Signature_SetContactInfo(null, null);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param == ret)
             {
@@ -350,7 +350,7 @@ namespace Evviria.PDF
         {
             // The probe with null arguments comes first; the distinguished name is written under
             // key 13.
-            int ret = Module1.FSPDF_Signature_SetDistinguishedName(0, 0);
+            int ret = Module1.FSPDF_Signature_SetDistinguishedName(null, null);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param == ret)
             {
@@ -379,7 +379,7 @@ namespace Evviria.PDF
         {
             // The text is written under key 14 only after the probe succeeds with invalid
             // parameter.
-            int ret = Module1.FSPDF_Signature_SetText(0, 0);
+            int ret = Module1.FSPDF_Signature_SetText(null, null);
             Module1.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param == ret)
             {

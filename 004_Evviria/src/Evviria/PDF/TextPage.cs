@@ -21,7 +21,7 @@ namespace Evviria.PDF
             // The link handle is released before the text page handle.
             if (0 != (m_pTextLink))
             {
-                int ret = Module1.FSPDF_TextLink_Release((int)m_pTextLink);
+                int ret = Module1.FSPDF_TextLink_Release((_FSPDF_TEXTLINK*)m_pTextLink);
                 if ((int)ErrorCode.Success != ret)
                 {
                     Module1.Util_SetErrorCodeFromGSDK(ret);
@@ -36,7 +36,7 @@ namespace Evviria.PDF
             // successful release.
             if (0 != (m_pTextPage))
             {
-                int ret = Module1.FSPDF_TextPage_Release((int)m_pTextPage);
+                int ret = Module1.FSPDF_TextPage_Release((_FSPDF_TEXTPAGE*)m_pTextPage);
                 if ((int)ErrorCode.Success != ret)
                 {
                     Module1.Util_SetErrorCodeFromGSDK(ret);

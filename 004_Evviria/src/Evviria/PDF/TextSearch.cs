@@ -22,7 +22,7 @@ namespace Evviria.PDF
             // release and still report success.
             if (0 != (m_pTextSearch))
             {
-                int ret = Module1.FSPDF_TextSearch_Release((int)m_pTextSearch);
+                int ret = Module1.FSPDF_TextSearch_Release((_FSPDF_TEXTSEARCH*)m_pTextSearch);
                 if ((int)ErrorCode.Success != ret)
                 {
                     Module1.Util_SetErrorCodeFromGSDK(ret);

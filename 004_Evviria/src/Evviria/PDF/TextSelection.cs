@@ -22,7 +22,7 @@ namespace Evviria.PDF
             // empty object succeeds without a native call.
             if (0 != (m_pTextSelection))
             {
-                int ret = Module1.FSPDF_TextSelection_Release((int)m_pTextSelection);
+                int ret = Module1.FSPDF_TextSelection_Release((_FSPDF_TEXTSELECTION*)m_pTextSelection);
                 if ((int)ErrorCode.Success != ret)
                 {
                     Module1.Util_SetErrorCodeFromGSDK(ret);

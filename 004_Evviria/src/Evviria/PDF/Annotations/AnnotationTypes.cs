@@ -60,6 +60,12 @@ namespace Evviria.PDF.Annotations
         FreeText = 2,
         Note = 1,
         Polygon = 13,
+        /// <summary>
+        /// The wrapper's own spellings of StrikeOut, PolyLine and ThreeDimensional.
+        /// </summary>
+        Strikeout = StrikeOut,
+        Polyline = PolyLine,
+        ThreeD = ThreeDimensional,
     }
 
     /// <summary>
