@@ -13,6 +13,11 @@ namespace GarteLix
     public class AppConfig
     {
         /// <summary>
+        /// The job file (AppParas) the main program writes beside the add-in for the document it opens.
+        /// </summary>
+        public const string AppParaFileName = "AppParas.json";
+
+        /// <summary>
         /// 服务器的网址
         /// </summary>
         /// <value>

@@ -1,3 +1,4 @@
+using Logger = PRILATO.Common.Utils.Logger;
 using PRILATO.Common.Utils;
 using PRILATO.Common.WordAddin;
 using System;
@@ -113,7 +114,7 @@ namespace GarteLix.Addin
         ]
         private static bool HasMissingCheckBoxs(Document wordDoc)
         {
-            using ( new ProcessTimer(Logger.LogHelper, StringHelper.Get("CheckboxMissingProcess"), 0) )
+            using ( new ProcessTimer(typeof(Logger.LogHelper), StringHelper.Get("CheckboxMissingProcess"), 0) )
             {
                 // The scan runs on a duplicate, which is disposed when the scan ends.
                 var dup_wordDoc = PRILATO.Common.WordAddin.WordHelper.DuplicateDocProxy(wordDoc);

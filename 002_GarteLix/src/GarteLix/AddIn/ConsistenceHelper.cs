@@ -31,7 +31,7 @@ namespace GarteLix.Addin
             //记录初始化信息
 
             //只记录多映射信息
-            using (new ProcessTimer(LogHelper.LogHelper, "ConsistenceHelper::LoadMultiMappingInfo", 0))
+            using (new ProcessTimer(typeof(LogHelper), "ConsistenceHelper::LoadMultiMappingInfo", 0))
             {
                 var docInfo = DocumentInfo.Get(wordDoc);
                 if (!docInfo.IsReport)
@@ -81,7 +81,7 @@ namespace GarteLix.Addin
             List<Item> items;
             if (multiMappingInfo.MappingInfoDic.TryGetValue(key, out items))
             {
-                using (new ProcessTimer(LogHelper.LogHelper, "ConsistenceHelper::Sync", 0))
+                using (new ProcessTimer(typeof(LogHelper), "ConsistenceHelper::Sync", 0))
                 {
                     //可以获取多映射信息,对除0外的幅进行赋值
                     var mappingCache = MappingCache.Get(wordDoc);

@@ -29,7 +29,7 @@ namespace GarteLix.Addin
 
             // Open and new-document events fire only for later documents, so the one already
             // active is attached here.
-            Document activeDoc = WordAddinBase.Instance.Application.TryGetActiveWordDocument();
+            Document activeDoc = WordHelper.TryGetActiveWordDocument(WordAddinBase.Instance.Application);
             if (activeDoc != null)
             {
                 AttachDocEvents(activeDoc);

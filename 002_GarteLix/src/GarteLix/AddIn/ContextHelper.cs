@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using PRILATO.Common.XbrlMapping;
 using NetOffice.WordApi;
 using XBRLKernel;
+using Item = XBRLKernel.Item;
 
 namespace GarteLix.Addin
 {

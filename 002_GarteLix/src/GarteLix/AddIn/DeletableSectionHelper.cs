@@ -268,7 +268,7 @@ namespace GarteLix.Addin
                 var sourceWordDoc = sourceControlRange.Document;
                 DocumentInfo docInfo = DocumentInfo.Get(sourceWordDoc);
                 PRILATO.Common.XbrlMapping.Mapping mapping = docInfo.Mapping;
-                Map documentMap = docInfo.DocumentMap;
+                DocumentMapInfo documentMap = docInfo.DocumentMap;
 
                 // 得到被疏解的章节对应的示例XBRLItem
                 PRILATO.Common.XbrlMapping.MappingElementBase targetSection = mapping.GetMappingById(targetSectionId);
@@ -586,7 +586,7 @@ namespace GarteLix.Addin
             #pragma warning disable 219
             PRILATO.Common.XbrlMapping.Mapping mapping = docInfo.Mapping;
             #pragma warning restore 219
-            Map documentMap = docInfo.DocumentMap;
+            DocumentMapInfo documentMap = docInfo.DocumentMap;
 
             GetFlattedHeaders(documentMap.Headers, flattedHeaders);
             return flattedHeaders;

@@ -264,7 +264,7 @@ namespace GarteLix.Addin
                 {
                     //用对象创建数据库连接，应该可以被复用
                     //sqlite数据在网络共享文件夹中的时候可以正常读写，应该只允许单用户使用，应该严格区别于csv的FileUtils.AccessTextFile多用户写入方式
-                    using (new ProcessTimer(LogHelper.LogHelper, "理文word助手用户工具_保存文件历史记录", 0))
+                    using (new ProcessTimer(typeof(LogHelper), "理文word助手用户工具_保存文件历史记录", 0))
                     {
                         new FileInfoRepository()
                             .Add(new FileHistory { FileFullPath = docInfo.FileName, LastAccessTime = DateTime.Now, XbrlInfo = docInfo.XbrlInfo });
@@ -285,7 +285,7 @@ namespace GarteLix.Addin
                         try
                         {
                             FileInfoRepository db = new FileInfoRepository();
-                            using (new ProcessTimer(LogHelper.LogHelper, "理文word助手用户工具_修复文件历史记录", 0))
+                            using (new ProcessTimer(typeof(LogHelper), "理文word助手用户工具_修复文件历史记录", 0))
                             {
                                 db.RepairDB();
                             }
@@ -330,7 +330,7 @@ namespace GarteLix.Addin
 
                     //发送消息通知定时收集本地财报信息的线程
                     int res = WinAPI.PostMessage(hWnd, 0xC001, new IntPtr(0), new IntPtr(0));
-                    LogHelper.LogHelper.LogDebugMsg("通知主程序更新_发送消息通知定时收集本地财报信息的线程", new object[] { hWnd, res });
+                    LogHelper.LogDebugMsg("通知主程序更新_发送消息通知定时收集本地财报信息的线程", new object[] { hWnd, res });
                 }
             }
         }

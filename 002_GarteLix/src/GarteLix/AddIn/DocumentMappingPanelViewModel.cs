@@ -1,3 +1,4 @@
+using Logger = PRILATO.Common.Utils.Logger;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -99,7 +100,7 @@ namespace GarteLix.Addin
 
         void Refresh()
         {
-            using (new ProcessTimer(Logger.LogHelper,"DocumentMappingPanelViewModel.Refresh"))
+            using (new ProcessTimer(typeof(Logger.LogHelper),"DocumentMappingPanelViewModel.Refresh"))
             {
                 Refresh(
 				    wordDoc

@@ -1,8 +1,9 @@
+using Logger = PRILATO.Common.Utils.Logger;
 using PRILATO.Common;
 using PRILATO.Common.Utils;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;
-using PRILATO.Common.XbrlMapping.ExtDocParts;
+using static PRILATO.Common.XbrlMapping.ExtDocParts;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -140,7 +141,7 @@ namespace GarteLix.Addin
             bookmark.End += 1;
             try
             {
-                using (new ProcessTimer(Logger.LogHelper, "InsertFile", 0))
+                using (new ProcessTimer(typeof(Logger.LogHelper), "InsertFile", 0))
                 {
                     range.InsertFile(fileName);
                 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using XBRLKernel;
 using PRILATO.Common.XbrlMapping;
+using Item = XBRLKernel.Item;
 
 namespace GarteLix.Addin
 {

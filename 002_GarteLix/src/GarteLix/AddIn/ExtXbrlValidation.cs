@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using XBRLKernel;
+using Item = XBRLKernel.Item;
 using PRILATO.Common.XbrlMapping;
 using System.Text.RegularExpressions;
 using System.Xml;

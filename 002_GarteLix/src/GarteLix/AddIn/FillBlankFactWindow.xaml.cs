@@ -1,10 +1,11 @@
+using PRILATO.Common;
 using NetOffice.WordApi;
 using NetOffice.WordApi.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using GarteLix.Addin.RibbonHandlers.ExportReport;
+using static GarteLix.Addin.RibbonHandlers.ExportReport;
 using PRILATO.Common.WordAddin;
 using XBRLKernel;
 

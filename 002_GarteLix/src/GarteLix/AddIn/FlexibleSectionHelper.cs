@@ -1,3 +1,4 @@
+using Logger = PRILATO.Common.Utils.Logger;
 using PRILATO.Common.ReportLog;
 using PRILATO.Common.ReportLog.IOOperationLog;
 using PRILATO.Common.Utils;

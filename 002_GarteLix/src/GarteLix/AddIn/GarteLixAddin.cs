@@ -61,7 +61,7 @@ namespace GarteLix.Addin
             SelectionChangeHandler.UnregisterEvent();
             ContentControlExitHandler.UnregisterEvent();
             OpenOrNewDocumentHandler.Unregister();
-            DocumentCloseListener.DocumentClosed += DocumentCloseListener_DocumentClosed;
+            DocumentCloseListener.DocumentClosed -= DocumentCloseListener_DocumentClosed;
 
             ContentControlAddHandler.UnregisterEvent();
             XbrlValidation.Dispose();
@@ -105,6 +105,7 @@ namespace GarteLix.Addin
             SelectionChangeHandler.RegisterEvent();
             ContentControlExitHandler.RegisterEvent();
             DocumentCloseHandler.Register();
+            DocumentCloseListener.DocumentClosed += DocumentCloseListener_DocumentClosed;
             ContentControlAddHandler.RegisterEvent();
 
             IxlaLix.ReportSystem.WordAddinCommon.InputValidationAndOptionalParaUpdateFunc.Register(this);

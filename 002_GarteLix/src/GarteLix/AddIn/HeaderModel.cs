@@ -1,5 +1,5 @@
 using PRILATO.Common.WordAddin;
-using PRILATO.Common.WordAddin.DocumentMap;
+using static PRILATO.Common.WordAddin.DocumentMap;
 using PRILATO.Common.XbrlMapping;
 using GalaSoft.MvvmLight;
 using System;

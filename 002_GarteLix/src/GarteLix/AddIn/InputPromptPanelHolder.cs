@@ -4,7 +4,7 @@ using PRILATO.Common.WordAddin;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using NetOffice.WordApi;
-using GarteLix.Addin.RibbonHandlers.ExportReport;
+using static GarteLix.Addin.RibbonHandlers.ExportReport;
 using XBRLKernel;
 using System.Windows.Controls.Primitives;
 

@@ -12,7 +12,7 @@ namespace GarteLix.Addin
     /// Reacts to switch check boxes by switching, deleting or restoring the report sections that
     /// their mapped item links to.
     /// </summary>
-    class LinkedSectionHandler
+    static class LinkedSectionHandler
     {
         /// <summary>
         /// Calls must pair with Unregister. Registering twice makes every check-box change handled
@@ -49,7 +49,7 @@ namespace GarteLix.Addin
         /// </summary>
         /// <param name="switcherCC">开关对应的ContentControl</param>
         /// <param name="value">开关的值</param>
-        public static void OnSwitcherValueChanged(ContentControl switcherCC, bool? value)
+        public static void OnSwitcherValueChanged(this ContentControl switcherCC, bool? value)
         {
             // The switcher's range gives the owning document. The method returns quietly if there
             // is no mapping, the control has no tag, or the tag maps to no Item.

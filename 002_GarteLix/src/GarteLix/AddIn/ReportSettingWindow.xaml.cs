@@ -20,7 +20,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using GarteLix.Addin;
 using GarteLix.Addin.XbrlProductContext;
-using ContentControlUtils = PRILATO.Common.WordAddin.ContentControlUtils;
 using Document = NetOffice.WordApi.Document;
 using static PRILATO.Common.ReportConsts;
 using PRILATO.Common.ContentControlAutoMapping;

@@ -12,6 +12,7 @@ using PRILATO.Common.WordAddin;
 using GalaSoft.MvvmLight.Messaging;
 using GarteLix.Addin.Messaging;
 using Tuple = PRILATO.Common.XbrlMapping.Tuple;
+using Section = PRILATO.Common.XbrlMapping.Section;
 
 namespace GarteLix.Addin
 {

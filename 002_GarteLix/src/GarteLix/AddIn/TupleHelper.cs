@@ -1,3 +1,4 @@
+using Logger = PRILATO.Common.Utils.Logger;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +14,7 @@ using Tuple = PRILATO.Common.XbrlMapping.Tuple;
 
 namespace GarteLix.Addin
 {
-    internal class TupleHelper
+    internal static class TupleHelper
     {
         private class CCLockInfo
         {
@@ -28,7 +29,7 @@ namespace GarteLix.Addin
         /// </summary>
         static void DuplicateTupleRows1(ContentControl tupleCC, DuplicateBlockPosition position, int count)
         {
-            using (new ProcessTimer(Logger.LogHelper, "复制表格行：" + count.ToString()))
+            using (new ProcessTimer(typeof(Logger.LogHelper), "复制表格行：" + count.ToString()))
             {
                 // 原理： 添加N行->批量复制表格行元素批量粘贴模板框架->先添加第一条信息并复制->然后从第二条往后复制第一条
 
@@ -189,7 +190,7 @@ namespace GarteLix.Addin
         /// </summary>
         static void DuplicateTupleRows2(ContentControl tupleCC, DuplicateBlockPosition position, int count)
         {
-            using (new ProcessTimer(Logger.LogHelper, "复制表格行2：" + count.ToString()))
+            using (new ProcessTimer(typeof(Logger.LogHelper), "复制表格行2：" + count.ToString()))
             {
                 using (Range tupleRange = tupleCC.Range)
                 {
@@ -321,10 +322,10 @@ namespace GarteLix.Addin
         /// 复制表格行
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static void DuplicateTupleRows(ContentControl tupleCC, DuplicateBlockPosition position, int count)
+        public static void DuplicateTupleRows(this ContentControl tupleCC, DuplicateBlockPosition position, int count = 1)
         {
             using (new TurnOffContentControlAddFobidden())
-            using (new ProcessTimer(Logger.LogHelper, string.Format("复制表格行x{0}", count)))
+            using (new ProcessTimer(typeof(Logger.LogHelper), string.Format("复制表格行x{0}", count)))
             {
                 // 原理： 原理：添加N行->复制表格行元素批量粘贴模板框架
 
@@ -687,10 +688,10 @@ namespace GarteLix.Addin
         /// <param name="position"></param>
         /// <param name="count"></param>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static void DuplicateTupleParas(ContentControl tupleCC, DuplicateBlockPosition position, int count)
+        public static void DuplicateTupleParas(this ContentControl tupleCC, DuplicateBlockPosition position, int count = 1)
         {
             using (new TurnOffContentControlAddFobidden())
-            using (new ProcessTimer(Logger.LogHelper, string.Format("复制段落x{0}", count)))
+            using (new ProcessTimer(typeof(Logger.LogHelper), string.Format("复制段落x{0}", count)))
             {
                 // The tuple control is unlocked while blocks are inserted next to it and set back
                 // to its earlier state at the end.
@@ -763,7 +764,7 @@ namespace GarteLix.Addin
         public static void DuplicateSubstituteTupleParas(ContentControl tupleCC, string substituteTupleId, DuplicateBlockPosition position, int count)
         {
             using (new TurnOffContentControlAddFobidden())
-            using (new ProcessTimer(Logger.LogHelper, string.Format("复制段落x{0}", count)))
+            using (new ProcessTimer(typeof(Logger.LogHelper), string.Format("复制段落x{0}", count)))
             {
                 bool oldLockSate = tupleCC.LockContentControl;
                 tupleCC.LockContentControl = false;
@@ -941,7 +942,7 @@ namespace GarteLix.Addin
         /// <param name="tupleCC"></param>
         /// <param name="tupleType"></param>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static void DeleteTuple(ContentControl tupleCC, TupleType tupleType)
+        public static void DeleteTuple(this ContentControl tupleCC, TupleType tupleType)
         {
             if (tupleType == TupleType.TableRow)
             {

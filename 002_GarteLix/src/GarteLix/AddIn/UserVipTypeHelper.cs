@@ -1,5 +1,6 @@
 using PRILATO.Common;
 using PRILATO.Common.DBRepositories;
+using GarteLix.MSG;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;

@@ -12,6 +12,7 @@ using PRILATO.Common.Utils;
 using PRILATO.Common.XbrlMapping;
 using NetOffice.WordApi.Enums;
 using PRILATO.Common;
+using Section = PRILATO.Common.XbrlMapping.Section;
 
 namespace GarteLix.Addin
 {
@@ -63,7 +64,7 @@ namespace GarteLix.Addin
                 string xbrlInstanceFile = string.Format(tempFile + "{0}_{1}_{2}_{3}.xml", xbrlInfo.ZhengQuanDaiMa, xbrlInfo.ReportCode, DateTime.Now.ToString("yyyyMMddHHmmss"), Guid.NewGuid().ToString());
                 // Empty facts are included, with no validation and no default filling, so every
                 // mapped value, filled or not, is carried into the new document as it stood.
-                var xbrlInstance = RibbonHandlers.ExportReport.Export(wordDoc, docInfo.Mapping, includeEmptyFact: true, validateBeforeExport: false, fillDefaultValue: false);
+                var xbrlInstance = RibbonHandlers.ExportReport.Export(wordDoc, docInfo.Mapping, keepEmptyFact: true);
                 xbrlInstance.ToXml().Save(xbrlInstanceFile);
 
                 var latestVersionFile = Path.Combine(PRILATO.Common.Utils.DllPathHelper.GetDllLocation(), "Data", docInfo.Config.WordTemplateFileName);
@@ -94,7 +95,7 @@ namespace GarteLix.Addin
                     ExtDocPartHelper.Switch(newDocment);
                     // The facts exported above are loaded into the fresh template without asking
                     // the user to save.
-                    RibbonHandlers.ImportXbrl.ImportToCurrentDoc(xbrlInstance, newDocment, askForSavingFile: false);
+                    RibbonHandlers.ImportXbrl.ImportToCurrentDoc(xbrlInstance, newDocment, false);
                     newDocment.Activate();
                     try
                     {

@@ -56,7 +56,7 @@ namespace GarteLix.Addin
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GenerateXbrlInstanceCopy(string xbrlInstanceFile, string reportCode, int? reportYear = null)
         {
-            using (var timer = new PRILATO.Common.Utils.ProcessTimer(PRILATO.Common.Utils.Logger.LogHelper, "复制并规范xbrl文件", 0))
+            using (var timer = new PRILATO.Common.Utils.ProcessTimer(typeof(PRILATO.Common.Utils.Logger.LogHelper), "复制并规范xbrl文件", 0))
             {
                 // GetTempFileName creates an empty file, which Save then overwrites. The caller
                 // owns the returned file.

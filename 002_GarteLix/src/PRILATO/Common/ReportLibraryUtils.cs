@@ -1,4 +1,4 @@
-using BLToolkit.Data.Linq;
+using Logger = PRILATO.Common.Utils.Logger;
 using PRILATO.Common;
 using PRILATO.Common.Utils;
 using PRILATO.Common.WordAddin;

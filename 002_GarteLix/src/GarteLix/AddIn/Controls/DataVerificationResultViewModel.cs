@@ -3,9 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using GarteLix.Addin.RibbonHandlers.ExportReport;
-using GarteLix.Addin.RibbonHandlers.XbrlValidation;
+using static GarteLix.Addin.RibbonHandlers.ExportReport;
+using static GarteLix.Addin.RibbonHandlers.XbrlValidation;
 using XBRLKernel;
+using Item = XBRLKernel.Item;
 using GalaSoft.MvvmLight;
 using NetOffice.WordApi;
 using GalaSoft.MvvmLight.Command;
@@ -1584,7 +1585,7 @@ namespace GarteLix.Addin.Controls
                 string filePath = dlg.FileName;
 
                 // The open check runs only for existing files.
-                if (System.IO.File.Exists(filePath) && Utils.WinAPI.IsFileOpened(filePath))
+                if (System.IO.File.Exists(filePath) && PRILATO.Common.Utils.WinAPI.IsFileOpened(filePath))
                 {
                     MessageBox.Show("导出文件已被其他程序占用，请重新选择要导出的文件！");
                     continue;

@@ -92,7 +92,7 @@ namespace GarteLix.Addin.RibbonHandlers
                     return;
                 }
 
-                using (new ProcessTimer(LogHelper, "清空当前选择的报表内容", 0))
+                using (new ProcessTimer(typeof(LogHelper), "清空当前选择的报表内容", 0))
                 {
                     using (new WordAppLockScreen())
                     {

@@ -1,7 +1,9 @@
+using Logger = PRILATO.Common.Utils.Logger;
 using PRILATO.Common;
 using PRILATO.Common.Utils;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;
+using Mapping = PRILATO.Common.XbrlMapping.Mapping;
 using IxlaLix.ReportSystem.WordAddinCommon;
 using NetOffice.OfficeApi;
 using NetOffice.WordApi;
@@ -17,7 +19,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using XBRLKernel;
-using XbrlValidation = PRILATO.Common.XbrlMapping.XbrlValidation;
+using XbrlValidation = GarteLix.Addin.RibbonHandlers.XbrlValidation;
 using Item = XBRLKernel.Item;
 using Tuple = XBRLKernel.Tuple;
 using Section = PRILATO.Common.XbrlMapping.Section;
@@ -187,7 +189,7 @@ namespace GarteLix.Addin.RibbonHandlers
                     XbrlValidation.ValidationResult result = null;
                     wordDoc.Application.StatusBar = "正在转换为XBRL实例文档……";
                     var itemList = new List<Item>();
-                    using (new ProcessTimer(Logger.LogHelper, "生成XBRL实例文档"))
+                    using (new ProcessTimer(typeof(Logger.LogHelper), "生成XBRL实例文档"))
                     {
                         // The three keep flags leave placeholder contexts, empty facts and
                         // repeated facts in place. Every mapped cell or control then gets a fact
@@ -197,7 +199,7 @@ namespace GarteLix.Addin.RibbonHandlers
                         xbrlInstance = Export(wordDoc, mapping, true, true, true, factToDocMapping, itemList);
                     }
 
-                    using (new ProcessTimer(Logger.LogHelper, "XBRL实例文档验证"))
+                    using (new ProcessTimer(typeof(Logger.LogHelper), "XBRL实例文档验证"))
                     {
                         wordDoc.Application.StatusBar = "正在执行XBRL事实验证……";
                         result = XbrlValidation.Validate(xbrlInstance, mapping.XbrlCheck);
@@ -1745,7 +1747,7 @@ namespace GarteLix.Addin.RibbonHandlers
         /// </summary>
         internal static bool ExportPdf(NetOffice.WordApi.Document wordDoc, string targetPdfFilePath, string xbrlFilePath, string xbrlMd5)
         {
-            using (new ProcessTimer(Logger.LogHelper, "导出PDF总体过程"))
+            using (new ProcessTimer(typeof(Logger.LogHelper), "导出PDF总体过程"))
             {
                 var isSuccess = false;
                 try
@@ -1827,7 +1829,7 @@ namespace GarteLix.Addin.RibbonHandlers
                 }
             }
 
-            using (new ProcessTimer(Logger.LogHelper, "导出PDF文件"))
+            using (new ProcessTimer(typeof(Logger.LogHelper), "导出PDF文件"))
             {
                 if (customValues != null && customValues.Count > 0)
                 {

@@ -1,3 +1,4 @@
+using Logger = PRILATO.Common.Utils.Logger;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -134,11 +135,11 @@ namespace GarteLix.Addin.RibbonHandlers
             {
                 try
                 {
-                    using (new ProcessTimer(Logger.LogHelper, "导出Word", 0))
+                    using (new ProcessTimer(typeof(Logger.LogHelper), "导出Word", 0))
                     using (new WordAppLockScreen())
                     {
                         if (!SaveCopy(document, destFile)) return;
-                        using (var timer = new ProcessTimer(Logger.LogHelper, "清除内容控件", 0))
+                        using (var timer = new ProcessTimer(typeof(Logger.LogHelper), "清除内容控件", 0))
                         {
                             // The Open XML pass runs first. Word is started only when that pass
                             // throws or leaves a content control anywhere in the body, headers or
@@ -146,7 +147,7 @@ namespace GarteLix.Addin.RibbonHandlers
                             ClearCCsAndCustomXmls_OpenXml(destFile, out allCCDeleted);
                         }
                         if (!allCCDeleted)
-                            using (var timer = new ProcessTimer(Logger.LogHelper, "清除内容控件(查找修复)", 0))
+                            using (var timer = new ProcessTimer(typeof(Logger.LogHelper), "清除内容控件(查找修复)", 0))
                             {
                                 // Document variables are cleared only on this Word path, never by
                                 // the Open XML pass.
@@ -180,7 +181,7 @@ namespace GarteLix.Addin.RibbonHandlers
             }
             catch (Exception err)
             {
-                MessageBoxHelper.Show(string.Format("导出过程中出现错误。{0}", err.Message), icon: MessageBoxIcon.Stop);
+                MessageBoxHelper.Show(string.Format("导出过程中出现错误。{0}", err.Message), "提示", MessageBoxButtons.OK, MessageBoxIcon.Stop);
                 Logger.LogHelper.LogErrMsg(err);
                 return false;
             }

@@ -1,3 +1,4 @@
+using Logger = PRILATO.Common.Utils.Logger;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -64,7 +65,7 @@ namespace GarteLix.Addin.RibbonHandlers
                 return;
             }
 
-            using (new ProcessTimer(Logger.LogHelper, "生成概述补充。"))
+            using (new ProcessTimer(typeof(Logger.LogHelper), "生成概述补充。"))
             {
                 try
                 {

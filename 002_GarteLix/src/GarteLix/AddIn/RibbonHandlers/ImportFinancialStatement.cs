@@ -1,3 +1,4 @@
+using Logger = PRILATO.Common.Utils.Logger;
 using PRILATO.Common;
 using PRILATO.Common.Helpers;
 using PRILATO.Common.Utils;
@@ -87,7 +88,7 @@ namespace GarteLix.Addin.RibbonHandlers
                 return;
             }
 
-            using (new ProcessTimer(Logger.LogHelper, msg: nameof(ImportXlsx)))
+            using (new ProcessTimer(typeof(Logger.LogHelper), msg: nameof(ImportXlsx)))
             {
                 try
                 {
@@ -473,7 +474,7 @@ namespace GarteLix.Addin.RibbonHandlers
                 var tableBookmark = wordDoc.Bookmarks.Where(bm => bm.Name == td.TableName || Regex.IsMatch(bm.Name, td.TableName + @"_\d{12}")).FirstOrDefault();
                 if (tableBookmark != null)
                 {
-                    using (new ProcessTimer(Logger.LogHelper, msg: $"ImportTableData:{td.TableName}"))
+                    using (new ProcessTimer(typeof(Logger.LogHelper), msg: $"ImportTableData:{td.TableName}"))
                     using (var bookmarkRng = tableBookmark.Range)
                     {
                         if (bookmarkRng.Tables.Count > 0)

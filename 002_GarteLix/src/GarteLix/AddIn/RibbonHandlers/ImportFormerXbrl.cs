@@ -8,7 +8,7 @@ using IxlaLix.ReportSystem.WordAddinCommon;
 
 namespace GarteLix.Addin.RibbonHandlers
 {
-    class ImportFormerXbrl : RibbonHandlerBase
+    partial class ImportFormerXbrl : RibbonHandlerBase
     {
         public override string[] RibbonIds => new string[] { ADDIN_ARM_RIBBON_ID };
         public override Bitmap GetImage(NetOffice.OfficeApi.IRibbonControl control)

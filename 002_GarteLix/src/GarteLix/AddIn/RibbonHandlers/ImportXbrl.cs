@@ -9,6 +9,7 @@ using PRILATO.Common.Utils;
 using PRILATO.Common.Utils.Logger;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;
+using Mapping = PRILATO.Common.XbrlMapping.Mapping;
 using IxlaLix.ReportSystem.WordAddinCommon;
 using NetOffice.OfficeApi;
 using NetOffice.WordApi;
@@ -276,7 +277,7 @@ namespace GarteLix.Addin.RibbonHandlers
 
             // Disposal runs in reverse order: the screen unlocks and tracking is restored before
             // the custom record and the timer close.
-            using (new ProcessTimer(LogHelper, "导入Xbrl总耗时"))
+            using (new ProcessTimer(typeof(LogHelper), "导入Xbrl总耗时"))
             using (new CustomRecord("导入xbrl"))
             using (new TurnoffTrackVersion(wordDoc))
             using (new WordAppLockScreen())
@@ -326,7 +327,7 @@ namespace GarteLix.Addin.RibbonHandlers
                 KeepExistingData = false
             };
 
-            using (new ProcessTimer(LogHelper, "导入Xbrl总耗时"))
+            using (new ProcessTimer(typeof(LogHelper), "导入Xbrl总耗时"))
             using (new CustomRecord("导入xbrl"))
             using (new TurnoffTrackVersion(summaryDoc))
             {
@@ -1141,7 +1142,7 @@ namespace GarteLix.Addin.RibbonHandlers
 
             // This using covers only the clone-or-delete if/else chain that follows, not the
             // filling loop after it.
-            using (new ProcessTimer(LogHelper, "ImportTupleToDoc-[调整复制各线索]"))
+            using (new ProcessTimer(typeof(LogHelper), "ImportTupleToDoc-[调整复制各线索]"))
             if (matchingCCs.Count < factsFilterByCurrTuple.Count)
             {
                 // This is the number of copies needed. For example, 2 repeats and 5 facts need 3

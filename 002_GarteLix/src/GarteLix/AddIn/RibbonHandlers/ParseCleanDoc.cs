@@ -4,6 +4,7 @@ using PRILATO.Common.Utils.Logger;
 using PRILATO.Common.Utils.Xml;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;
+using Mapping = PRILATO.Common.XbrlMapping.Mapping;
 using IxlaLix.ReportSystem.WordAddinCommon;
 using NetOffice.OfficeApi;
 using NetOffice.WordApi;

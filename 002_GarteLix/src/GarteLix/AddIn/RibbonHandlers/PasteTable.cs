@@ -1,3 +1,4 @@
+using Logger = PRILATO.Common.Utils.Logger;
 using PRILATO.Common.Utils;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;
@@ -83,7 +84,7 @@ namespace GarteLix.Addin.RibbonHandlers
         /// </summary>
         public static void Paste()
         {
-            using (new ProcessTimer(Logger.LogHelper, "尝试粘贴EXCEL表格到word表格中"))
+            using (new ProcessTimer(typeof(Logger.LogHelper), "尝试粘贴EXCEL表格到word表格中"))
             using (new WordAppLockScreen())
             using (var selection = WordAddinBase.Instance.Application.Selection)
             {
@@ -354,7 +355,7 @@ namespace GarteLix.Addin.RibbonHandlers
                 value = ItemFormatHelper.FormatToDisplay(value, element, mapping.Taxonomy, decimals, format);
                 #endregion
             }
-            using (new ProcessTimer(Logger.LogHelper, $"粘贴刷修改单元格内容 ({cell.RowIndex},{cell.ColumnIndex})"))
+            using (new ProcessTimer(typeof(Logger.LogHelper), $"粘贴刷修改单元格内容 ({cell.RowIndex},{cell.ColumnIndex})"))
             {
                 WordHelper.SetCellValue(cell, value, true, true);
             }

@@ -1,3 +1,4 @@
+using Logger = PRILATO.Common.Utils.Logger;
 using PRILATO.Common.Utils;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;
@@ -71,7 +72,7 @@ namespace GarteLix.Addin.RibbonHandlers
         //建立cache._wordDoc.Tables  cache=>List<PlaceholderInfo>
         public void Init()
         {
-            using (var timer = new ProcessTimer(Logger.LogHelper, "构建占位符位置缓存", 0))
+            using (var timer = new ProcessTimer(typeof(Logger.LogHelper), "构建占位符位置缓存", 0))
             {
                 using (Tables tables = wordDoc.Tables)
                 {

@@ -10,15 +10,19 @@ using NetOffice.WordApi.Enums;
 using System.Text.RegularExpressions;
 using PRILATO.Common.Utils;
 using PRILATO.Common.DAL.BLModel;
-using PRILATO.Common.Common.ASConfig;
 
 namespace PRILATO.Common.WordAddin
 {
     /// <summary>
     /// 处理文档中该插件生成的checkbox和radiobutton（含排他/互斥设定）：插入、映射到自定义xml以及勾选状态同步。
     /// </summary>
-    class CheckBoxHandler
+    static class CheckBoxHandler
     {
+        /// <summary>
+        /// Tag of the rich-text control that wraps a dynamic checkbox and its option label.
+        /// </summary>
+        internal const string CC_SDTPR_WRAPPING_ATTRIBUTE_VALUE = "CheckBoxWrapper";
+
         /// <summary>
         /// Raised only when ticking a box clears another box of the same group. Subscribers get the
         /// two boxes ordered by their position in the document.
@@ -142,7 +146,7 @@ namespace PRILATO.Common.WordAddin
                 {
                     if (newContentControl.Type == WdContentControlType.wdContentControlCheckBox)
                     {
-                        using (new ProcessTimer(LogHelper, "Doc_ContentControlAfterAddEvent"))
+                        using (new ProcessTimer(typeof(LogHelper), "Doc_ContentControlAfterAddEvent"))
                         {
                             ContentControl parentCC = newContentControl.ParentContentControl;
 
@@ -236,7 +240,7 @@ namespace PRILATO.Common.WordAddin
 
                         if (contentControl.Type == WdContentControlType.wdContentControlCheckBox)
                         {
-                            using (new ProcessTimer(LogHelper, "Doc_ContentControlOnEnterEvent"))
+                            using (new ProcessTimer(typeof(LogHelper), "Doc_ContentControlOnEnterEvent"))
                             {
                                 ContentControl parentCC = contentControl.ParentContentControl;
 
@@ -798,7 +802,7 @@ namespace PRILATO.Common.WordAddin
         /// result is empty when neither layout matches; if an exception is thrown, whatever was
         /// collected so far is returned.
         /// </summary>
-        public static List<ContentControl> GetPairedCheckboxs(ContentControl checkbox)
+        public static List<ContentControl> GetPairedCheckboxs(this ContentControl checkbox)
         {
             List<ContentControl> ccs = new List<ContentControl>();
 

@@ -1,9 +1,12 @@
+using Logger = PRILATO.Common.Utils.Logger;
 namespace PRILATO.Common.WordAddin
 {
     using PRILATO.Common.WordAddin.Properties;
     using PRILATO.Common.XbrlMapping;
     using PRILATO.Common.Utils;
     using NetOffice.WordApi;
+    // Word's System object must not hide the System namespace in the names written out in full below.
+    using System = global::System;
     using NetOffice.WordApi.Enums;
     using System;
     using System.Collections.Generic;
@@ -102,7 +105,7 @@ namespace PRILATO.Common.WordAddin
             find.Forward = true;
             find.Format = true;
             string strtiandinggmsg = @"went to find headers of level.in part GetCertainLevelHeaders";
-            using (new ProcessTimer(Logger.LogHelper, strtiandinggmsg))
+            using (new ProcessTimer(typeof(Logger.LogHelper), strtiandinggmsg))
             {
                 while (find.Execute())
                 {

@@ -1,3 +1,4 @@
+using Logger = PRILATO.Common.Utils.Logger;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using NetOffice.WordApi;
@@ -50,7 +51,7 @@ namespace PRILATO.Common.WordAddin
 
         public void InitSync()
         {
-            using (new ProcessTimer(Logger.LogHelper, "异性表格结构初始化", 0))
+            using (new ProcessTimer(typeof(Logger.LogHelper), "异性表格结构初始化", 0))
             {
                 // Parses a package built from the document's WordOpenXML text. Opening it writable
                 // changes only that in-memory copy, never the Word document.
@@ -416,7 +417,7 @@ namespace PRILATO.Common.WordAddin
             // Only one rebuild runs at a time.
             lock (syncObj)
             {
-                using (new ProcessTimer(Logger.LogHelper, "异性表格结构初始化", 0))
+                using (new ProcessTimer(typeof(Logger.LogHelper), "异性表格结构初始化", 0))
                 {
                     //获取最大列数
                     using (var range = table.Range)

@@ -24,6 +24,7 @@ using System.Runtime.CompilerServices;
 using System.Web;
 using Row = NetOffice.WordApi.Row;
 using Table = NetOffice.WordApi.Table;
+using Section = NetOffice.WordApi.Section;
 using System.Collections.Concurrent;
 using PRILATO.Common.XbrlMapping;
 
@@ -32,7 +33,7 @@ namespace PRILATO.Common.WordAddin
     /// <summary>
     /// word插件辅助方法类
     /// </summary>
-    internal class WordHelper
+    internal static class WordHelper
     {
         /// <summary>
         /// The lookup descends by class name only: the command bar dock, then the work pane, then
@@ -289,7 +290,7 @@ namespace PRILATO.Common.WordAddin
         /// <param name="selRange"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static ContentControl GetSelectedFirstContentControl(Range selRange)
+        public static ContentControl GetSelectedFirstContentControl(this Range selRange)
         {
             try
             {
@@ -469,7 +470,7 @@ namespace PRILATO.Common.WordAddin
         /// <param name="sel"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static ContentControl GetParentControl(Selection sel)
+        public static ContentControl GetParentControl(this Selection sel)
         {
             try
             {
@@ -635,7 +636,7 @@ namespace PRILATO.Common.WordAddin
         /// <param name="wordDocument">Word文档</param>
         /// <returns>CC列表</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static List<ContentControl> GetAllContentControls(Document wordDocument)
+        public static List<ContentControl> GetAllContentControls(this Document wordDocument)
         {
             if (null == wordDocument)
             {
@@ -697,7 +698,7 @@ namespace PRILATO.Common.WordAddin
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Dictionary<string, ContentControl> GetAllContentControlsDic(Document wordDocument)
         {
-            using (new ProcessTimer(LogHelper))
+            using (new ProcessTimer(typeof(LogHelper)))
             {
                 var contentControls = new Dictionary<string, ContentControl>();
                 bool hasHeader = false;
@@ -859,7 +860,7 @@ namespace PRILATO.Common.WordAddin
         /// <param name="doc"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static Document DuplicateDocProxy(Document doc)
+        public static Document DuplicateDocProxy(this Document doc)
         {
             //获取word文档对象
             try
@@ -919,7 +920,7 @@ namespace PRILATO.Common.WordAddin
         /// <param name="control"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static Document GetHostingDoc(Application wordApp, IRibbonControl control)
+        public static Document GetHostingDoc(this Application wordApp, IRibbonControl control)
         {
             //获取word文档对象
             try
@@ -1189,7 +1190,7 @@ namespace PRILATO.Common.WordAddin
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetHtmlContent(Range range, bool htmlEncode = true)
         {
-            using (new ProcessTimer(LogHelper))
+            using (new ProcessTimer(typeof(LogHelper)))
             {
                 // Comments are checked before export, because the exported HTML only needs
                 // stripping when they exist. The fragment is exported as filtered HTML into a temp
@@ -1501,7 +1502,7 @@ namespace PRILATO.Common.WordAddin
         /// <param name="contentControl"></param>
         /// <param name="value"></param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void SetContentControlValue(ContentControl contentControl, string value)
+        public static void SetContentControlValue(this ContentControl contentControl, string value)
         {
             // Contents are unlocked only for the write. The original lock state is restored in
             // finally, and only if it could be read. Errors are logged, not thrown.
@@ -1899,7 +1900,7 @@ namespace PRILATO.Common.WordAddin
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void DeleteRange(Range range)
+        public static void DeleteRange(this Range range)
         {
             // Locked controls block deleting the range, so every control in it is unlocked first.
             using (var ccs = range.ContentControls)
@@ -2046,7 +2047,7 @@ namespace PRILATO.Common.WordAddin
             List<string> hiddenCCs = new List<string>();
             try
             {
-                using (new ProcessTimer(LogHelper, "OOXML级别优化获取Docx中vanish的CC已完成"))
+                using (new ProcessTimer(typeof(LogHelper), "OOXML级别优化获取Docx中vanish的CC已完成"))
                 {
                     using (var docxStream = OpcHelper.GetPackageStreamFromDoc(wordDoc))
                     {
@@ -2138,7 +2139,7 @@ namespace PRILATO.Common.WordAddin
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void ResetParentObject(COMObject obj, COMObject newParent)
+        public static void ResetParentObject(this COMObject obj, COMObject newParent)
         {
             // This moves a NetOffice proxy under newParent so its disposal follows newParent and
             // no longer its old parent.
@@ -2199,7 +2200,7 @@ namespace PRILATO.Common.WordAddin
             [MethodImpl(MethodImplOptions.NoInlining)]
             private ContentControlSubType GetCCSubType(ContentControl cc)
             {
-                using (new ProcessTimer(LogHelper))
+                using (new ProcessTimer(typeof(LogHelper)))
                 {
                     using (Range ccRange = cc.Range)
                     {

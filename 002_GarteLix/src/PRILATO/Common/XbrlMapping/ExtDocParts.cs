@@ -13,6 +13,8 @@ namespace PRILATO.Common.XbrlMapping
     /// </summary>
     class ExtDocParts
     {
+        public static string EleName = "ExtDocParts";
+
         public class XBookmark
         {
             public static string XNode_Bookmark = "Bookmark";

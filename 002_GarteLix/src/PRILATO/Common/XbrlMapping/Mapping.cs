@@ -26,7 +26,7 @@ namespace PRILATO.Common.XbrlMapping
             Units = new List<Unit>();
             ConstItems = new List<XElement>();
             ExtPartMappings = new List<Mapping>();
-            NamespaceManager = new XmlNamespaceManager(new NameTable());
+            NamespaceManager = new XbrlNamespaceManager(new NameTable());
             NamespaceManager.AddNamespace("xmlns", "urn:GarteTro.Report.Xbrl.Mappings");
         }
 
@@ -742,7 +742,7 @@ namespace PRILATO.Common.XbrlMapping
             IEnumerable<XElement> eles = rootElement.XPathSelectElements(XbrlCheckElementsOf, NamespaceManager);
             foreach (XElement cob in eles)
             {
-                if (cob.Name.LocalName == Existence.XEle)
+                if (cob.Name.LocalName == Existence.XElement)
                 {
                     Existence obj = new Existence();
                     // element is required: a missing attribute throws here, and the whole parse
@@ -764,7 +764,7 @@ namespace PRILATO.Common.XbrlMapping
                     }
                     XbrlCheck.Existences.Add(obj);
                 }
-                else if (cob.Name.LocalName == Expression.XEle)
+                else if (cob.Name.LocalName == Expression.XElement)
                 {
                     Expression obj = new Expression("", "");
                     obj.Element = cob.Value;

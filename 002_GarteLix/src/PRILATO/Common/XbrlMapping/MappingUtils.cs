@@ -18,7 +18,7 @@ namespace PRILATO.Common.XbrlMapping
     /// Finds the table cells and controls tied to mapping elements through row (X) and column (Y)
     /// placeholders, orders elements by their document position, and builds the report instance.
     /// </summary>
-    internal class MappingUtils
+    internal static class MappingUtils
     {
         #region 映射相关
         /// <summary>
@@ -501,7 +501,7 @@ namespace PRILATO.Common.XbrlMapping
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static List<CellMapping> GetCellMappings(Word.Table table, Mapping mapping)
         {
-            using (new ProcessTimer(LogHelper, Res._GetCellMappings))
+            using (new ProcessTimer(typeof(LogHelper), Res._GetCellMappings))
             {
                 Range tableRange = table.Range;
                 Cells cells = tableRange.Cells;
@@ -679,7 +679,7 @@ namespace PRILATO.Common.XbrlMapping
         /// <param name="mapping"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static List<ContentControl> TryGetLinkedCCs(ContentControl sourceCC, Mapping mapping)
+        public static List<ContentControl> TryGetLinkedCCs(this ContentControl sourceCC, Mapping mapping)
         {
             List<ContentControl> ccList = new List<ContentControl>();
             // An empty tag, a missing mapping, an Id that is not an Item, or a null LinkTo all

@@ -35,7 +35,11 @@ namespace PRILATO.Common.WordAddin
         /// <summary>
         /// 数值型内容控件构成的元组
         /// </summary>
-        Tuple = 8
+        Tuple = 8,
+        /// <summary>
+        /// 可删除的元组
+        /// </summary>
+        DeletableTuple = Deletable | Tuple
     }
 
 

@@ -25,7 +25,8 @@ namespace PRILATO.Common.XbrlMapping
         Item,
         Tuple,
         Placeholder,
-        CustomContext
+        CustomContext,
+        Counter
     }
 
     internal enum RuleLevel
@@ -67,6 +68,11 @@ namespace PRILATO.Common.XbrlMapping
     internal enum TupleType
     {
         Row,
-        Section
+        Section,
+        Flexible,
+        List,
+        Repeate,
+        Table,
+        TableRow
     }
 }
