@@ -41,9 +41,12 @@ namespace NetOffice
 
         public Core Factory { get { return Core.Default; } }
 
+        /// <summary>A proxy made without a parent hangs under this root, as every NetOffice proxy has a parent.</summary>
+        private static readonly COMObject Root = new COMObject();
+
         public ICOMObject ParentObject
         {
-            get { return _parent; }
+            get { return _parent ?? (this == Root ? null : Root); }
             set { _parent = value; }
         }
 

@@ -22,7 +22,7 @@ namespace GarteLix_AddIn
         {
             // The notification below is compared against this proxy, so invalidation depends on it
             // matching the document the notification reports.
-            this.doc = WordHelper0.DuplicateDocProxy(doc);
+            this.doc = WordHelper.DuplicateDocProxy(doc);
             ForbidContentControlAddFunc.ContentControlAddedOrDeleted += new Action<NetOffice.WordApi.Document>(ForbidContentControlAddFunc_ContentControlAddedOrDeleted);
         }
 
@@ -69,7 +69,7 @@ namespace GarteLix_AddIn
             if (cache == null)
             {
                 // Callers share this same dictionary until the next add or delete clears it.
-                cache = WordHelper0.GetAllContentControlsDic(doc);
+                cache = WordHelper.GetAllContentControlsDic(doc);
             }
             return cache;
         }

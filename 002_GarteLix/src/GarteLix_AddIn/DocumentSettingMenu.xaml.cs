@@ -8,6 +8,7 @@ using System.Linq;
 using PRILATO.Common.DBRepositories;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.Utils;
+using Condition = PRILATO.Common.Condition;
 
 namespace GarteLix_AddIn
 {
@@ -68,7 +69,7 @@ namespace GarteLix_AddIn
             ReportDate = xbrlInfo.GongGaoRiQi;
 
             Tbx_SymbolCode.Text = xbrlInfo.ZhengQuanDaiMa;
-            Tbx_SymbolName.Text = xbrlInfo.ZhengQuanJianChen;
+            Tbx_SymbolName.Text = xbrlInfo.ZhengQuanJianCheng;
             Tbx_HostingBroker.Text = xbrlInfo.ZhuBanQuanShang;
 
             if (isYearReport)

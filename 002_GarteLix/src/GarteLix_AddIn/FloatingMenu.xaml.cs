@@ -109,7 +109,7 @@ namespace GarteLix_AddIn
             application.DocumentChangeEvent += app_DocumentChangeEvent;
             application.DocumentOpenEvent += app_DocumentOpenEvent;
             application.NewDocumentEvent += app_NewDocumentEvent;
-            Document document = WordHelper0.TryGetActiveWordDocument(application);
+            Document document = WordHelper.TryGetActiveWordDocument(application);
             if (document != null)
             {
 
@@ -214,7 +214,7 @@ namespace GarteLix_AddIn
         {
             // Activation is handed back to Word on leave, so keystrokes go to the document rather
             // than to this window.
-            IntPtr activeWordHwnd = WordHelper0.GetActiveWordHwnd(WordAddinBase.Instance.Application);
+            IntPtr activeWordHwnd = WordHelper.GetActiveWordHwnd(WordAddinBase.Instance.Application);
             if (activeWordHwnd != IntPtr.Zero)
             {
                 WinAPI.SetActiveWindow(activeWordHwnd);
@@ -270,7 +270,7 @@ namespace GarteLix_AddIn
                 // radio buttons and the enter events raised meanwhile must not be treated as user
                 // actions.
                 selfUpdating = true;
-                Dictionary<string, ContentControl> allControls = WordHelper0.GetAllContentControlsDic(selectedContentControl.Range.Document);
+                Dictionary<string, ContentControl> allControls = WordHelper.GetAllContentControlsDic(selectedContentControl.Range.Document);
                 flag = FindControllableCCAndUpdateMenuItems(selectedContentControl, allControls);
                 selfUpdating = false;
             }
@@ -281,7 +281,7 @@ namespace GarteLix_AddIn
             {
                 return;
             }
-            Document document = WordHelper0.TryGetActiveWordDocument(application);
+            Document document = WordHelper.TryGetActiveWordDocument(application);
             if (document != null && !document.IsDisposed)
             {
                 // Native hooks are attached once per Word main window, so the menu follows later
@@ -308,7 +308,7 @@ namespace GarteLix_AddIn
         /// </summary>
         private void doc_ContentControlOnExitEvent(ContentControl contentControl, ref bool cancel)
         {
-            using (new ProcessTimer(LogHelper.LogHelper, "doc_ContentControlOnExitEvent", 0))
+            using (new ProcessTimer(typeof(LogHelper), "doc_ContentControlOnExitEvent", 0))
             {
                 Application application = WordAddinBase.Instance.Application;
                 contentControl.Dispose();
@@ -328,7 +328,7 @@ namespace GarteLix_AddIn
 
         private void doc_ContentControlOnEnterEvent(ContentControl contentControl)
         {
-            using (new ProcessTimer(LogHelper.LogHelper, "doc_ContentControlOnEnterEvent", 0))
+            using (new ProcessTimer(typeof(LogHelper), "doc_ContentControlOnEnterEvent", 0))
             {
                 Application application = WordAddinBase.Instance.Application;
                 // Enter events are ignored while a menu action has screen updating off, while the
@@ -440,7 +440,7 @@ namespace GarteLix_AddIn
 
         private void SetOwner()
         {
-            IntPtr activeWordHwnd = WordHelper0.GetActiveWordHwnd(WordAddinBase.Instance.Application);
+            IntPtr activeWordHwnd = WordHelper.GetActiveWordHwnd(WordAddinBase.Instance.Application);
             if (activeWordHwnd != IntPtr.Zero)
             {
                 // Making Word's window the owner keeps the menu above Word and hides it when Word
@@ -457,7 +457,7 @@ namespace GarteLix_AddIn
                 // The wrappers are keyed by Word's main window handle, so each window is hooked
                 // only once. Both the frame and its vertical scroll bar raise WindowChanged, so
                 // moving and scrolling both reposition the menu.
-                IntPtr activeWordHwnd = WordHelper0.GetActiveWordHwnd(WordAddinBase.Instance.Application);
+                IntPtr activeWordHwnd = WordHelper.GetActiveWordHwnd(WordAddinBase.Instance.Application);
                 if (activeWordHwnd != IntPtr.Zero && !registeredWindows.ContainsKey(activeWordHwnd.ToInt32()))
                 {
                     var list = new List<NativeWindowWrapper>();
@@ -467,7 +467,7 @@ namespace GarteLix_AddIn
                     wordWindowWrapper.WindowChanged += WordWindowChanged;
                     list.Add(wordWindowWrapper);
 
-                    IntPtr wordVerticalScrollBarHwnd = WordHelper0.GetWordVerticalScrollBarHwnd(activeWordHwnd, wordWindow.Caption);
+                    IntPtr wordVerticalScrollBarHwnd = WordHelper.GetWordVerticalScrollBarHwnd(activeWordHwnd, wordWindow.Caption);
                     var wordDocWrapper = new NativeWindowWrapper();
                     wordDocWrapper.AssignHandle(wordVerticalScrollBarHwnd);
                     wordDocWrapper.WindowChanged += WordWindowChanged;
@@ -505,11 +505,11 @@ namespace GarteLix_AddIn
             {
                 return;
             }
-            using (Window window = WordHelper0.TryGetActiveWordWindow(application))
+            using (Window window = WordHelper.TryGetActiveWordWindow(application))
             {
                 // The control's screen position is meaningless in reading layout or backstage, so
                 // the menu is hidden there.
-                if (window == null || window.View.ReadingLayout || WordHelper0.IsBackStageViewShowing(application))
+                if (window == null || window.View.ReadingLayout || WordHelper.IsBackStageViewShowing(application))
                 {
                     SetMenuVisibility(isVisible: false);
                 }
@@ -529,7 +529,7 @@ namespace GarteLix_AddIn
         /// </summary>
         private bool FindControllableCCAndUpdateMenuItems(ContentControl contentControl, Dictionary<string, ContentControl> allContentControls)
         {
-            using (new ProcessTimer(LogHelper.LogHelper, "FindControllableCCAndUpdateMenuItems", 0))
+            using (new ProcessTimer(typeof(LogHelper), "FindControllableCCAndUpdateMenuItems", 0))
             {
                 // Both fields are cleared first, so a lookup that finds nothing leaves no target
                 // from the previous control behind.
@@ -930,7 +930,7 @@ namespace GarteLix_AddIn
             using (var rangeOfContent = targetedContentControl.Range)
             {
                 var application = WordAddinBase.Instance.Application;
-                using (Window wordWindow = WordHelper0.TryGetActiveWordWindow(application))
+                using (Window wordWindow = WordHelper.TryGetActiveWordWindow(application))
                 {
                     if (wordWindow == null) {
                         return default(System.Drawing.Point);
@@ -948,8 +948,8 @@ namespace GarteLix_AddIn
                     var newLeft = Left - (rect.Right - rect.Left) - 20;
                     var newTop = Top;
 
-                    var hwnd = WordHelper0.GetActiveWordHwnd(application);
-                    var docWindowHwnd = WordHelper0.GetDocHwnd(hwnd, wordWindow.Caption);
+                    var hwnd = WordHelper.GetActiveWordHwnd(application);
+                    var docWindowHwnd = WordHelper.GetDocHwnd(hwnd, wordWindow.Caption);
                     if(docWindowHwnd != IntPtr.Zero)
                     {
                         var docWindowRect = new WinAPI.WindowRect();
@@ -1184,7 +1184,7 @@ namespace GarteLix_AddIn
             }
             if (buildingBlock != null)
             {
-                cc.Range.UnlockRangeControl();
+                WordHelper.UnlockRangeControl(cc.Range);
                 cc.Range.Delete();
                 cc.Range.Delete();
                 // RichText true keeps the block's formatting.
@@ -1234,7 +1234,7 @@ namespace GarteLix_AddIn
                     }
                     if (infoMappingToTargetedCC.RulerSuit != null)
                     {
-                        targetedContentControl.Range.UnlockRangeControl();
+                        WordHelper.UnlockRangeControl(targetedContentControl.Range);
                         targetedContentControl.Range.Delete();
                         targetedContentControl.Range.Delete();
                         // The cleared control gets this fixed marker text, set in plain 11 pt.
@@ -1292,14 +1292,14 @@ namespace GarteLix_AddIn
                 {
                     if (infoMappingToTargetedCC.RulerOption != null)
                     {
-                        using (new ProcessTimer(LogHelper.LogHelper, "SetOptionParaVisibility_True", 0))
+                        using (new ProcessTimer(typeof(LogHelper), "SetOptionParaVisibility_True", 0))
                         {
                             SwitchOptionParaFunc.SetOptionParaVisibility(targetedContentControl, isVisible: true);
                         }
                     }
                     else if (infoMappingToTargetedCC.RulerGroup != null && infoMappingToTargetedCC.IsLastGroup)
                     {
-                        using (new ProcessTimer(LogHelper.LogHelper, "SetGroupParaVisibility_True", 0))
+                        using (new ProcessTimer(typeof(LogHelper), "SetGroupParaVisibility_True", 0))
                         {
                             SwitchOptionParaFunc.SetGroupParaVisibility(targetedContentControl, isVisible: true);
                         }
@@ -1341,14 +1341,14 @@ namespace GarteLix_AddIn
                 {
                     if (infoMappingToTargetedCC.RulerOption != null)
                     {
-                        using (new ProcessTimer(LogHelper.LogHelper, "SetOptionParaVisibility_True", 0))
+                        using (new ProcessTimer(typeof(LogHelper), "SetOptionParaVisibility_True", 0))
                         {
                             SwitchOptionParaFunc.SetOptionParaVisibility(targetedContentControl, isVisible: false);
                         }
                     }
                     else if (infoMappingToTargetedCC.RulerGroup != null && infoMappingToTargetedCC.IsLastGroup)
                     {
-                        using (new ProcessTimer(LogHelper.LogHelper, "SetGroupParaVisibility_True", 0))
+                        using (new ProcessTimer(typeof(LogHelper), "SetGroupParaVisibility_True", 0))
                         {
                             SwitchOptionParaFunc.SetGroupParaVisibility(targetedContentControl, isVisible: false);
                         }
@@ -1384,14 +1384,14 @@ namespace GarteLix_AddIn
                 {
                     if (infoMappingToTargetedCC.RulerOption != null)
                     {
-                        using (new ProcessTimer(LogHelper.LogHelper, "SetOptionParaVisibility_True", 0))
+                        using (new ProcessTimer(typeof(LogHelper), "SetOptionParaVisibility_True", 0))
                         {
                             SwitchOptionParaFunc.SetOptionParaVisibility(targetedContentControl, isVisible: true);
                         }
                     }
                     else if (infoMappingToTargetedCC.RulerGroup != null && infoMappingToTargetedCC.IsLastGroup)
                     {
-                        using (new ProcessTimer(LogHelper.LogHelper, "SetGroupParaVisibility_True", 0))
+                        using (new ProcessTimer(typeof(LogHelper), "SetGroupParaVisibility_True", 0))
                         {
                             SwitchOptionParaFunc.SetGroupParaVisibility(targetedContentControl, isVisible: true);
                         }
@@ -1433,7 +1433,7 @@ namespace GarteLix_AddIn
                 {
                     if (infoMappingToTargetedCC.RulerOption != null)
                     {
-                        using (new ProcessTimer(LogHelper.LogHelper, "SetOptionParaVisibility_True", 0))
+                        using (new ProcessTimer(typeof(LogHelper), "SetOptionParaVisibility_True", 0))
                         {
                             using (Document document = targetedContentControl.Range.Document)
                             {
@@ -1501,7 +1501,7 @@ namespace GarteLix_AddIn
                                     // Word's DropdownListEntries are 1-based, so index 2 is the
                                     // second entry. The count check ensures that entry exists
                                     // before it is selected.
-                                    if (rulerLink != null && WordHelper0.GetAllContentControlsDic(document).TryGetValue(rulerLink.FromCC, out value) && value.DropdownListEntries.Count > 1)
+                                    if (rulerLink != null && WordHelper.GetAllContentControlsDic(document).TryGetValue(rulerLink.FromCC, out value) && value.DropdownListEntries.Count > 1)
                                     {
                                         value.DropdownListEntries[2].Select();
                                     }
@@ -1517,19 +1517,19 @@ namespace GarteLix_AddIn
                                     range2.End = start + 1;
                                     // The control is locked, so it must be unlocked before Delete
                                     // can remove it.
-                                    range2.UnlockRangeControl();
+                                    WordHelper.UnlockRangeControl(range2);
                                     range2.Delete();
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogHelper.LogHelper.LogErrMsg(ex, "Error happen while SetOptionParaVisibility_False");
+                                    LogHelper.LogErrMsg(ex, "Error happen while SetOptionParaVisibility_False");
                                 }
                             }
                         }
                     }
                     else if (infoMappingToTargetedCC.RulerGroup != null && infoMappingToTargetedCC.IsLastGroup)
                     {
-                        using (new ProcessTimer(LogHelper.LogHelper, "SetGroupParaVisibility_True", 0))
+                        using (new ProcessTimer(typeof(LogHelper), "SetGroupParaVisibility_True", 0))
                         {
                             SwitchOptionParaFunc.SetGroupParaVisibility(targetedContentControl, isVisible: false);
                         }
@@ -1643,7 +1643,7 @@ namespace GarteLix_AddIn
                             XbrlRule xbrlRule = new XbrlRule(document);
                             RulerLink rulerLink = xbrlRule.RulerLinks.FirstOrDefault((RulerLink l) => l.ToCC == targetedContentControl.ID);
                             ContentControl value;
-                            if (rulerLink != null && WordHelper0.GetAllContentControlsDic(document).TryGetValue(rulerLink.FromCC, out value))
+                            if (rulerLink != null && WordHelper.GetAllContentControlsDic(document).TryGetValue(rulerLink.FromCC, out value))
                             {
                                 if (value.Type == WdContentControlType.wdContentControlDropdownList || value.Type == WdContentControlType.wdContentControlComboBox)
                                 {
@@ -1659,7 +1659,7 @@ namespace GarteLix_AddIn
                                     // For a checkbox source, the box is cleared and its paired
                                     // checkbox, if any, is ticked instead.
                                     value.Checked = false;
-                                    ContentControl pairedCheckbox = value.GetPairedCheckbox();
+                                    ContentControl pairedCheckbox = CheckBoxHandler.GetPairedCheckbox(value);
                                     if (pairedCheckbox != null)
                                     {
                                         pairedCheckbox.Checked = true;
@@ -1674,12 +1674,12 @@ namespace GarteLix_AddIn
                             range2.Start = start;
                             start = range2.End;
                             range2.End = start + 1;
-                            range2.UnlockRangeControl();
+                            WordHelper.UnlockRangeControl(range2);
                             range2.Delete();
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.LogHelper.LogErrMsg(ex, "Error happen while SetOptionParaVisibility_False");
+                            LogHelper.LogErrMsg(ex, "Error happen while SetOptionParaVisibility_False");
                         }
                     }
                 }
@@ -1935,7 +1935,7 @@ namespace GarteLix_AddIn
                 document = targetedContentControl.Range.Document;
                 if (infoMappingToTargetedCC.RulerGroup != null)
                 {
-                    using (new ProcessTimer(LogHelper.LogHelper, "DeleteGroupPara", 0))
+                    using (new ProcessTimer(typeof(LogHelper), "DeleteGroupPara", 0))
                     {
                         targetedContentControl.DeleteGroupPara();
                     }
@@ -1944,14 +1944,14 @@ namespace GarteLix_AddIn
                 {
                     if (IsInRow(targetedContentControl))
                     {
-                        using (new ProcessTimer(LogHelper.LogHelper, "DeleteTupleRow", 0))
+                        using (new ProcessTimer(typeof(LogHelper), "DeleteTupleRow", 0))
                         {
                             targetedContentControl.DeleteTupleRow();
                         }
                     }
                     else
                     {
-                        using (new ProcessTimer(LogHelper.LogHelper, "DeleteTuplePara", 0))
+                        using (new ProcessTimer(typeof(LogHelper), "DeleteTuplePara", 0))
                         {
                             targetedContentControl.DeleteTuplePara();
                         }
@@ -1988,7 +1988,7 @@ namespace GarteLix_AddIn
             Range range = contentControl.Range;
             // Only a control lying in exactly one table and covering a whole row counts as a row;
             // otherwise it is treated as a paragraph.
-            if (range.Tables.Count == 1 && WordHelper0.IsWholeRowSelected(range))
+            if (range.Tables.Count == 1 && WordHelper.IsWholeRowSelected(range))
             {
                 return true;
             }

@@ -127,7 +127,7 @@ namespace GarteLix.Addin
         static void Application_DocumentBeforeCloseEvent(Document wordDoc, ref bool cancel)
         {
             // The menu is closed while the document proxy is still usable, before it is disposed.
-            FloatingMenu.CloseMenu(wordDoc);
+            WpfParts.Run(() => FloatingMenu.CloseMenu(wordDoc));
             wordDoc.Dispose();
 
             // The record is not taken here but on the next window deactivation, which follows the

@@ -68,11 +68,11 @@ namespace GarteLix.Addin
             CheckAndRepair.Dispose();
             ShowPrompt.Dispose();
             ShowDocumentMap.Dispose();
-            FloatingMenu.DisposeAll();
+            WpfParts.Run(() => FloatingMenu.DisposeAll());
             CheckUpgradeTimer.Unregister();
             IxlaLix.ReportSystem.WordAddinCommon.InputValidationAndOptionalParaUpdateFunc.Unregister();
             IxlaLix.ReportSystem.WordAddinCommon.ForbidContentControlAddFunc.Unregister();
-            GarteLix_AddIn.FloatingMenu.Unregister();
+            WpfParts.Run(() => GarteLix_AddIn.FloatingMenu.Unregister());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -110,7 +110,7 @@ namespace GarteLix.Addin
 
             IxlaLix.ReportSystem.WordAddinCommon.InputValidationAndOptionalParaUpdateFunc.Register(this);
             IxlaLix.ReportSystem.WordAddinCommon.ForbidContentControlAddFunc.Register(this);
-            GarteLix_AddIn.FloatingMenu.Register();
+            WpfParts.Run(() => GarteLix_AddIn.FloatingMenu.Register());
             CheckUpgradeTimer.Register();
 
             // A document already open when the add-in connects goes through the same processing as

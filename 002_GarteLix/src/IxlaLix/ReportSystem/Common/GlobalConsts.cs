@@ -24,5 +24,37 @@ namespace IxlaLix.ReportSystem.Common
         public class MsgNum
         {
         }
+
+        /// <summary>
+        /// 报告类型代码
+        /// </summary>
+        public class ReportCode
+        {
+            public const string biyearly = "NDBG";
+            public const string biSemiannual = "BNDBG";
+        }
+
+        /// <summary>
+        /// Context编号中的日期标记
+        /// </summary>
+        public class Dates
+        {
+            public const string PERIOD_START = "[PERIOD_START]";
+            public const string INSTANT = "[INSTANT]";
+            public const string YearPartStrToken = "[yearPartSTART]";
+            public const string yearPartContextSTART = "[yearPartSTART]";
+            public const string yearPartContextEND = "[yearPartEND]";
+        }
+
+        /// <summary>
+        /// 旧版模板Context占位符中的期间标记
+        /// </summary>
+        public class Token
+        {
+            public const string START = "S";
+            public const string ENDSINGLE = "I";
+            public const string END = "E";
+            public const string ENDMULTIPLE = "M";
+        }
     }
 }

@@ -18,7 +18,6 @@ using NetOffice.ExcelApi;
 using NetOffice.OfficeApi;
 using NetOffice.WordApi;
 using Application = NetOffice.WordApi.Application;
-using PRILATO.Common.Utils.File;
 using PRILATO.Common.WordAddin.AddinPanes;
 using NetOffice.WordApi.Enums;
 using Xceed.Wpf.Toolkit;

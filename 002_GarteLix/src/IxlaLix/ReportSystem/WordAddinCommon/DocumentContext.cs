@@ -89,7 +89,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
         private static DocumentContext ConstructDocumentContext(Document wordDoc)
         {
-            using (new ProcessTimer(PRILATO.Common.Utils.Logger.LogHelper,"GetContext出错" ))
+            using (new ProcessTimer(typeof(PRILATO.Common.Utils.Logger.LogHelper),"GetContext出错" ))
             {
                 var context = new DocumentContext();
                 context.wordDoc = wordDoc;
@@ -153,7 +153,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                                 templateName += "财务报表简体中文";
                             }
                         }
-                        context.ReportConfig = XbrlUtils0.GetConfig(xbrlInfo.ReportCode, templateName);
+                        context.ReportConfig = XbrlUtils.GetConfig(xbrlInfo.ReportCode, templateName);
                         // A missing config is only logged. The context stays IsReport with a null
                         // ReportConfig.
                         if (context.ReportConfig == null)
@@ -170,7 +170,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                                 try
                                 {
                                     var xbrlTemplate = new XbrlTemplate(context.ReportConfig);
-                                    context.XbrlTaxonomy = XbrlUtils0.GetXbrlTaxonomy(xbrlTemplate);
+                                    context.XbrlTaxonomy = XbrlUtils.GetXbrlTaxonomy(xbrlTemplate);
                                 }
                                 catch (Exception e)
                                 {
@@ -231,7 +231,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 // The value is written to both the document variable and the custom property, so
                 // either store can be read back.
                 SetVariable(wordDoc, "finacialStatement", value);
-                WordHelper0.TrySetCustomPropertyValue(wordDoc, "finacialStatement", value);
+                CustomPropertyHelper.TrySetCustomPropertyValue(wordDoc, "finacialStatement", value);
             }
         }
 

@@ -1,4 +1,5 @@
 using PRILATO.Common.WordAddin;
+using PRILATO.Common;
 using NetOffice.WordApi;
 using System;
 
@@ -41,7 +42,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 _XbrlInfo.GongGaoBianHao = controlInfoMenu.ReportNumber;
                 _XbrlInfo.GongGaoRiQi = controlInfoMenu.ReportDate;
                 _XbrlInfo.ZhengQuanDaiMa = controlInfoMenu.SymbolCode;
-                _XbrlInfo.ZhengQuanJianChen = controlInfoMenu.SymbolName;
+                _XbrlInfo.ZhengQuanJianCheng = controlInfoMenu.SymbolName;
                 _XbrlInfo.ZhuBanQuanShang = controlInfoMenu.HostingBroker;
 
                 if (relationSWitch != controlInfoMenu.IsRelation)

@@ -4,10 +4,12 @@ using System.Text.RegularExpressions;
 using PRILATO.Common.Utils.Logger;
 using XBRLKernel;
 using XBRLKernel.Fundamental2008;
+using PRILATO.Common.XbrlMapping;
+using Item = XBRLKernel.Item;
 
 namespace IxlaLix.ReportSystem.WordAddinCommon
 {
-    public static class ExtXbrlValidation
+    static class ExtXbrlValidation
     {
         public static List<ExtXbrlErrorBase> VerifyAllExt(this XbrlInstance xbrlInstance, XbrlCheck xbrlCheck)
         {
@@ -47,11 +49,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 // An empty Context matches the element in any context.
                 if (string.IsNullOrEmpty(existence.Context))
                 {
-                    items = xbrlInstance.FetchAllItems().FindAll(f => f.Name == existence.Element);
+                    items = xbrlInstance.FetchAllItems().FindAll(f => f.Name == existence.Concept);
                 }
                 else
                 {
-                    items =  xbrlInstance.FetchAllItems().FindAll(f => f.Name == existence.Element &&f.ContextRefName==existence.Context);
+                    items =  xbrlInstance.FetchAllItems().FindAll(f => f.Name == existence.Concept &&f.ContextRefName==existence.Context);
                 }
                 
                 // 内容为空
@@ -93,7 +95,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         {
                             // An invalid pattern is logged, and checking moves on to the next
                             // item.
-                            LogHelper.LogErrMsg(existence.Element + "的正则表达式" + existence.Regex, e);
+                            LogHelper.LogErrMsg(existence.Concept + "的正则表达式" + existence.Regex, e);
                         }
                     }
                 }

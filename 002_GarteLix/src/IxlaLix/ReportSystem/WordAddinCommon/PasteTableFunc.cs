@@ -31,7 +31,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void PasteTable2(WordAddinBase addin)
         {
-            using (new ProcessTimer(Logger.LogHelper, "PasteTable"))
+            using (new ProcessTimer(typeof(Logger.LogHelper), "PasteTable"))
             {
 
                 // Screen updating and the wait cursor are restored in the finally block, including
@@ -134,7 +134,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void PasteTable(WordAddinBase addin)
         {
-            using (new ProcessTimer(Logger.LogHelper, "PasteTable"))
+            using (new ProcessTimer(typeof(Logger.LogHelper), "PasteTable"))
             {
 
                 addin.Application.ScreenUpdating = false;
@@ -280,9 +280,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 // The range spans only the target rows, so the content-control dictionary and the
                 // OpenXML export cover just the cells being pasted into.
                 var wholeTableRange = selectedTable.Range.Document.Range(rows[selRowIndex].Range.Start, rows[selRowIndex + dataTable.Count - 1].Range.End);
-                var cc = WordHelper0.GetAllContentControlsDic(wholeTableRange);
+                var cc = WordHelper.GetAllContentControlsDic(wholeTableRange);
                 string[,] ccIdRange = GetCCIdInCells(selColumnIndex, dataTable, maxColumns, wholeTableRange);
-                using (new ProcessTimer(Logger.LogHelper, "Insert into each cell"))
+                using (new ProcessTimer(typeof(Logger.LogHelper), "Insert into each cell"))
                 {
                     for (int i = 0; i < dataTable.Count; i++)
                     {
@@ -318,7 +318,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string[,] GetCCIdInCells(int selColumnIndex, List<List<string>> dataTable, int dataColumns, NetOffice.WordApi.Range tableRange)
         {
-            using (new ProcessTimer(Logger.LogHelper, "GetStddId"))
+            using (new ProcessTimer(typeof(Logger.LogHelper), "GetStddId"))
             {
                 // Word column indexes are 1-based; the OpenXML walk counts from 0.
                 selColumnIndex--;
@@ -500,7 +500,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             if (ccInCell == null)
             {
 
-                using (new ProcessTimer(Logger.LogHelper, $"Set No Cc Cell[{cell.RowIndex},{cell.ColumnIndex}]"))
+                using (new ProcessTimer(typeof(Logger.LogHelper), $"Set No Cc Cell[{cell.RowIndex},{cell.ColumnIndex}]"))
                 {
                     using (var cellRange = cell.Range)
                     {
@@ -534,7 +534,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     {
                         if (type == WdContentControlType.wdContentControlDropdownList)
                         {
-                            XbrlUtils0.ClearCCValue(ccInCell, null);
+                            XbrlUtils.ClearCCValue(ccInCell, null);
                         }
                         else
                         {
@@ -603,7 +603,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         }
                         else
                         {
-                            XbrlUtils0.ClearCCValue(ccInCell, null);
+                            XbrlUtils.ClearCCValue(ccInCell, null);
                         }
                     }
                     else

@@ -9,6 +9,7 @@ using System.ComponentModel;
 using XBRLKernel;
 using System.Windows.Threading;
 using PRILATO.Common.WordAddin;
+using PRILATO.Common;
 using System.Text.RegularExpressions;
 using GarteLix.Addin;
 

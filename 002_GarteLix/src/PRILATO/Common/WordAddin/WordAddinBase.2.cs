@@ -70,7 +70,8 @@ namespace PRILATO.Common.WordAddin
                 try
                 {
                     var domainEvidence = new Evidence();
-                    domainEvidence.AddHostEvidence(new Zone(SecurityZone.MyComputer));
+                    // AddHost, not AddHostEvidence<T>: the same host evidence, and Mono has only this form.
+                    domainEvidence.AddHost(new Zone(SecurityZone.MyComputer));
 
                     AppDomain currentDomain = Thread.GetDomain();
                     // Overwrites the domain's private "_Evidence" field with evidence that holds

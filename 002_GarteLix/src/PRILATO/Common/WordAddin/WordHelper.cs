@@ -855,6 +855,27 @@ namespace PRILATO.Common.WordAddin
         }
 
         /// <summary>
+        /// Whether the range covers the whole of the table rows it touches.
+        /// </summary>
+        public static bool IsWholeRowSelected(Range range)
+        {
+            using (Rows rows = range.Rows)
+            {
+                if (rows.Count == 0)
+                {
+                    return false;
+                }
+                using (Row first = rows.First)
+                using (Row last = rows.Last)
+                using (Range firstRange = first.Range)
+                using (Range lastRange = last.Range)
+                {
+                    return range.Start <= firstRange.Start && range.End >= lastRange.End;
+                }
+            }
+        }
+
+        /// <summary>
         /// 将一个已识剔除资源管理器的文档单独创建一个新的引用，这可以保证返回的文档一定能被资源管理器进行关闭操作【最好不要传入已关闭的文档句柄，因为可能会打开错误的文档】
         /// </summary>
         /// <param name="doc"></param>

@@ -1,0 +1,344 @@
+// WordHost: does Word's part for the GarteLix add-in and no more. It creates the Word stand-in,
+// opens the document named on the command line (or a new one), connects the add-in as Word does
+// (OnConnection, the ribbon XML and its onLoad, the task-pane factory, OnStartupComplete), then
+// carries out the user's actions given on the command line in order, clicking ribbon controls
+// through the callbacks the ribbon XML names for them. At the end it closes the documents,
+// disconnects the add-in and prints the state of the document.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using GarteLix.Addin;
+using NetOffice.OfficeApi;
+using NetOffice.WordApi;
+using NetOffice.Tools;
+using NetOffice.WordApi.Tools;
+using Word = NetOffice.WordApi;
+
+namespace WordHost
+{
+    internal static class Program
+    {
+        private const string Usage =
+@"usage: WINWORD.exe [document.docx] [action ...]
+actions, carried out in order:
+  --click ID            click the ribbon button ID (its onAction callback)
+  --toggle ID=true|false press or release the toggle button ID
+  --combo ID=TEXT       type TEXT into the combo box ID
+  --mso IDMSO           run the built-in command IDMSO (repurposed by the add-in when its XML says so)
+  --select TAG          put the cursor into the content control tagged TAG (enter/exit events)
+  --select-at START[:END] select characters START to END of the document
+  --type TEXT           type TEXT at the cursor
+  --clipboard TEXT      put TEXT on the clipboard
+  --save                save the document (Ctrl+S)
+  --save-as PATH        save the document as PATH (F12)
+  --open PATH           open another document
+  --show                print the document's state now";
+
+        [STAThread]
+        private static int Main(string[] args)
+        {
+            if (args.Contains("--help") || args.Contains("-h"))
+            {
+                Console.WriteLine(Usage);
+                return 0;
+            }
+            var app = new Word.Application();
+            var host = new Host(app);
+            int i = 0;
+            if (args.Length > 0 && !args[0].StartsWith("--"))
+            {
+                host.Open(args[0]);
+                i = 1;
+            }
+            else
+            {
+                Console.WriteLine("new document");
+                app.Documents.Add();
+            }
+            host.Connect(new GarteLixAddin());
+
+            int failures = 0;
+            for (; i < args.Length; i++)
+            {
+                string action = args[i];
+                string value = i + 1 < args.Length ? args[i + 1] : null;
+                try
+                {
+                    if (!host.Run(action, value))
+                    {
+                        Console.Error.WriteLine(Usage);
+                        return 2;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    failures++;
+                    Console.WriteLine("  failed: " + ex);
+                }
+                if (action != "--save" && action != "--show")
+                {
+                    i++;
+                }
+            }
+
+            host.PrintState();
+            host.Shutdown();
+            return failures == 0 ? 0 : 1;
+        }
+    }
+
+    /// <summary>Word's side: the application, the connected add-in and its ribbon.</summary>
+    internal sealed class Host
+    {
+        private readonly Word.Application app;
+        private COMAddin addin;
+        private XElement ribbon;
+        private IRibbonUI ribbonUI;
+
+        public Host(Word.Application app)
+        {
+            this.app = app;
+        }
+
+        public void Open(string path)
+        {
+            Console.WriteLine("open " + path);
+            app.Documents.Open(System.IO.Path.GetFullPath(path));
+        }
+
+        public void Connect(COMAddin comAddin)
+        {
+            addin = comAddin;
+            Array custom = new object[0];
+            ((IDTExtensibility2)addin).OnConnection(app, ext_ConnectMode.ext_cm_Startup, addin, ref custom);
+            Console.WriteLine("connected " + addin.GetType().FullName);
+            string xml = ((IRibbonExtensibility)addin).GetCustomUI("Microsoft.Word.Document");
+            ribbon = XElement.Parse(xml);
+            ((ICustomTaskPaneConsumer)addin).CTPFactoryAvailable(null);
+            string onLoad = (string)ribbon.Attribute("onLoad");
+            ribbonUI = new IRibbonUI();
+            if (onLoad != null)
+            {
+                Call(onLoad, ribbonUI);
+            }
+            ((IDTExtensibility2)addin).OnStartupComplete(ref custom);
+            Console.WriteLine("ribbon loaded: {0} controls, onLoad {1}", Controls().Count(), onLoad ?? "(none)");
+        }
+
+        public bool Run(string action, string value)
+        {
+            switch (action)
+            {
+                case "--click":
+                    Click(value, null);
+                    return true;
+                case "--toggle":
+                    string[] toggle = value.Split(new[] { '=' }, 2);
+                    Click(toggle[0], bool.Parse(toggle[1]));
+                    return true;
+                case "--combo":
+                    string[] combo = value.Split(new[] { '=' }, 2);
+                    Combo(combo[0], combo[1]);
+                    return true;
+                case "--mso":
+                    Mso(value);
+                    return true;
+                case "--select":
+                    SelectContentControl(value);
+                    return true;
+                case "--select-at":
+                    string[] at = value.Split(':');
+                    int start = int.Parse(at[0]);
+                    Console.WriteLine("select {0}", value);
+                    app.Selection.SetRange(start, at.Length > 1 ? int.Parse(at[1]) : start);
+                    return true;
+                case "--type":
+                    Console.WriteLine("type \"{0}\"", value);
+                    app.Selection.TypeText(value);
+                    return true;
+                case "--clipboard":
+                    app.ClipboardText = value;
+                    return true;
+                case "--save":
+                    Console.WriteLine("save");
+                    app.ActiveDocument.Save();
+                    return true;
+                case "--save-as":
+                    Console.WriteLine("save as " + value);
+                    app.ActiveDocument.SaveAs2(System.IO.Path.GetFullPath(value));
+                    return true;
+                case "--open":
+                    Open(value);
+                    return true;
+                case "--show":
+                    PrintState();
+                    return true;
+            }
+            return false;
+        }
+
+        private IEnumerable<XElement> Controls()
+        {
+            return ribbon.Descendants().Where(e => e.Attribute("id") != null || e.Attribute("idMso") != null);
+        }
+
+        private XElement Control(string id)
+        {
+            XElement control = Controls().FirstOrDefault(e => (string)e.Attribute("id") == id || (string)e.Attribute("idMso") == id);
+            if (control == null)
+            {
+                throw new ArgumentException("the ribbon has no control " + id);
+            }
+            return control;
+        }
+
+        private IRibbonControl RibbonControl(string id)
+        {
+            return new RibbonControl(id, (string)Control(id).Attribute("tag"), app.ActiveWindow);
+        }
+
+        /// <summary>Asks a getter the XML names for the control, as Word does before showing it.</summary>
+        private object Get(XElement control, string attribute, IRibbonControl ribbonControl)
+        {
+            string callback = (string)control.Attribute(attribute);
+            return callback == null ? null : Call(callback, ribbonControl);
+        }
+
+        private void Click(string id, bool? pressed)
+        {
+            XElement control = Control(id);
+            IRibbonControl ribbonControl = RibbonControl(id);
+            object visible = Get(control, "getVisible", ribbonControl);
+            object enabled = Get(control, "getEnabled", ribbonControl);
+            Console.WriteLine("click {0} ({1}{2})", id, Equals(visible, false) ? "hidden, " : "", Equals(enabled, false) ? "disabled" : "enabled");
+            if (Equals(visible, false) || Equals(enabled, false))
+            {
+                Console.WriteLine("  not clicked: a user can't click it");
+                return;
+            }
+            string onAction = (string)control.Attribute("onAction");
+            if (onAction == null)
+            {
+                throw new ArgumentException(id + " has no onAction");
+            }
+            if (control.Name.LocalName == "toggleButton" || control.Name.LocalName == "checkBox")
+            {
+                Call(onAction, ribbonControl, pressed ?? !Equals(Get(control, "getPressed", ribbonControl), true));
+                Console.WriteLine("  pressed: {0}", Get(control, "getPressed", ribbonControl) ?? "(no getPressed)");
+            }
+            else
+            {
+                Call(onAction, ribbonControl);
+            }
+        }
+
+        private void Combo(string id, string text)
+        {
+            XElement control = Control(id);
+            Console.WriteLine("combo {0} = \"{1}\"", id, text);
+            Call((string)control.Attribute("onChange"), RibbonControl(id), text);
+            Console.WriteLine("  text: {0}", Get(control, "getText", RibbonControl(id)));
+        }
+
+        /// <summary>A built-in command: the add-in's repurposing callback runs first and may cancel Word's own.</summary>
+        private void Mso(string idMso)
+        {
+            XElement command = ribbon.Descendants().FirstOrDefault(e => e.Name.LocalName == "command" && (string)e.Attribute("idMso") == idMso);
+            Console.WriteLine("command {0}", idMso);
+            if (command != null && command.Attribute("onAction") != null)
+            {
+                object[] arguments = { new RibbonControl(idMso, null, app.ActiveWindow), false };
+                Method((string)command.Attribute("onAction")).Invoke(addin, arguments);
+                if ((bool)arguments[1])
+                {
+                    Console.WriteLine("  Word's own {0} cancelled by the add-in", idMso);
+                    return;
+                }
+            }
+            app.CommandBars.ExecuteMso(idMso);
+        }
+
+        private void SelectContentControl(string tag)
+        {
+            Word.ContentControl control = app.ActiveDocument.ContentControls.Cast<Word.ContentControl>().FirstOrDefault(c => c.Tag == tag);
+            if (control == null)
+            {
+                throw new ArgumentException("no content control tagged " + tag);
+            }
+            Console.WriteLine("select {0}", tag);
+            Word.Range range = control.Range;
+            app.Selection.SetRange(range.Start, range.Start);
+        }
+
+        private MethodInfo Method(string name)
+        {
+            MethodInfo method = addin.GetType().GetMethod(name, BindingFlags.Public | BindingFlags.Instance);
+            if (method == null)
+            {
+                throw new MissingMethodException(addin.GetType().FullName, name);
+            }
+            return method;
+        }
+
+        private object Call(string name, params object[] arguments)
+        {
+            try
+            {
+                return Method(name).Invoke(addin, arguments);
+            }
+            catch (TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
+        }
+
+        public void PrintState()
+        {
+            foreach (Word.Document doc in app.Documents)
+            {
+                Console.WriteLine("document {0}{1}", doc.FullName, doc.Saved ? "" : " (changed)");
+                foreach (Word.ContentControl control in doc.ContentControls)
+                {
+                    Console.WriteLine("  [{0}] {1}{2}", control.Tag, control.ShowingPlaceholderText ? "(placeholder) " : "", Clip(control.Range.Text));
+                }
+                foreach (Word.Variable variable in doc.Variables)
+                {
+                    Console.WriteLine("  variable {0} = {1}", variable.Name, Clip(variable.Value));
+                }
+                foreach (NetOffice.OfficeApi.CustomXMLPart part in doc.CustomXMLParts)
+                {
+                    if (!part.BuiltIn)
+                    {
+                        Console.WriteLine("  custom XML part {0}", part.NamespaceURI);
+                    }
+                }
+            }
+            foreach (var pane in CustomTaskPaneRegistry.All.Where(p => p.Visible))
+            {
+                Console.WriteLine("task pane \"{0}\" open", pane.Title);
+            }
+        }
+
+        private static string Clip(string text)
+        {
+            text = (text ?? "").Replace("\r", " ").Replace("\a", " ").Replace("\n", " ");
+            return text.Length > 60 ? text.Substring(0, 60) + "…" : text;
+        }
+
+        public void Shutdown()
+        {
+            foreach (Word.Document doc in app.Documents.Cast<Word.Document>().ToList())
+            {
+                Console.WriteLine("close " + doc.Name);
+                doc.Close(false);
+            }
+            Array custom = new object[0];
+            ((IDTExtensibility2)addin).OnBeginShutdown(ref custom);
+            ((IDTExtensibility2)addin).OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
+            Console.WriteLine("disconnected");
+            app.Quit();
+        }
+    }
+}
