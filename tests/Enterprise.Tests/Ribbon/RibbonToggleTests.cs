@@ -11,7 +11,7 @@ namespace Enterprise.Tests.Ribbon
     /// here on the Word stand-in. WordAddinBase.Instance is process-wide, so tests that create an
     /// add-in share this collection.
     /// </summary>
-    [Collection("WordAddinBase")]
+    [Collection(Enterprise.Tests.ContextReport.ContextDoc.Collection)]
     public class RibbonToggleTests
     {
         private class RoutingAddin : WordAddinBase
