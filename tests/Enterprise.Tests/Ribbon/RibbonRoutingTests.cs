@@ -80,10 +80,9 @@ namespace Enterprise.Tests.Ribbon
             var xmlIds = new HashSet<string>(ribbon.Descendants().Select(e => (string)e.Attribute("id")).Where(id => id != null));
             Assert.Empty(AllHandlerIds().Where(id => !xmlIds.Contains(id)));
 
-            // The labels of DocumentInfoFunc have no handler: they must not stand in the ribbon,
-            // where WordAddinBase would hide them.
-            Assert.Null(GetHandler("SwitchRelaDisplayBtn"));
-            Assert.DoesNotContain("SwitchRelaDisplayBtn", xmlIds);
+            // The labels DocumentInfoFunc answers come through DocInfo, its only caller.
+            Assert.Same(GetHandler("Docuemnt_Mark"), GetHandler("SwitchRelaDisplayBtn"));
+            Assert.Contains("InfoReportBtn", xmlIds);
         }
 
         [Fact]

@@ -13,9 +13,10 @@ namespace GarteLix.Addin.RibbonHandlers
     {
         /// <summary>
         /// GetLabel compares these ids exactly as written, so the ribbon markup must use the same
-        /// spelling.
+        /// spelling. The last three are the labels DocumentInfoFunc answers in a report context.
         /// </summary>
-        public override string[] RibbonIds => new[] { "Docuemnt_Mark", "Document_Config", "Document_Relation" };
+        public override string[] RibbonIds => new[] { "Docuemnt_Mark", "Document_Config", "Document_Relation",
+            "SwitchRelaDisplayBtn", "InfoReportBtn", "SwitchRangeDisplayBtn" };
 
         public override Bitmap GetImage(NetOffice.OfficeApi.IRibbonControl control)
         {
