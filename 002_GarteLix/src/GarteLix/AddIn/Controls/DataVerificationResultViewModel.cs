@@ -532,7 +532,7 @@ namespace GarteLix.Addin.Controls
                 {
                     return Math.Round(Convert.ToDouble(oldValue), 0).ToString("#,##0");
                 }
-                return Math.Round(Convert.ToDouble(oldValue), dec).ToString("#,##0." + dec.ToString());
+                return Math.Round(Convert.ToDouble(oldValue), dec).ToString("#,##0." + new string('0', dec));
             }
 
 
@@ -684,7 +684,7 @@ namespace GarteLix.Addin.Controls
                     {
                         return data.ToString("#,##0");
                     }
-                    return data.ToString("#,##0." + this.Item.Item.Decimals.ToString());
+                    return data.ToString("#,##0." + new string('0', this.Item.Item.Decimals));
                 }
             }
             public decimal WeightedValue
@@ -848,7 +848,7 @@ namespace GarteLix.Addin.Controls
                 {
                     return Math.Round(Convert.ToDouble(oldValue), 0).ToString("#,##0");
                 }
-                return Math.Round(Convert.ToDouble(oldValue), dec).ToString("#,##0." + dec.ToString());
+                return Math.Round(Convert.ToDouble(oldValue), dec).ToString("#,##0." + new string('0', dec));
             }
 
 
