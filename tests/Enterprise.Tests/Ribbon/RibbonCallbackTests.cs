@@ -59,7 +59,7 @@ namespace Enterprise.Tests.Ribbon
             timerType.GetEvent("Tick").AddEventHandler(timer, new EventHandler((s, e) =>
             {
                 var openForms = (IEnumerable)forms.GetType("System.Windows.Forms.Application").GetProperty("OpenForms").GetValue(null);
-                object box = openForms.Cast<object>().LastOrDefault();
+                object box = openForms.Cast<object>().LastOrDefault(f => (bool)f.GetType().GetProperty("Modal").GetValue(f));
                 if (box == null) return;
                 shown = string.Join("|", box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
                     .Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box)));
