@@ -586,13 +586,36 @@ namespace NetOffice.WordApi.Model
         public bool ReadingLayout;
         public bool ShowHiddenText;
         public int LastScrolledTo;
-        public readonly int Hwnd;
+        private int _hwnd;
         private static int _nextHwnd = 0x10010;
+        private global::System.Windows.Forms.Form _frame;
+
+        /// <summary>Word's document window is a real window that dialogs can be owned by: a hidden
+        /// frame is made when the handle is first asked for; without a display the handle is a
+        /// number of its own.</summary>
+        public int Hwnd
+        {
+            get
+            {
+                if (_hwnd == 0)
+                {
+                    try
+                    {
+                        _frame = new global::System.Windows.Forms.Form { Text = Doc.DisplayName + " - Word", ShowInTaskbar = false };
+                        _hwnd = (int)_frame.Handle;
+                    }
+                    catch (Exception)
+                    {
+                        _hwnd = global::System.Threading.Interlocked.Add(ref _nextHwnd, 16);
+                    }
+                }
+                return _hwnd;
+            }
+        }
 
         public WindowModel(DocModel doc)
         {
             Doc = doc;
-            Hwnd = global::System.Threading.Interlocked.Add(ref _nextHwnd, 16);
             Selection = new SelectionModel(this);
         }
     }

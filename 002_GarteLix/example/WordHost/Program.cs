@@ -26,7 +26,8 @@ actions, carried out in order:
   --click ID            click the ribbon button ID (its onAction callback)
   --toggle ID=true|false press or release the toggle button ID
   --combo ID=TEXT       type TEXT into the combo box ID
-  --mso IDMSO           run the built-in command IDMSO (repurposed by the add-in when its XML says so)
+  --mso IDMSO           run the built-in command IDMSO (repurposed by the add-in when its XML says so;
+                        ContentControlRichText adds a content control around the selection)
   --select TAG          put the cursor into the content control tagged TAG (enter/exit events)
   --select-at START[:END] select characters START to END of the document
   --type TEXT           type TEXT at the cursor
@@ -258,6 +259,11 @@ actions, carried out in order:
                 }
             }
             app.CommandBars.ExecuteMso(idMso);
+            if (idMso == "ContentControlRichText")
+            {
+                // Developer tab: Word wraps the selection in a new rich-text content control.
+                app.ActiveDocument.ContentControls.Add(Word.Enums.WdContentControlType.wdContentControlRichText);
+            }
         }
 
         private void SelectContentControl(string tag)
