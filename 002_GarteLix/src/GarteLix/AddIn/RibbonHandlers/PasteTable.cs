@@ -153,6 +153,11 @@ namespace GarteLix.Addin.RibbonHandlers
 
         private static string GetHtmlFromClipboard()
         {
+            // The clipboard calls below are Windows' own; elsewhere no "HTML Format" is on offer.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return null;
+            }
             // Registering the standard "HTML Format" name returns the same format id that other
             // applications use for it.
             uint Format = RegisterClipboardFormatA("HTML Format");
