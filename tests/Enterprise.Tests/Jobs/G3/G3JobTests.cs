@@ -108,6 +108,17 @@ namespace Enterprise.Tests.Jobs
                 Assert.Equal("", Cell(doc, 2, 2));
                 Assert.Equal("8,000,000.00", Cell(doc, 3, 2));
                 Assert.Equal("营业收入", Cell(doc, 2, 1));
+
+                // Controls are cleared only when their tag names an Item ("Item…") the mapping
+                // knows; the sample tags its items "XBRL.…", so one is renamed here.
+                DocumentInfo.Get(doc).Mapping.GetMappingById("XBRL.NumberOfEmployees").Id = "Item.NumberOfEmployees";
+                doc.ContentControls.Cast<ContentControl>().First(c => c.Tag == "XBRL.NumberOfEmployees").Tag = "Item.NumberOfEmployees";
+                app.Selection.SetRange(0, doc.Content.End);
+                host.Run("--click", "ClearSelectedMappingValue");
+                Func<string, ContentControl> control = tag => doc.ContentControls.Cast<ContentControl>().First(c => c.Tag == tag);
+                Assert.True(control("Item.NumberOfEmployees").ShowingPlaceholderText);
+                Assert.Equal("演示科技股份有限公司", control("XBRL.CompanyName").Range.Text);
+                Assert.Equal("", Cell(doc, 4, 2));
             });
         }
 
@@ -165,6 +176,17 @@ namespace Enterprise.Tests.Jobs
                 app.Selection.SetRange(2, 2);
                 host.Run("--click", "PasteWithCC");
                 Assert.StartsWith("年度乙", doc.Content.Text);
+
+                // A copied control pasted: kept with PasteWithCC, deleted (its text stays) without.
+                Func<int> names = () => doc.ContentControls.Cast<ContentControl>().Count(c => c.Tag == "XBRL.CompanyName");
+                doc.ContentControls.Cast<ContentControl>().First(c => c.Tag == "XBRL.CompanyName").Copy();
+                app.Selection.SetRange(0, 0);
+                host.Run("--click", "PasteWithoutCC");
+                Assert.Equal(1, names());
+                Assert.StartsWith("演示科技股份有限公司", doc.Content.Text);
+                app.Selection.SetRange(0, 0);
+                host.Run("--click", "PasteWithCC");
+                Assert.Equal(2, names());
 
                 // PasteTable.Paste reads Windows' "HTML Format" through user32; what it does with
                 // the HTML it reads is run here: an Excel copy of two cells, pasted at B2.
