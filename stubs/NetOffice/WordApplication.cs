@@ -28,7 +28,8 @@ namespace NetOffice.WordApi
         public readonly List<DocModel> Docs = new List<DocModel>();
         public DocModel Active;
         public bool ScreenUpdating = true;
-        public bool Visible = true;
+        /// <summary>Word started through automation is invisible until told otherwise.</summary>
+        public bool Visible;
         public bool DisplayAlerts = true;
         public string StatusBar = "";
         public WdCursorType Cursor = WdCursorType.wdCursorNormal;

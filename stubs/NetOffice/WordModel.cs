@@ -586,36 +586,40 @@ namespace NetOffice.WordApi.Model
         public bool ReadingLayout;
         public bool ShowHiddenText;
         public int LastScrolledTo;
-        private int _hwnd;
+        private readonly int _numberHwnd;
         private static int _nextHwnd = 0x10010;
         private global::System.Windows.Forms.Form _frame;
+        private bool _noFrame;
 
-        /// <summary>Word's document window is a real window that dialogs can be owned by: a hidden
-        /// frame is made when the handle is first asked for; without a display the handle is a
-        /// number of its own.</summary>
+        /// <summary>The window's handle. In a visible Word (one a user started) it is a real window
+        /// that dialogs can be owned by: a hidden frame made when the handle is first asked for.
+        /// An invisible Word (started through automation, as tests do) or one without a display
+        /// has a number of its own, which owns no dialog.</summary>
         public int Hwnd
         {
             get
             {
-                if (_hwnd == 0)
+                if (_frame == null && !_noFrame && Doc.App.Visible)
                 {
                     try
                     {
-                        _frame = new global::System.Windows.Forms.Form { Text = Doc.DisplayName + " - Word", ShowInTaskbar = false };
-                        _hwnd = (int)_frame.Handle;
+                        var frame = new global::System.Windows.Forms.Form { Text = Doc.DisplayName + " - Word", ShowInTaskbar = false };
+                        frame.Handle.ToInt64();
+                        _frame = frame;
                     }
                     catch (Exception)
                     {
-                        _hwnd = global::System.Threading.Interlocked.Add(ref _nextHwnd, 16);
+                        _noFrame = true;
                     }
                 }
-                return _hwnd;
+                return _frame != null ? (int)_frame.Handle : _numberHwnd;
             }
         }
 
         public WindowModel(DocModel doc)
         {
             Doc = doc;
+            _numberHwnd = global::System.Threading.Interlocked.Add(ref _nextHwnd, 16);
             Selection = new SelectionModel(this);
         }
     }

@@ -46,6 +46,8 @@ actions, carried out in order:
                 return 0;
             }
             var app = new Word.Application();
+            // Word started by its user is visible (its windows own the add-in's dialogs).
+            app.Visible = true;
             var host = new Host(app);
             int i = 0;
             if (args.Length > 0 && !args[0].StartsWith("--"))
