@@ -639,6 +639,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         [MethodImpl(MethodImplOptions.NoInlining)]
         static string GetHtmlFromClipboard()
         {
+            // The clipboard calls below are Windows' own; elsewhere no "HTML Format" is on offer.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return null;
+            }
             // "HTML Format" is the registered clipboard name for HTML; registering an existing
             // name returns the same id.
             uint CF_HTML = RegisterClipboardFormatA("HTML Format");
