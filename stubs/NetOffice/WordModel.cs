@@ -586,24 +586,40 @@ namespace NetOffice.WordApi.Model
         public bool ReadingLayout;
         public bool ShowHiddenText;
         public int LastScrolledTo;
-        // Word's document window is a real window: dialogs and message boxes owned by its handle
-        // need one (Mono's MessageBox looks the owner up as a Control). Made on first use.
-        private global::System.Windows.Forms.Form _window;
+        private readonly int _numberHwnd;
+        private static int _nextHwnd = 0x10010;
+        private global::System.Windows.Forms.Form _frame;
+        private bool _noFrame;
+
+        /// <summary>The window's handle. In a visible Word (one a user started) it is a real window
+        /// that dialogs can be owned by: a hidden frame made when the handle is first asked for.
+        /// An invisible Word (started through automation, as tests do) or one without a display
+        /// has a number of its own, which owns no dialog.</summary>
         public int Hwnd
         {
             get
             {
-                if (_window == null)
+                if (_frame == null && !_noFrame && Doc.App.Visible)
                 {
-                    _window = new global::System.Windows.Forms.Form { ShowInTaskbar = false, Text = "Word" };
+                    try
+                    {
+                        var frame = new global::System.Windows.Forms.Form { Text = Doc.DisplayName + " - Word", ShowInTaskbar = false };
+                        frame.Handle.ToInt64();
+                        _frame = frame;
+                    }
+                    catch (Exception)
+                    {
+                        _noFrame = true;
+                    }
                 }
-                return (int)_window.Handle;
+                return _frame != null ? (int)_frame.Handle : _numberHwnd;
             }
         }
 
         public WindowModel(DocModel doc)
         {
             Doc = doc;
+            _numberHwnd = global::System.Threading.Interlocked.Add(ref _nextHwnd, 16);
             Selection = new SelectionModel(this);
         }
     }
