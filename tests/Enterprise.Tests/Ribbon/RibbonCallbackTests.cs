@@ -30,6 +30,8 @@ namespace Enterprise.Tests.Ribbon
             while (!File.Exists(Path.Combine(dir, "002_GarteLix/example/samples/report.docx")))
                 dir = Path.GetDirectoryName(dir.TrimEnd('/'));
             File.Copy(Path.Combine(dir, "002_GarteLix/example/samples/report.docx"), file);
+            // A visible Word, as a user's: its window owns the message boxes.
+            app.Visible = true;
             app.Documents.Open(file);
             host = new Host(app);
             host.Connect(addin);
