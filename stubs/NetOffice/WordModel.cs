@@ -586,13 +586,24 @@ namespace NetOffice.WordApi.Model
         public bool ReadingLayout;
         public bool ShowHiddenText;
         public int LastScrolledTo;
-        public readonly int Hwnd;
-        private static int _nextHwnd = 0x10010;
+        // Word's document window is a real window: dialogs and message boxes owned by its handle
+        // need one (Mono's MessageBox looks the owner up as a Control). Made on first use.
+        private global::System.Windows.Forms.Form _window;
+        public int Hwnd
+        {
+            get
+            {
+                if (_window == null)
+                {
+                    _window = new global::System.Windows.Forms.Form { ShowInTaskbar = false, Text = "Word" };
+                }
+                return (int)_window.Handle;
+            }
+        }
 
         public WindowModel(DocModel doc)
         {
             Doc = doc;
-            Hwnd = global::System.Threading.Interlocked.Add(ref _nextHwnd, 16);
             Selection = new SelectionModel(this);
         }
     }
