@@ -108,7 +108,14 @@ namespace NetOffice.OfficeApi.Model
             props.DataStoreItem.Save();
         }
 
+        // Adding and deleting parts change the package, which a background reader (WordOpenXML) may be
+        // walking at the same time: both hold the document's lock.
         public XmlPartModel Add(string xml)
+        {
+            lock (_doc.Sync) return AddCore(xml);
+        }
+
+        private XmlPartModel AddCore(string xml)
         {
             if (_parts == null) Load();
             var m = new XmlPartModel { Xml = new XmlDocument { PreserveWhitespace = true } };
@@ -128,7 +135,10 @@ namespace NetOffice.OfficeApi.Model
         {
             if (m.Deleted) return;
             m.Deleted = true;
-            try { _doc.Main.DeletePart(m.Part); } catch { }
+            lock (_doc.Sync)
+            {
+                try { _doc.Main.DeletePart(m.Part); } catch { }
+            }
             _doc.Saved = false;
         }
 

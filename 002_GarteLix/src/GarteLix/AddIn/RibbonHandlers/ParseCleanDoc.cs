@@ -607,7 +607,7 @@ namespace GarteLix.Addin.RibbonHandlers
                 }
             }
 
-            GarteLix.AddIn.ReportSettingWindow.BindXbrlInfoToCC(reportDoc);
+            WpfParts.Run(() => GarteLix.AddIn.ReportSettingWindow.BindXbrlInfoToCC(reportDoc));
         }
     }
 }
