@@ -183,6 +183,26 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
+        public void OpenJob_CompareImportsMarksTheDifferencesAndLeavesPlainText()
+        {
+            var doc = OpenReport();
+            var diff = new ItemDiff
+            {
+                Concept = new System.Xml.XmlQualifiedName("CompanyName", "http://xbrl.demo.local/taxonomy/2024-01-01/demo"),
+                ContextId = "ctx_cur_dur",
+                Value = "上期：演示科技股份有限公司"
+            };
+
+            CallPrivate(typeof(OpenOrNewDocumentHandler), "ShowReportCompareReuslt", doc,
+                new AppParas { OpType = OperationType.CompareReports, XbrlInstanceFullPath = Copy(XbrlName), ItemDiffs = new List<ItemDiff> { diff } });
+
+            Assert.Equal("该项为差异项，上期：演示科技股份有限公司", Assert.Single(doc.Comments).Text);
+            Assert.Equal(0, doc.ContentControls.Count);
+            Assert.Contains("示例实业股份有限公司", doc.Content.Text);
+            Assert.True(string.IsNullOrEmpty(DocumentInfo.Get(doc).XbrlInfo.ReportCode));
+        }
+
+        [Fact]
         public void OpenJob_AFileNotWrittenByWordIsDeletedAndIgnored()
         {
             OpenReport();
