@@ -587,17 +587,28 @@ namespace NetOffice.WordApi.Model
         public bool ShowHiddenText;
         public int LastScrolledTo;
         // Word's document window is a real window: dialogs and message boxes owned by its handle
-        // need one (Mono's MessageBox looks the owner up as a Control). Made on first use.
+        // need one (Mono's MessageBox looks the owner up as a Control). Made on first use; with no
+        // display to make it on, the handle is a number as before.
         private global::System.Windows.Forms.Form _window;
+        private int _hwnd;
+        private static int _nextHwnd = 0x10010;
         public int Hwnd
         {
             get
             {
-                if (_window == null)
+                if (_hwnd == 0)
                 {
-                    _window = new global::System.Windows.Forms.Form { ShowInTaskbar = false, Text = "Word" };
+                    try
+                    {
+                        _window = new global::System.Windows.Forms.Form { ShowInTaskbar = false, Text = "Word" };
+                        _hwnd = (int)_window.Handle;
+                    }
+                    catch (Exception)
+                    {
+                        _hwnd = global::System.Threading.Interlocked.Add(ref _nextHwnd, 16);
+                    }
                 }
-                return (int)_window.Handle;
+                return _hwnd;
             }
         }
 
