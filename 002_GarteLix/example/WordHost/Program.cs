@@ -124,6 +124,11 @@ actions, carried out in order:
                 Call(onLoad, ribbonUI);
             }
             ((IDTExtensibility2)addin).OnStartupComplete(ref custom);
+            // Word draws the ribbon once it has loaded: it asks each control for its image.
+            foreach (XElement control in Controls().Where(c => c.Attribute("getImage") != null))
+            {
+                Get(control, "getImage", RibbonControl((string)control.Attribute("id")));
+            }
             Console.WriteLine("ribbon loaded: {0} controls, onLoad {1}", Controls().Count(), onLoad ?? "(none)");
         }
 

@@ -73,7 +73,9 @@ namespace GarteLix.Addin
                 // prompts. It is never restarted, so after No there are no more checks this
                 // session.
                 t.Stop();
-                if (MessageBox.Show("发现新版本，现进行程序升级", "程序升级提示", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                bool yes = false;
+                WpfParts.Run(() => yes = MessageBox.Show("发现新版本，现进行程序升级", "程序升级提示", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes);
+                if (yes)
                 {
                     try
                     {

@@ -1,3 +1,4 @@
+using PRILATO.Common.Utils;
 using PRILATO.Common.Utils.Logger;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;
@@ -125,7 +126,7 @@ namespace GarteLix.Addin
 
                         LinkedSectionHandler.OnSwitcherValueChanged(contentControl, isByDefault);
 
-                        FloatingMenu.CloseMenu(doc);
+                        WpfParts.Run(() => FloatingMenu.CloseMenu(doc));
                     }
                 }
             }

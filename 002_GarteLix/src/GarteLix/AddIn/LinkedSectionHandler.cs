@@ -1,3 +1,4 @@
+using PRILATO.Common.Utils;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;
 using NetOffice.WordApi;
@@ -39,7 +40,7 @@ namespace GarteLix.Addin
                 // With no active document there is no menu to close.
                 if (doc != null)
                 {
-                    FloatingMenu.CloseMenu(doc);
+                    WpfParts.Run(() => FloatingMenu.CloseMenu(doc));
                 }
             }
         }

@@ -152,7 +152,7 @@ namespace GarteLix.Addin
                 var mapping = DocumentInfo.Get(wordDoc).Mapping;
                 if (mapping == null)
                 {
-                    FloatingMenu.CloseMenu(wordDoc);
+                    WpfParts.Run(() => FloatingMenu.CloseMenu(wordDoc));
                     sel.Dispose();
                     return;
                 }
@@ -182,7 +182,7 @@ namespace GarteLix.Addin
                     // or a position inside a control. Anything else closes the menu.
                     if (!isSelectedOneCell && range.ContentControls.Count != 1 && parentControl == null)
                     {
-                        FloatingMenu.CloseMenu(wordDoc);
+                        WpfParts.Run(() => FloatingMenu.CloseMenu(wordDoc));
                         sel.Dispose();
                         return;
                     }
@@ -280,14 +280,14 @@ namespace GarteLix.Addin
                             var tables = range.Tables;
                             if (!tables.Any())
                             {
-                                FloatingMenu.CloseMenu(wordDoc);
+                                WpfParts.Run(() => FloatingMenu.CloseMenu(wordDoc));
                                 sel.Dispose();
                                 return;
                             }
                         }
                         catch
                         {
-                            FloatingMenu.CloseMenu(wordDoc);
+                            WpfParts.Run(() => FloatingMenu.CloseMenu(wordDoc));
                             sel.Dispose();
                             return;
                         }
@@ -447,7 +447,7 @@ namespace GarteLix.Addin
                                 }
                             }
 
-                            FloatingMenu.ShowMenu(ccTuple, tuple);
+                            WpfParts.Run(() => FloatingMenu.ShowMenu(ccTuple, tuple));
                         }
                         else
                         {
@@ -558,7 +558,7 @@ namespace GarteLix.Addin
                         if (tuple != null)
                         {
                             ((COMObject)ccTuple.ParentObject).RemoveChildObject(ccTuple);
-                            FloatingMenu.ShowMenu(ccTuple, tuple);
+                            WpfParts.Run(() => FloatingMenu.ShowMenu(ccTuple, tuple));
                         }
                         else
                         {
@@ -571,7 +571,7 @@ namespace GarteLix.Addin
                                     (!string.IsNullOrEmpty(section.SwitchGroup) && !string.IsNullOrEmpty(section.SwitchCase)))
                                 {
                                     ((COMObject)ccSection.ParentObject).RemoveChildObject(ccSection);
-                                    FloatingMenu.ShowMenu(ccSection, section);
+                                    WpfParts.Run(() => FloatingMenu.ShowMenu(ccSection, section));
                                     // Returning here keeps sel alive, because the menu now holds
                                     // the section control.
                                     return;
@@ -658,11 +658,11 @@ namespace GarteLix.Addin
             if (mapBase != null)
             {
                 ((COMObject)ccFound.ParentObject).RemoveChildObject(ccFound);
-                FloatingMenu.ShowMenu(ccFound, mapBase);
+                WpfParts.Run(() => FloatingMenu.ShowMenu(ccFound, mapBase));
                 return true;
             }
 
-            FloatingMenu.CloseMenu(sel.Document);
+            WpfParts.Run(() => FloatingMenu.CloseMenu(sel.Document));
             return false;
         }
 
