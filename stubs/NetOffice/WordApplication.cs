@@ -57,6 +57,17 @@ namespace NetOffice.WordApi
         public Application_WindowDeactivateEventHandler WindowDeactivate;
         public Application_WindowSelectionChangeEventHandler WindowSelectionChange;
 
+        public AppModel()
+        {
+            // Word carries out its own Paste and Delete commands when they are run (ExecuteMso).
+            CommandBars.MsoExecuted += idMso =>
+            {
+                if (Active == null) return;
+                if (idMso == "Paste") Wrapper().Selection.Paste();
+                else if (idMso == "Delete") Wrapper().Selection.Delete();
+            };
+        }
+
         public Application Wrapper() { return new Application(this); }
 
         public TemplateModel LoadTemplate(string path)

@@ -231,8 +231,14 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
-        public void Delete_OutsideASectionControl_IsLeftToWord()
+        public void RepurposedPasteAndDelete_AreLeftToWord_OutsideReportsAndSectionEnds()
         {
+            Run(false, (app, doc, host, addin) =>
+            {
+                host.Run("--clipboard", "粘贴的文字");
+                host.Run("--mso", "Paste");
+                Assert.Contains("粘贴的文字", doc.Content.Text);
+            });
             Run(true, (app, doc, host, addin) =>
             {
                 host.Run("--select-at", "3:3");
