@@ -138,16 +138,30 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
-        public void LeavingAMappedItem_FormatsTheTypedValue()
+        public void LeavingAMappedItem_FormatsTheTypedValue_AndCopiesItToTheOtherPlaceOfTheFact()
         {
             Run(true, (app, doc, host, addin) =>
             {
+                // A second place bound to the same fact (concept, context, unit), as a template may have.
+                var mapping = DocumentInfo.Get(doc).Mapping;
+                var first = (PRILATO.Common.XbrlMapping.Item)mapping.GetMappingById("XBRL.NumberOfEmployees");
+                mapping.HierarchicalMappings.Add(new PRILATO.Common.XbrlMapping.Item { Id = "XBRL.NumberOfEmployees.Again", Concept = first.Concept, ContextRef = first.ContextRef, UnitRef = first.UnitRef, Decimals = first.Decimals });
+                using (new TurnOffContentControlAddFobidden())
+                {
+                    doc.Content.InsertParagraphAfter();
+                    Range end = doc.Range(doc.Content.End - 1, doc.Content.End - 1);
+                    end.Text = "1,250";
+                    doc.ContentControls.Add(WdContentControlType.wdContentControlText, doc.Range(end.Start, end.Start + 5)).Tag = "XBRL.NumberOfEmployees.Again";
+                }
+                ConsistenceHelper.ReloadMultiMappingInfo(doc);
+
                 Range employees = Cc(doc, "XBRL.NumberOfEmployees").Range;
                 host.Run("--select-at", employees.Start + ":" + employees.End);
                 host.Run("--type", "2000");
                 Assert.Equal("2000", Cc(doc, "XBRL.NumberOfEmployees").Range.Text);
                 host.Run("--select", "XBRL.CompanyName");
                 Assert.Equal("2,000", Cc(doc, "XBRL.NumberOfEmployees").Range.Text);
+                Assert.Equal("2,000", Cc(doc, "XBRL.NumberOfEmployees.Again").Range.Text);
             });
         }
 
