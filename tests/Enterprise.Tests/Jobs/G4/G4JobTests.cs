@@ -14,9 +14,9 @@ using Xunit;
 namespace Enterprise.Tests.Jobs
 {
     /// <summary>
-    /// Group 4 jobs (menus, help, fonts, document labels, repurposed Delete, the caret leaving a
-    /// mapped item, the update tick) run as WordHost joins the add-in to the Word stand-in, on
-    /// copies of the shipped sample report (DEMOAR).
+    /// Group 4 jobs (menus, help, fonts, document labels, repurposed Paste and Delete, the caret
+    /// leaving a mapped item, check-box and dropdown switches) run as WordHost joins the add-in to
+    /// the Word stand-in, on copies of the shipped sample report (DEMOAR).
     /// </summary>
     [Collection(Enterprise.Tests.ContextReport.ContextDoc.Collection)]
     public class G4JobTests
