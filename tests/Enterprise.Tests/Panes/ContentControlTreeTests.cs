@@ -28,7 +28,7 @@ namespace Enterprise.Tests.Panes
             Document doc = app.Documents.Open(file);
             // A control inside the company name, with a tag the mapping lacks (made before the
             // add-in connects: it takes away controls a user adds).
-            Range name = doc.ContentControls.Cast<ContentControl>().First(c => c.Tag == "XBRL.CompanyName").Range;
+            Range name = doc.ContentControls.Cast<ContentControl>().First(c => c.Tag == "Item.CompanyName").Range;
             doc.ContentControls.Add(WdContentControlType.wdContentControlText, doc.Range(name.Start + 1, name.Start + 2)).Tag = "Unknown";
             var host = new WordHost.Host(app);
             host.Connect(new GarteLixAddin());
@@ -38,9 +38,9 @@ namespace Enterprise.Tests.Panes
                 model.GenerateCCTree();
 
                 // One root: the basic-info section; the tuples' fields under their own tuple.
-                Assert.Equal("XBRL.BasicInfo(XBRL.CompanyName(Unknown!),XBRL.ReportDate,XBRL.NumberOfEmployees,XBRL.PH.Revenue,"
-                    + "XBRL.PH.OperatingCosts,XBRL.PH.OperatingProfit,Tuple.MajorShareholder(XBRL.ShareholderName,XBRL.ShareholdingRatio),"
-                    + "Tuple.MajorShareholder(XBRL.ShareholderName,XBRL.ShareholdingRatio))", string.Join(";", model.ContentControls.Select(Show)));
+                Assert.Equal("XBRL.BasicInfo(Item.CompanyName(Unknown!),Item.ReportDate,Item.NumberOfEmployees,Placeholder.Revenue,"
+                    + "Placeholder.OperatingCosts,Placeholder.OperatingProfit,Tuple.MajorShareholder(Item.ShareholderName,Item.ShareholdingRatio),"
+                    + "Tuple.MajorShareholder(Item.ShareholderName,Item.ShareholdingRatio))", string.Join(";", model.ContentControls.Select(Show)));
             }
             finally
             {

@@ -84,8 +84,8 @@ namespace Enterprise.Tests.Jobs
 
             Assert.True(ImportXbrl.ImportToCurrentDoc(doc, Copy(XbrlName), false, false));
 
-            Assert.Equal("示例实业股份有限公司", Text(doc, "XBRL.CompanyName"));
-            Assert.Equal("860", Text(doc, "XBRL.NumberOfEmployees"));
+            Assert.Equal("示例实业股份有限公司", Text(doc, "Item.CompanyName"));
+            Assert.Equal("860", Text(doc, "Item.NumberOfEmployees"));
             Assert.Equal(3, doc.SelectContentControlsByTag("Tuple.MajorShareholder").Count);
             Assert.Contains("25,000,000", doc.Content.Text);
             Assert.DoesNotContain("12,000,000.00", doc.Content.Text);
@@ -95,12 +95,12 @@ namespace Enterprise.Tests.Jobs
         public void ImportFormerXbrl_FillsOnlyWhatIsEmpty()
         {
             var doc = OpenReport();
-            doc.SelectContentControlsByTag("XBRL.CompanyName").Cast<ContentControl>().First().Range.Text = "";
+            doc.SelectContentControlsByTag("Item.CompanyName").Cast<ContentControl>().First().Range.Text = "";
 
             Assert.True(ImportXbrl.ImportToCurrentDoc(doc, Copy(XbrlName), true, false));
 
-            Assert.Equal("示例实业股份有限公司", Text(doc, "XBRL.CompanyName"));
-            Assert.Equal("1,250", Text(doc, "XBRL.NumberOfEmployees"));
+            Assert.Equal("示例实业股份有限公司", Text(doc, "Item.CompanyName"));
+            Assert.Equal("1,250", Text(doc, "Item.NumberOfEmployees"));
             Assert.Equal(2, doc.SelectContentControlsByTag("Tuple.MajorShareholder").Count);
             Assert.Contains("12,000,000.00", doc.Content.Text);
         }
@@ -178,7 +178,7 @@ namespace Enterprise.Tests.Jobs
                 new AppParas { OpType = OperationType.CombineWord, SubFilePath = sub });
 
             Assert.Equal("25,000,000", PRILATO.Common.WordAddin.WordHelper.GetCellValue(doc.Tables[1].Cell(2, 2)));
-            Assert.Equal("演示科技股份有限公司", Text(doc, "XBRL.CompanyName"));
+            Assert.Equal("演示科技股份有限公司", Text(doc, "Item.CompanyName"));
             Assert.Equal(1, app.Documents.Count);
         }
 
@@ -221,7 +221,7 @@ namespace Enterprise.Tests.Jobs
                 var doc = app.Documents.Open(Copy("report.docx", "job.docx"));
 
                 Assert.False(File.Exists(jobFile));
-                Assert.Equal("演示科技股份有限公司", Text(doc, "XBRL.CompanyName"));
+                Assert.Equal("演示科技股份有限公司", Text(doc, "Item.CompanyName"));
             }
             finally
             {

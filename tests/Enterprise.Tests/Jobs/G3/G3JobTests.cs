@@ -109,15 +109,12 @@ namespace Enterprise.Tests.Jobs
                 Assert.Equal("8,000,000.00", Cell(doc, 3, 2));
                 Assert.Equal("营业收入", Cell(doc, 2, 1));
 
-                // Controls are cleared only when their tag names an Item ("Item…") the mapping
-                // knows; the sample tags its items "XBRL.…", so one is renamed here.
-                DocumentInfo.Get(doc).Mapping.GetMappingById("XBRL.NumberOfEmployees").Id = "Item.NumberOfEmployees";
-                doc.ContentControls.Cast<ContentControl>().First(c => c.Tag == "XBRL.NumberOfEmployees").Tag = "Item.NumberOfEmployees";
+                // With the whole document selected every mapped item control is cleared.
                 app.Selection.SetRange(0, doc.Content.End);
                 host.Run("--click", "ClearSelectedMappingValue");
                 Func<string, ContentControl> control = tag => doc.ContentControls.Cast<ContentControl>().First(c => c.Tag == tag);
                 Assert.True(control("Item.NumberOfEmployees").ShowingPlaceholderText);
-                Assert.Equal("演示科技股份有限公司", control("XBRL.CompanyName").Range.Text);
+                Assert.True(control("Item.CompanyName").ShowingPlaceholderText);
                 Assert.Equal("", Cell(doc, 4, 2));
             });
         }
@@ -134,13 +131,13 @@ namespace Enterprise.Tests.Jobs
                 Assert.Equal(length, doc.Content.End);
 
                 // What follows the user's OK: the locked company-name control is unlocked and goes.
-                var name = doc.ContentControls.Cast<ContentControl>().First(c => c.Tag == "XBRL.CompanyName");
+                var name = doc.ContentControls.Cast<ContentControl>().First(c => c.Tag == "Item.CompanyName");
                 name.LockContentControl = true;
                 name.LockContents = true;
                 var r = name.Range;
                 app.Selection.SetRange(r.Start - 1, r.End + 1);
                 DeleteRange.Delete(doc, app.Selection);
-                Assert.DoesNotContain(doc.ContentControls.Cast<ContentControl>(), c => c.Tag == "XBRL.CompanyName");
+                Assert.DoesNotContain(doc.ContentControls.Cast<ContentControl>(), c => c.Tag == "Item.CompanyName");
                 Assert.DoesNotContain("演示科技股份有限公司", doc.Content.Text);
 
                 ContentControl empty;
@@ -178,8 +175,8 @@ namespace Enterprise.Tests.Jobs
                 Assert.StartsWith("年度乙", doc.Content.Text);
 
                 // A copied control pasted: kept with PasteWithCC, deleted (its text stays) without.
-                Func<int> names = () => doc.ContentControls.Cast<ContentControl>().Count(c => c.Tag == "XBRL.CompanyName");
-                doc.ContentControls.Cast<ContentControl>().First(c => c.Tag == "XBRL.CompanyName").Copy();
+                Func<int> names = () => doc.ContentControls.Cast<ContentControl>().Count(c => c.Tag == "Item.CompanyName");
+                doc.ContentControls.Cast<ContentControl>().First(c => c.Tag == "Item.CompanyName").Copy();
                 app.Selection.SetRange(0, 0);
                 host.Run("--click", "PasteWithoutCC");
                 Assert.Equal(1, names());

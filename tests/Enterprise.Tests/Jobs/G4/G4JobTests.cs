@@ -86,10 +86,10 @@ namespace Enterprise.Tests.Jobs
             Run(true, (app, doc, host, addin) =>
             {
                 host.Run("--click", "btnChangeKaiti");
-                Assert.Equal("楷体_GB2312", Cc(doc, "XBRL.CompanyName").Range.Font.Name);
+                Assert.Equal("楷体_GB2312", Cc(doc, "Item.CompanyName").Range.Font.Name);
                 Assert.Equal("楷体_GB2312", doc.Paragraphs[1].Range.Font.Name);
                 host.Run("--click", "btnChangeHuawenkaiti");
-                Assert.Equal("华文楷体", Cc(doc, "XBRL.PH.Revenue").Range.Font.Name);
+                Assert.Equal("华文楷体", Cc(doc, "Placeholder.Revenue").Range.Font.Name);
             });
         }
 
@@ -98,7 +98,7 @@ namespace Enterprise.Tests.Jobs
         {
             Run(true, (app, doc, host, addin) =>
             {
-                Range name = Cc(doc, "XBRL.CompanyName").Range;
+                Range name = Cc(doc, "Item.CompanyName").Range;
                 host.Run("--select-at", name.Start + ":" + name.End);
                 // (The font-name box is left out: its list is read once per process, when the
                 // handlers are made, and another test may have made them without Word's fonts.)
@@ -106,7 +106,7 @@ namespace Enterprise.Tests.Jobs
                 host.Run("--toggle", "setBoldButton=true");
                 host.Run("--toggle", "setUnderlineButton=true");
 
-                Font font = Cc(doc, "XBRL.CompanyName").Range.Font;
+                Font font = Cc(doc, "Item.CompanyName").Range.Font;
                 Assert.Equal(12f, font.Size);
                 Assert.NotEqual(0, font.Bold);
                 Assert.Equal(WdUnderline.wdUnderlineSingle, font.Underline);
@@ -144,24 +144,24 @@ namespace Enterprise.Tests.Jobs
             {
                 // A second place bound to the same fact (concept, context, unit), as a template may have.
                 var mapping = DocumentInfo.Get(doc).Mapping;
-                var first = (PRILATO.Common.XbrlMapping.Item)mapping.GetMappingById("XBRL.NumberOfEmployees");
-                mapping.HierarchicalMappings.Add(new PRILATO.Common.XbrlMapping.Item { Id = "XBRL.NumberOfEmployees.Again", Concept = first.Concept, ContextRef = first.ContextRef, UnitRef = first.UnitRef, Decimals = first.Decimals });
+                var first = (PRILATO.Common.XbrlMapping.Item)mapping.GetMappingById("Item.NumberOfEmployees");
+                mapping.HierarchicalMappings.Add(new PRILATO.Common.XbrlMapping.Item { Id = "Item.NumberOfEmployees.Again", Concept = first.Concept, ContextRef = first.ContextRef, UnitRef = first.UnitRef, Decimals = first.Decimals });
                 using (new TurnOffContentControlAddFobidden())
                 {
                     doc.Content.InsertParagraphAfter();
                     Range end = doc.Range(doc.Content.End - 1, doc.Content.End - 1);
                     end.Text = "1,250";
-                    doc.ContentControls.Add(WdContentControlType.wdContentControlText, doc.Range(end.Start, end.Start + 5)).Tag = "XBRL.NumberOfEmployees.Again";
+                    doc.ContentControls.Add(WdContentControlType.wdContentControlText, doc.Range(end.Start, end.Start + 5)).Tag = "Item.NumberOfEmployees.Again";
                 }
                 ConsistenceHelper.ReloadMultiMappingInfo(doc);
 
-                Range employees = Cc(doc, "XBRL.NumberOfEmployees").Range;
+                Range employees = Cc(doc, "Item.NumberOfEmployees").Range;
                 host.Run("--select-at", employees.Start + ":" + employees.End);
                 host.Run("--type", "2000");
-                Assert.Equal("2000", Cc(doc, "XBRL.NumberOfEmployees").Range.Text);
-                host.Run("--select", "XBRL.CompanyName");
-                Assert.Equal("2,000", Cc(doc, "XBRL.NumberOfEmployees").Range.Text);
-                Assert.Equal("2,000", Cc(doc, "XBRL.NumberOfEmployees.Again").Range.Text);
+                Assert.Equal("2000", Cc(doc, "Item.NumberOfEmployees").Range.Text);
+                host.Run("--select", "Item.CompanyName");
+                Assert.Equal("2,000", Cc(doc, "Item.NumberOfEmployees").Range.Text);
+                Assert.Equal("2,000", Cc(doc, "Item.NumberOfEmployees.Again").Range.Text);
             });
         }
 
@@ -232,13 +232,13 @@ namespace Enterprise.Tests.Jobs
 
                 // Entering and leaving without a change switches nothing.
                 host.Run("--select", "XBRL.SwitchList");
-                host.Run("--select", "XBRL.CompanyName");
+                host.Run("--select", "Item.CompanyName");
                 Assert.Contains(doc.ContentControls.Cast<ContentControl>(), c => c.Tag == "Sec.A");
 
                 // A non-default entry counts as "no": Sec.A goes, Sec.B stays.
                 host.Run("--select", "XBRL.SwitchList");
                 list.DropdownListEntries[2].Select();
-                host.Run("--select", "XBRL.CompanyName");
+                host.Run("--select", "Item.CompanyName");
                 Assert.DoesNotContain(doc.ContentControls.Cast<ContentControl>(), c => c.Tag == "Sec.A");
                 Assert.Contains(doc.ContentControls.Cast<ContentControl>(), c => c.Tag == "Sec.B");
             });

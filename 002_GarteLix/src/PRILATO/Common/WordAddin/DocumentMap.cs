@@ -97,7 +97,8 @@ namespace PRILATO.Common.WordAddin
             List<HeaderInfo> headers = new List<HeaderInfo>();
             Find find = range.Find;
             find.ClearFormatting();
-            find.Text = @"@#@";
+            // An empty text with Format on finds paragraphs by their outline level alone.
+            find.Text = "";
             find.ParagraphFormat.OutlineLevel = (WdOutlineLevel)level;
             // wdFindStop ends the loop at the end of the document instead of wrapping back to the
             // start and looping forever.
