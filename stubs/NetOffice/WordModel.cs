@@ -586,13 +586,35 @@ namespace NetOffice.WordApi.Model
         public bool ReadingLayout;
         public bool ShowHiddenText;
         public int LastScrolledTo;
-        public readonly int Hwnd;
+        private readonly int _fakeHwnd;
+        private global::System.Windows.Forms.Form _window;
         private static int _nextHwnd = 0x10010;
+
+        /// <summary>
+        /// Word's window handle owns the add-in's message boxes and dialogs. Under Mono a handle
+        /// owns a Windows Forms window only if it belongs to one, so the window is a hidden form,
+        /// made on first use (a number stands in where no display is available).
+        /// </summary>
+        public int Hwnd
+        {
+            get
+            {
+                try
+                {
+                    if (_window == null) _window = new global::System.Windows.Forms.Form { Text = Doc.DisplayName, ShowInTaskbar = false };
+                    return (int)_window.Handle;
+                }
+                catch
+                {
+                    return _fakeHwnd;
+                }
+            }
+        }
 
         public WindowModel(DocModel doc)
         {
             Doc = doc;
-            Hwnd = global::System.Threading.Interlocked.Add(ref _nextHwnd, 16);
+            _fakeHwnd = global::System.Threading.Interlocked.Add(ref _nextHwnd, 16);
             Selection = new SelectionModel(this);
         }
     }

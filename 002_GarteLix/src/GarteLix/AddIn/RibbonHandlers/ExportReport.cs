@@ -131,8 +131,7 @@ namespace GarteLix.Addin.RibbonHandlers
 
             if (!PdfHotfixCheck.CheckPdfHotfix(wordDoc))
             {
-                var configForm = new PdfHotfixPrompt();
-                configForm.ShowDialog();
+                WpfParts.Run(() => new PdfHotfixPrompt().ShowDialog());
                 try { wordDoc.Dispose(); } catch { }
                 return;
             }
@@ -216,7 +215,7 @@ namespace GarteLix.Addin.RibbonHandlers
                     isCopyXbrlAndWord = result.IsPerfect;
                     if (!isCopyXbrlAndWord)
                     {
-                        XbrlValidation.ShowValidateResult(wordDoc, xbrlInstance, factToDocMapping, result);
+                        WpfParts.Run(() => XbrlValidation.ShowValidateResult(wordDoc, xbrlInstance, factToDocMapping, result));
                         if (MessageBoxHelper.Show("XBRL事实验证没有通过，可以继续导出XBRL实例文档，但是递交的时候可能会被驳回。还要继续导出吗？", "提示", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.Cancel)
                         {
                             return;
@@ -1446,9 +1445,9 @@ namespace GarteLix.Addin.RibbonHandlers
         private static void AddReportSNAndDate(XbrlInstance xbrlInstance, Document wordDoc)
         {
             var xbrlInfo = new XbrlInfo(wordDoc);
-            var dei_ReportSNFact = xbrlInstance.Facts.FirstOrDefault(f => f.Name == "ReportSN");
-            var dei_DocCodeFact = xbrlInstance.Facts.FirstOrDefault(f => f.Name == "DocumentDate");
-            var dei_CompNameFact = xbrlInstance.Facts.FirstOrDefault(f => f.Name == "CompanyName");
+            var dei_ReportSNFact = xbrlInstance.Facts.FirstOrDefault(f => f.QualifiedName.Name == "ReportSN");
+            var dei_DocCodeFact = xbrlInstance.Facts.FirstOrDefault(f => f.QualifiedName.Name == "DocumentDate");
+            var dei_CompNameFact = xbrlInstance.Facts.FirstOrDefault(f => f.QualifiedName.Name == "CompanyName");
 
             // ReportSN is added only with a non-empty GongGaoBianHao. It goes in the DocumentDate
             // fact's context if one exists, else in the latest instant context.
@@ -1548,7 +1547,7 @@ namespace GarteLix.Addin.RibbonHandlers
                     var item = condition.Items.FirstOrDefault((c) => c.Value == docInfo.XbrlInfo.FinacialStatement);
                     if (item != null)
                     {
-                        var cur_DocTypeFact = xbrlInstance.Facts.FirstOrDefault(e => e.Name == "DocumentType") as Item;
+                        var cur_DocTypeFact = xbrlInstance.Facts.FirstOrDefault(e => e.QualifiedName.Name == "DocumentType") as Item;
                         var latestDurationCtx = GetLatestDurationContext(xbrlInstance);
                         if (cur_DocTypeFact == null)
                         {
@@ -1585,7 +1584,7 @@ namespace GarteLix.Addin.RibbonHandlers
         private static void SetBaoGaoYiWuRenDaiMa(XbrlInstance xbrlInstance, Document wordDoc)
         {
             var xbrlInfo = new XbrlInfo(wordDoc);
-            var dei_TaskCodeFact = xbrlInstance.Facts.FirstOrDefault(f => f.Name == "BgReportingUnitSecurityCode") as Item;
+            var dei_TaskCodeFact = xbrlInstance.Facts.FirstOrDefault(f => f.QualifiedName.Name == "BgReportingUnitSecurityCode") as Item;
 
             if (dei_TaskCodeFact != null)
             {
