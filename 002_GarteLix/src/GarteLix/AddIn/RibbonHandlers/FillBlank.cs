@@ -129,8 +129,7 @@ namespace GarteLix.Addin.RibbonHandlers
             
             // Selection-change handling stays suspended while the modal window is open.
             SelectionChangeHandler.TurnOff = true;
-            FillBlankFactWindow win = new FillBlankFactWindow(wordDoc, factMapsForFilling);
-            win.ShowDialog();
+            WpfParts.Run(() => new FillBlankFactWindow(wordDoc, factMapsForFilling).ShowDialog());
             SelectionChangeHandler.TurnOff = false;
             
 

@@ -1,0 +1,204 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
+using GarteLix.Addin;
+using GarteLix.Addin.RibbonHandlers;
+using NetOffice.OfficeApi;
+using PRILATO.Common;
+using PRILATO.Common.WordAddin;
+using Xunit;
+using Word = NetOffice.WordApi;
+
+namespace Enterprise.Tests.Jobs
+{
+    /// <summary>
+    /// Group 1: export report (R1), Excel template (R5), clean Word copy (R6), summary supplement
+    /// (R8) and fill blanks (R9), run on the shipped sample report through GarteLixAddin.
+    /// </summary>
+    [Collection(Enterprise.Tests.ContextReport.ContextDoc.Collection)]
+    public class G1ExportTests
+    {
+        private static string Md5(byte[] bytes)
+        {
+            using (var md5 = MD5.Create())
+                return string.Concat(md5.ComputeHash(bytes).Select(b => b.ToString("x2")));
+        }
+
+        private static Word.ContentControl CC(Word.Document doc, string tag)
+        {
+            return doc.SelectContentControlsByTag(tag).First();
+        }
+
+        private static bool Enabled(string id, Word.Document doc)
+        {
+            return RibbonHandlerManager.GetHandler(id).GetEnabled(new RibbonControl(id, null, doc.ActiveWindow));
+        }
+
+        [Fact]
+        public void ExportReport_WritesPdfXbrlAndWordIntoTheDatedFolder_WithCrossedDigests()
+        {
+            using (var job = new G1Job())
+            {
+                job.Click("bnExportingDoc");
+
+                Assert.Empty(job.Messages);
+                string folder = Path.Combine(job.Dir, "report_" + DateTime.Now.ToString("yyyy-MM-dd"));
+                string pdf = Path.Combine(folder, "report.pdf");
+                string xbrl = Directory.GetFiles(folder, "*.xbrl").Single();
+                Assert.True(File.Exists(Path.Combine(folder, "report.docx")));
+
+                // The PDF digest is appended to the XBRL; the PDF carries the digest of the XBRL
+                // as it was before that line.
+                byte[] xbrlBytes = File.ReadAllBytes(xbrl);
+                string pdfMd5 = Md5(File.ReadAllBytes(pdf));
+                byte[] tail = Encoding.UTF8.GetBytes(string.Format("\n\t<Meta name=\"ExportedPDFMD5\" content=\"Xbrl-{0}\" />", pdfMd5));
+                Assert.Equal(tail, xbrlBytes.Skip(xbrlBytes.Length - tail.Length).ToArray());
+                string xbrlMd5 = Md5(xbrlBytes.Take(xbrlBytes.Length - tail.Length).ToArray());
+                string pdfText = Encoding.ASCII.GetString(File.ReadAllBytes(pdf));
+                Assert.Contains("/TR_XbrlMd5(" + xbrlMd5 + ")", pdfText);
+                Assert.Contains("/TR_ReportType(DEMOAR)", pdfText);
+
+                // The company name the document holds is found by its local name: no second
+                // CompanyName fact (which failed validation) is added.
+                string text = File.ReadAllText(xbrl);
+                Assert.Single(Regex.Matches(text, "<demo:CompanyName ").Cast<Match>());
+                Assert.Contains(">演示科技股份有限公司</demo:CompanyName>", text);
+            }
+        }
+
+        [Fact]
+        public void ExportReport_StopsWhenTheUserDoesNotSaveTheChanges()
+        {
+            using (var job = new G1Job())
+            {
+                job.Doc.Saved = false;
+                job.Click("bnExportingDoc");
+
+                Assert.Equal(new[] { "您对文件的修改没有保存，是否保存？" }, job.Messages);
+                Assert.Empty(Directory.GetDirectories(job.Dir));
+            }
+        }
+
+        [Fact]
+        public void ExportTemplate_IsOfferedForReportsWithATemplate_AndCopiesTheShippedFile()
+        {
+            using (var job = new G1Job())
+            {
+                const string id = "DeploySolution.ExportFinancialStatementTemplate";
+                Assert.True(Enabled(id, job.Doc));
+                // The step the save dialog feeds: the template beside the add-in is copied.
+                var source = (string)typeof(ExportFinancialStatementTemplate)
+                    .GetMethod("TryGetXlsxFileName", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { DocumentInfo.Get(job.Doc).Config });
+                Assert.Equal("DEMOAR.xlsx", Path.GetFileName(source));
+                Assert.True(File.Exists(source));
+
+                var plain = job.App.Documents.Add();
+                Assert.False(Enabled(id, plain));
+            }
+        }
+
+        [Fact]
+        public void ExportCleanWord_TheCopyHasNoControlsOrBindings_AndTheReportKeepsThem()
+        {
+            using (var job = new G1Job())
+            {
+                string target = Path.Combine(job.Dir, "clean.htn");
+                ExportToCleanDoc.Export(job.Doc, target, false);
+
+                using (var doc = WordprocessingDocument.Open(target, false))
+                {
+                    var body = doc.MainDocumentPart.Document.Body;
+                    Assert.Empty(body.Descendants<SdtElement>());
+                    Assert.Empty(body.Descendants<DataBinding>());
+                    Assert.Contains("演示科技股份有限公司", body.InnerText);
+                }
+                Assert.NotEqual(0, job.Doc.ContentControls.Count);
+
+                ExportToCleanDoc.Export(job.Doc, job.Doc.FullName, false);
+                Assert.Equal(new[] { "保存目标和文档目标一致" }, job.Messages);
+            }
+        }
+
+        [Fact]
+        public void Summary_MakesANewDocumentFromTheReportsFacts_WithoutControls()
+        {
+            using (var job = new G1Job())
+            {
+                job.Click("reviewBtn");
+
+                Assert.Equal(new[] { "生成概述补充成功。" }, job.Messages);
+                var summary = job.App.ActiveDocument;
+                Assert.NotEqual(job.Doc.FullName, summary.FullName);
+                Assert.Contains("公司名称：演示科技股份有限公司", summary.Content.Text);
+                Assert.Contains("在职员工人数：1,250人", summary.Content.Text);
+                Assert.Equal(0, summary.ContentControls.Count);
+            }
+        }
+
+        [Fact]
+        public void Summary_RaisesEveryNumberOfTheReportSN()
+        {
+            using (var job = new G1Job())
+            {
+                var info = DocumentInfo.Get(job.Doc).XbrlInfo;
+                info.GongGaoBianHao = "2025-009";
+                typeof(GenerateSummary).GetMethod("ResetReportSN", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { job.Doc });
+                Assert.Equal("2026-010", new XbrlInfo(job.Doc).GongGaoBianHao);
+            }
+        }
+
+        [Fact]
+        public void FillBlank_SaysWhenNothingIsBlank_ListsABlankFact_AndFillsIt()
+        {
+            using (var job = new G1Job())
+            {
+                job.Click("cmFillBlank");
+                Assert.Equal(new[] { "没有任何空白项需要替换。" }, job.Messages);
+
+                var employees = CC(job.Doc, "XBRL.NumberOfEmployees");
+                employees.LockContents = false;
+                employees.Range.Text = "";
+                job.Messages.Clear();
+                // Now the blank is listed in the window (WPF: it does not open under Mono).
+                job.Click("cmFillBlank");
+                Assert.Empty(job.Messages);
+
+                FillBlank.Fill(job.Doc, "*");
+                Assert.Equal("*", CC(job.Doc, "XBRL.NumberOfEmployees").Range.Text);
+                Assert.Equal("演示科技股份有限公司", CC(job.Doc, "XBRL.CompanyName").Range.Text);
+            }
+        }
+
+        [Fact]
+        public void FillBlank_OnAContextReportWritesAnAsteriskIntoItsEmptyItems()
+        {
+            Word.ContentControl empty = null, filled = null;
+            // The controls are made before the add-in connects: it deletes controls a user adds.
+            using (var job = new G1Job(app =>
+            {
+                var doc = app.Documents.Add();
+                doc.Content.Text = "\r上海";
+                new XbrlInfo { ReportCode = "CTXTEST" }.SaveToWord(doc);
+                empty = Enterprise.Tests.ContextReport.ContextDoc.Wrap(doc, 1);
+                filled = Enterprise.Tests.ContextReport.ContextDoc.Wrap(doc, 2);
+                Enterprise.Tests.ContextReport.ContextDoc.MapItem(doc, empty, "ctx:Cash");
+                Enterprise.Tests.ContextReport.ContextDoc.MapItem(doc, filled, "ctx:CompanyName");
+                return doc;
+            }))
+            {
+                job.Click("cmFillBlank");
+
+                Assert.Equal("*", empty.Range.Text);
+                Assert.Equal("上海", filled.Range.Text);
+            }
+        }
+    }
+}
