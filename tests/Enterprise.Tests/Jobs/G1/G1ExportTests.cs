@@ -86,6 +86,23 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
+        public void ExportReport_AFactThatIsNotANumberFailsValidation_AndTheUserMayStop()
+        {
+            using (var job = new G1Job())
+            {
+                var employees = CC(job.Doc, "XBRL.NumberOfEmployees");
+                employees.LockContents = false;
+                employees.Range.Text = "abc";
+                job.Doc.Saved = true;
+                job.Click("bnExportingDoc");
+
+                Assert.Single(job.Messages);
+                Assert.StartsWith("XBRL事实验证没有通过", job.Messages[0]);
+                Assert.Empty(Directory.GetDirectories(job.Dir));
+            }
+        }
+
+        [Fact]
         public void ExportTemplate_IsOfferedForReportsWithATemplate_AndCopiesTheShippedFile()
         {
             using (var job = new G1Job())
