@@ -62,8 +62,11 @@ namespace NetOffice.OfficeApi.Model
         {
             get
             {
-                if (_parts == null) Load();
-                return _parts.Where(p => !p.Deleted).ToList();
+                lock (_doc.Sync)
+                {
+                    if (_parts == null) Load();
+                    return _parts.Where(p => !p.Deleted).ToList();
+                }
             }
         }
 
@@ -110,6 +113,13 @@ namespace NetOffice.OfficeApi.Model
 
         public XmlPartModel Add(string xml)
         {
+            // Package writes take the document's lock, as the flat-OPC reads do: a background
+            // read (WordOpenXML) must not meet a part half added. Word serializes such calls.
+            lock (_doc.Sync) return AddCore(xml);
+        }
+
+        private XmlPartModel AddCore(string xml)
+        {
             if (_parts == null) Load();
             var m = new XmlPartModel { Xml = new XmlDocument { PreserveWhitespace = true } };
             if (!string.IsNullOrEmpty(xml)) m.Xml.LoadXml(xml);
@@ -128,7 +138,10 @@ namespace NetOffice.OfficeApi.Model
         {
             if (m.Deleted) return;
             m.Deleted = true;
-            try { _doc.Main.DeletePart(m.Part); } catch { }
+            lock (_doc.Sync)
+            {
+                try { _doc.Main.DeletePart(m.Part); } catch { }
+            }
             _doc.Saved = false;
         }
 
@@ -153,7 +166,10 @@ namespace NetOffice.OfficeApi.Model
         public void Flush()
         {
             if (_parts == null) return;
-            foreach (var m in _parts) if (!m.Deleted && m.Dirty) WritePart(m);
+            lock (_doc.Sync)
+            {
+                foreach (var m in _parts) if (!m.Deleted && m.Dirty) WritePart(m);
+            }
         }
 
         /// <summary>Called after a node changed: the part is written on save and mapped controls follow.</summary>
