@@ -31,9 +31,9 @@ namespace Enterprise.Tests.Jobs
             string report = Path.Combine(Dir, "report.docx");
             File.Copy(Sample("report.docx"), report);
             Doc = open != null ? open(App) : App.Documents.Open(report);
+            closer = new System.Threading.Timer(_ => CloseMessageBoxes(), null, 200, 200);
             Host = new Host(App);
             Host.Connect(new GarteLix.Addin.GarteLixAddin());
-            closer = new System.Threading.Timer(_ => CloseMessageBoxes(), null, 200, 200);
         }
 
         public static string Sample(string name)
