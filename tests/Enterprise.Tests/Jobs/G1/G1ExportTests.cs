@@ -148,13 +148,17 @@ namespace Enterprise.Tests.Jobs
         {
             using (var job = new G1Job())
             {
+                var employees = CC(job.Doc, "XBRL.NumberOfEmployees");
+                employees.LockContents = false;
+                employees.Range.Text = "";
                 job.Click("reviewBtn");
 
                 Assert.Equal(new[] { "生成概述补充成功。" }, job.Messages);
                 var summary = job.App.ActiveDocument;
                 Assert.NotEqual(job.Doc.FullName, summary.FullName);
                 Assert.Contains("公司名称：演示科技股份有限公司", summary.Content.Text);
-                Assert.Contains("在职员工人数：1,250人", summary.Content.Text);
+                // A fact the report leaves blank is filled with the text "概述补充".
+                Assert.Contains("在职员工人数：概述补充人", summary.Content.Text);
                 Assert.Equal(0, summary.ContentControls.Count);
             }
         }
