@@ -62,8 +62,11 @@ namespace NetOffice.OfficeApi.Model
         {
             get
             {
-                if (_parts == null) Load();
-                return _parts.Where(p => !p.Deleted).ToList();
+                lock (_doc.Sync)
+                {
+                    if (_parts == null) Load();
+                    return _parts.Where(p => !p.Deleted).ToList();
+                }
             }
         }
 
@@ -108,10 +111,10 @@ namespace NetOffice.OfficeApi.Model
             props.DataStoreItem.Save();
         }
 
-        // Adding and deleting parts change the package, which a background reader (WordOpenXML) may be
-        // walking at the same time: both hold the document's lock.
         public XmlPartModel Add(string xml)
         {
+            // Package writes take the document's lock, as the flat-OPC reads do: a background
+            // read (WordOpenXML) must not meet a part half added. Word serializes such calls.
             lock (_doc.Sync) return AddCore(xml);
         }
 
@@ -163,7 +166,10 @@ namespace NetOffice.OfficeApi.Model
         public void Flush()
         {
             if (_parts == null) return;
-            foreach (var m in _parts) if (!m.Deleted && m.Dirty) WritePart(m);
+            lock (_doc.Sync)
+            {
+                foreach (var m in _parts) if (!m.Deleted && m.Dirty) WritePart(m);
+            }
         }
 
         /// <summary>Called after a node changed: the part is written on save and mapped controls follow.</summary>
