@@ -190,6 +190,8 @@ namespace GarteLix.Addin
                 else if (IxlaLix.ReportSystem.WordAddinCommon.DocumentContext.GetContext(doc).IsReport)
                 {
                     IxlaLix.ReportSystem.WordAddinCommon.PasteTableFunc.PasteTable2(this);
+                    // PasteTable2 has pasted already: Word's own paste would paste a second time.
+                    cancelDefault = true;
                 }
                 else
                     cancelDefault = false;
