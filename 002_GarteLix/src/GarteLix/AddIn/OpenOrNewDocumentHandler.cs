@@ -228,7 +228,7 @@ namespace GarteLix.Addin
             xbrlInfo.SaveToWord(wordDoc);
 
             //将编号值同时设置到指定的单元格中
-            WpfParts.Run(() => GarteLix.AddIn.ReportSettingWindow.BindXbrlInfoToCC(wordDoc));
+            XbrlInfoBinding.BindXbrlInfoToCC(wordDoc);
         }
 
         /// <summary>

@@ -607,7 +607,7 @@ namespace GarteLix.Addin.RibbonHandlers
                 }
             }
 
-            WpfParts.Run(() => GarteLix.AddIn.ReportSettingWindow.BindXbrlInfoToCC(reportDoc));
+            XbrlInfoBinding.BindXbrlInfoToCC(reportDoc);
         }
     }
 }
