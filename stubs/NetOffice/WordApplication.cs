@@ -233,7 +233,7 @@ namespace NetOffice.WordApi
             }
         }
 
-        /// <summary>Closes a document: DocumentBeforeClose first (a handler may cancel), then the document goes away.</summary>
+        /// <summary>Closes a document: DocumentBeforeClose first (a handler may cancel), then the document and its window go away.</summary>
         public bool Close(DocModel doc, bool? saveChanges)
         {
             if (doc.Closed) return true;
@@ -247,6 +247,7 @@ namespace NetOffice.WordApi
             if (wasActive) Ev.Each(WindowDeactivate, h => h(new Document(doc), win));
             doc.Closed = true;
             Docs.Remove(doc);
+            doc.Window.Destroy();
             if (wasActive)
             {
                 Active = Docs.LastOrDefault();

@@ -589,12 +589,16 @@ namespace NetOffice.WordApi.Model
         private readonly int _numberHwnd;
         private static int _nextHwnd = 0x10010;
         private global::System.Windows.Forms.Form _frame;
+        private global::System.Windows.Forms.Control _workPane;
         private bool _noFrame;
 
         /// <summary>The window's handle. In a visible Word (one a user started) it is a real window
         /// that dialogs can be owned by: a hidden frame made when the handle is first asked for.
         /// An invisible Word (started through automation, as tests do) or one without a display
-        /// has a number of its own, which owns no dialog.</summary>
+        /// has a number of its own, which owns no dialog.
+        /// The frame holds Word's inner windows as child windows, each control's Name standing for
+        /// its window class: the command bar dock, in it the work pane titled with the caption, in
+        /// it the document window ("_WwG", "XForms Parent").</summary>
         public int Hwnd
         {
             get
@@ -604,16 +608,36 @@ namespace NetOffice.WordApi.Model
                     try
                     {
                         var frame = new global::System.Windows.Forms.Form { Text = Doc.DisplayName + " - Word", ShowInTaskbar = false };
-                        frame.Handle.ToInt64();
+                        var dock = new global::System.Windows.Forms.Control { Name = "MsoCommandBarDock" };
+                        var workPane = new global::System.Windows.Forms.Control { Name = "MsoWorkPane" };
+                        var docWindow = new DocumentWindowControl { Name = "_WwG", Text = "XForms Parent" };
+                        frame.Controls.Add(dock);
+                        dock.Controls.Add(workPane);
+                        workPane.Controls.Add(docWindow);
+                        foreach (var window in new global::System.Windows.Forms.Control[] { frame, dock, workPane, docWindow })
+                            window.Handle.ToInt64();
                         _frame = frame;
+                        _workPane = workPane;
                     }
                     catch (Exception)
                     {
                         _noFrame = true;
                     }
                 }
+                // the work pane's title follows the caption (a save under another name changes it)
+                if (_workPane != null && _workPane.Text != Doc.DisplayName) _workPane.Text = Doc.DisplayName;
                 return _frame != null ? (int)_frame.Handle : _numberHwnd;
             }
+        }
+
+        /// <summary>Word destroys a document's window when the document closes.</summary>
+        public void Destroy()
+        {
+            _noFrame = true;
+            if (_frame == null) return;
+            _frame.Dispose();
+            _frame = null;
+            _workPane = null;
         }
 
         public WindowModel(DocModel doc)
@@ -621,6 +645,32 @@ namespace NetOffice.WordApi.Model
             Doc = doc;
             _numberHwnd = global::System.Threading.Interlocked.Add(ref _nextHwnd, 16);
             Selection = new SelectionModel(this);
+        }
+    }
+
+    /// <summary>
+    /// Word's document window. Add-ins subclass it (NativeWindow.AssignHandle) to hear its WM_DESTROY,
+    /// as Windows sends it to every window procedure in the chain. Mono's WinForms drops it for the
+    /// subclassing windows once the control has let go of its handle on WM_DESTROY; this window
+    /// passes it on to them.
+    /// </summary>
+    internal sealed class DocumentWindowControl : global::System.Windows.Forms.Control
+    {
+        private const int WM_DESTROY = 0x0002;
+        private static readonly global::System.Reflection.MethodInfo WndProcOfWindow = typeof(global::System.Windows.Forms.NativeWindow).GetMethod("WndProc",
+            global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic, null,
+            new[] { typeof(global::System.Windows.Forms.Message).MakeByRefType() }, null);
+
+        protected override void WndProc(ref global::System.Windows.Forms.Message m)
+        {
+            base.WndProc(ref m);
+            if (m.Msg != WM_DESTROY || Environment.OSVersion.Platform == PlatformID.Win32NT) return;
+            global::System.Windows.Forms.NativeWindow subclass, last = null;
+            while ((subclass = global::System.Windows.Forms.NativeWindow.FromHandle(m.HWnd)) != null && subclass != last)
+            {
+                WndProcOfWindow.Invoke(subclass, new object[] { global::System.Windows.Forms.Message.Create(m.HWnd, m.Msg, m.WParam, m.LParam) });
+                last = subclass;
+            }
         }
     }
 
