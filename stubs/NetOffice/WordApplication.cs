@@ -296,6 +296,14 @@ namespace NetOffice.WordApi
             doc.Saved = true;
         }
 
+        /// <summary>F12: DocumentBeforeSave with SaveAsUI; unless a handler cancels, Word's Save As dialog saves as path.</summary>
+        public void SaveAsWithDialog(DocModel doc, string path)
+        {
+            bool saveAsUI = true, cancel = false;
+            Ev.Each(DocumentBeforeSave, h => h(new Document(doc), ref saveAsUI, ref cancel));
+            if (!cancel) Save(doc, path, null, false);
+        }
+
         private static WdSaveFormat FormatFromExtension(string path)
         {
             switch (Path.GetExtension(path).ToLowerInvariant())
@@ -398,6 +406,9 @@ namespace NetOffice.WordApi
 
         /// <summary>For the host: text that Selection.Paste inserts (what a user copied elsewhere); null uses the system clipboard.</summary>
         public string ClipboardText { get { return M.ClipboardText; } set { M.ClipboardText = value; M.ClipboardFragment = null; } }
+
+        /// <summary>For the host: the user presses F12 and answers Word's Save As dialog with path.</summary>
+        public void SaveAsWithDialog(string path) { M.SaveAsWithDialog(M.Active, path); }
 
         public void ScreenRefresh() { M.ScreenRefreshCount++; }
 

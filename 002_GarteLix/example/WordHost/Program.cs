@@ -31,9 +31,13 @@ actions, carried out in order:
   --select TAG          put the cursor into the content control tagged TAG (enter/exit events)
   --select-at START[:END] select characters START to END of the document
   --type TEXT           type TEXT at the cursor
+  --tick TAG[#N]        click a check box: the one tagged TAG (or the first in the control tagged TAG),
+                        #N the Nth box from there on; the cursor enters it and its state flips
+  --choose TAG=ENTRY    pick ENTRY in the dropdown or combo box tagged TAG (the cursor enters it and
+                        stays there: leaving it, e.g. by --select-at, raises its exit)
   --clipboard TEXT      put TEXT on the clipboard
   --save                save the document (Ctrl+S)
-  --save-as PATH        save the document as PATH (F12)
+  --save-as PATH        F12, and answer Word's Save As dialog with PATH
   --open PATH           open another document
   --show                print the document's state now";
 
@@ -166,6 +170,13 @@ actions, carried out in order:
                     Console.WriteLine("type \"{0}\"", value);
                     app.Selection.TypeText(value);
                     return true;
+                case "--tick":
+                    Tick(value);
+                    return true;
+                case "--choose":
+                    string[] choice = value.Split(new[] { '=' }, 2);
+                    Choose(choice[0], choice[1]);
+                    return true;
                 case "--clipboard":
                     app.ClipboardText = value;
                     return true;
@@ -175,7 +186,7 @@ actions, carried out in order:
                     return true;
                 case "--save-as":
                     Console.WriteLine("save as " + value);
-                    app.ActiveDocument.SaveAs2(System.IO.Path.GetFullPath(value));
+                    app.SaveAsWithDialog(System.IO.Path.GetFullPath(value));
                     return true;
                 case "--open":
                     Open(value);
@@ -273,7 +284,7 @@ actions, carried out in order:
             }
         }
 
-        private void SelectContentControl(string tag)
+        private Word.ContentControl SelectContentControl(string tag)
         {
             Word.ContentControl control = app.ActiveDocument.ContentControls.Cast<Word.ContentControl>().FirstOrDefault(c => c.Tag == tag);
             if (control == null)
@@ -283,6 +294,42 @@ actions, carried out in order:
             Console.WriteLine("select {0}", tag);
             Word.Range range = control.Range;
             app.Selection.SetRange(range.Start, range.Start);
+            return control;
+        }
+
+        /// <summary>A click on a check box: the cursor enters it and Word flips its state (a mapped box writes its node).</summary>
+        private void Tick(string value)
+        {
+            string[] at = value.Split('#');
+            Word.ContentControl tagged = app.ActiveDocument.ContentControls.Cast<Word.ContentControl>().FirstOrDefault(c => c.Tag == at[0]);
+            if (tagged == null)
+            {
+                throw new ArgumentException("no content control tagged " + at[0]);
+            }
+            Word.ContentControl box = app.ActiveDocument.ContentControls.Cast<Word.ContentControl>()
+                .Where(c => c.Type == Word.Enums.WdContentControlType.wdContentControlCheckBox && c.Range.Start >= tagged.Range.Start)
+                .OrderBy(c => c.Range.Start).ElementAtOrDefault(at.Length > 1 ? int.Parse(at[1]) - 1 : 0);
+            if (box == null)
+            {
+                throw new ArgumentException("no check box at " + value);
+            }
+            Console.WriteLine("tick {0}", value);
+            app.Selection.SetRange(box.Range.Start, box.Range.Start);
+            box.Checked = !box.Checked;
+            Console.WriteLine("  checked: {0}", box.Checked);
+        }
+
+        /// <summary>Picks an entry of a dropdown or combo box: the cursor enters it and the entry becomes its text.</summary>
+        private void Choose(string tag, string entry)
+        {
+            Word.ContentControl control = SelectContentControl(tag);
+            Word.ContentControlListEntry item = control.DropdownListEntries.Cast<Word.ContentControlListEntry>().FirstOrDefault(e => e.Text == entry);
+            if (item == null)
+            {
+                throw new ArgumentException(tag + " has no entry " + entry);
+            }
+            Console.WriteLine("choose {0} = \"{1}\"", tag, entry);
+            item.Select();
         }
 
         private MethodInfo Method(string name)
