@@ -36,6 +36,7 @@ actions, carried out in order:
   --choose TAG=ENTRY    pick ENTRY in the dropdown or combo box tagged TAG (the cursor enters it and
                         stays there: leaving it, e.g. by --select-at, raises its exit)
   --clipboard TEXT      put TEXT on the clipboard
+  --clipboard-html FILE put FILE's text on the clipboard as ""HTML Format"" (as Excel does for a copied range)
   --save                save the document (Ctrl+S)
   --save-as PATH        F12, and answer Word's Save As dialog with PATH
   --open PATH           open another document
@@ -176,6 +177,10 @@ actions, carried out in order:
                 case "--choose":
                     string[] choice = value.Split(new[] { '=' }, 2);
                     Choose(choice[0], choice[1]);
+                    return true;
+                case "--clipboard-html":
+                    Console.WriteLine("clipboard HTML from " + value);
+                    System.Windows.Forms.Clipboard.SetData("HTML Format", System.IO.File.ReadAllText(value));
                     return true;
                 case "--clipboard":
                     app.ClipboardText = value;

@@ -72,6 +72,7 @@ namespace GarteLix.Addin.RibbonHandlers
                 var docInfo = DocumentInfo.Get(doc);
                 if (docInfo.IsReport == false)
                     return;
+                Paste();
             }
         }
         public override bool GetEnabled(NetOffice.OfficeApi.IRibbonControl control)
@@ -153,10 +154,11 @@ namespace GarteLix.Addin.RibbonHandlers
 
         private static string GetHtmlFromClipboard()
         {
-            // The clipboard calls below are Windows' own; elsewhere no "HTML Format" is on offer.
+            // The clipboard calls below are Windows' own; elsewhere "HTML Format" is read through
+            // Windows Forms' clipboard.
             if (Environment.OSVersion.Platform != PlatformID.Win32NT)
             {
-                return null;
+                return System.Windows.Forms.Clipboard.GetData("HTML Format") as string;
             }
             // Registering the standard "HTML Format" name returns the same format id that other
             // applications use for it.

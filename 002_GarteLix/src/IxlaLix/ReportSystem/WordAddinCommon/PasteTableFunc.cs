@@ -639,10 +639,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         [MethodImpl(MethodImplOptions.NoInlining)]
         static string GetHtmlFromClipboard()
         {
-            // The clipboard calls below are Windows' own; elsewhere no "HTML Format" is on offer.
+            // The clipboard calls below are Windows' own; elsewhere "HTML Format" is read through
+            // Windows Forms' clipboard.
             if (Environment.OSVersion.Platform != PlatformID.Win32NT)
             {
-                return null;
+                return System.Windows.Forms.Clipboard.GetData("HTML Format") as string;
             }
             // "HTML Format" is the registered clipboard name for HTML; registering an existing
             // name returns the same id.
