@@ -60,11 +60,12 @@ namespace NetOffice.WordApi
 
         public AppModel()
         {
-            // Word carries out its own Paste and Delete commands when they are run (ExecuteMso).
+            // Word carries out its own Copy, Paste and Delete commands when they are run (ExecuteMso).
             CommandBars.MsoExecuted += idMso =>
             {
                 if (Active == null) return;
-                if (idMso == "Paste") Wrapper().Selection.Paste();
+                if (idMso == "Copy") Wrapper().Selection.Copy();
+                else if (idMso == "Paste") Wrapper().Selection.Paste();
                 else if (idMso == "Delete") Wrapper().Selection.Delete();
             };
         }

@@ -169,6 +169,8 @@ namespace NetOffice.WordApi
         {
             D.App.ClipboardFragment = Edit.CopyFragment(S.Story, S.Start, S.End);
             D.App.ClipboardText = null;
+            // What another program put on the clipboard (e.g. Excel's "HTML Format") is replaced.
+            try { global::System.Windows.Forms.Clipboard.Clear(); } catch { }
         }
 
         public override object UnderlyingObject { get { return Win.Selection; } }

@@ -27,6 +27,7 @@ actions, carried out in order:
   --toggle ID=true|false press or release the toggle button ID
   --combo ID=TEXT       type TEXT into the combo box ID
   --mso IDMSO           run the built-in command IDMSO (repurposed by the add-in when its XML says so;
+                        Copy copies the selection with its content controls, Paste inserts it;
                         ContentControlRichText adds a content control around the selection)
   --select TAG          put the cursor into the content control tagged TAG (enter/exit events)
   --select-at START[:END] select characters START to END of the document
@@ -181,6 +182,8 @@ actions, carried out in order:
                 case "--clipboard-html":
                     Console.WriteLine("clipboard HTML from " + value);
                     System.Windows.Forms.Clipboard.SetData("HTML Format", System.IO.File.ReadAllText(value));
+                    // Another program's copy replaces what Word copied.
+                    app.ClipboardText = null;
                     return true;
                 case "--clipboard":
                     app.ClipboardText = value;
