@@ -281,7 +281,7 @@ namespace NetOffice.WordApi.Model
         }
 
         /// <summary>Inserts text at pos; '\r' or '\n' starts a new paragraph. Returns the number of positions added.</summary>
-        private static int InsertRaw(StoryModel st, int pos, string text)
+        private static int InsertRaw(StoryModel st, int pos, string text, W.RunProperties fmt = null)
         {
             if (string.IsNullOrEmpty(text)) return 0;
             var pt = Locate(st, pos);
@@ -294,7 +294,7 @@ namespace NetOffice.WordApi.Model
             {
                 if (lines[i].Length > 0)
                 {
-                    var run = MakeRun(lines[i], pt.Fmt);
+                    var run = MakeRun(lines[i], fmt ?? pt.Fmt);
                     if (beforeEl != null) beforeEl.InsertBeforeSelf(run); else parent.AppendChild(run);
                 }
                 if (i < lines.Length - 1)
@@ -469,8 +469,11 @@ namespace NetOffice.WordApi.Model
                     s = cs.Start; e = cs.Start;
                 }
             }
+            // as in Word, the new text takes the formatting of the first character it replaces
+            var first = st.SegsIn(s, e).FirstOrDefault(x => x.Kind == SegKind.Text || x.Kind == SegKind.Char);
+            var fmt = first == null ? null : (W.RunProperties)((first.El.Parent as W.Run)?.RunProperties?.CloneNode(true) ?? new W.RunProperties());
             int removed = DeleteRaw(st, s, e, true);
-            int added = InsertRaw(st, s, text ?? "");
+            int added = InsertRaw(st, s, text ?? "", fmt);
             doc.Shift(st, s, removed, added, self);
             if (sdt != null && sdt.Parent != null && string.IsNullOrEmpty(text))
             {

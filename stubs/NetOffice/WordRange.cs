@@ -487,8 +487,26 @@ namespace NetOffice.WordApi
         private T Get<T>(string key, Func<W.RunProperties, T> get, T dflt)
         {
             if (_standalone != null) { object v; return _standalone.TryGetValue(key, out v) ? (T)v : dflt; }
+            return get(Effective());
+        }
+
+        /// <summary>What the text shows, as Word's Font answers: each property from the run, else its paragraph style (and the styles it is based on), else the document defaults.</summary>
+        private W.RunProperties Effective()
+        {
+            var doc = _st.Doc;
+            var chain = new List<OpenXmlElement>();
             var rp = FirstProps();
-            return rp == null ? dflt : get(rp);
+            if (rp != null) chain.Add(rp);
+            var p = _st.Overlapping<W.Paragraph>(_s, Math.Max(_e, _s + 1)).FirstOrDefault();
+            foreach (var style in RangeInfo.StyleChain(doc, p?.ParagraphProperties?.ParagraphStyleId?.Val?.Value ?? RangeInfo.DefaultParaStyle(doc)))
+                if (style.StyleRunProperties != null) chain.Add(style.StyleRunProperties);
+            var defaults = doc.Main.StyleDefinitionsPart?.Styles?.DocDefaults?.RunPropertiesDefault?.RunPropertiesBaseStyle;
+            if (defaults != null) chain.Add(defaults);
+            var effective = new W.RunProperties();
+            foreach (var props in chain)
+                foreach (var child in props.ChildElements)
+                    if (!effective.ChildElements.Any(x => x.GetType() == child.GetType())) effective.AppendChild(child.CloneNode(true));
+            return effective;
         }
 
         private void Set(string key, object value, Action<W.RunProperties> set)
@@ -502,22 +520,22 @@ namespace NetOffice.WordApi
         public int Bold
         {
             get { return Get("Bold", rp => OnOff(rp.Bold), 0); }
-            set { Set("Bold", value, rp => { rp.Bold = value != 0 ? new W.Bold() : null; }); }
+            set { Set("Bold", value, rp => { rp.Bold = value != 0 ? new W.Bold() : new W.Bold { Val = false }; }); }
         }
         public int BoldBi
         {
             get { return Get("BoldBi", rp => OnOff(rp.BoldComplexScript), 0); }
-            set { Set("BoldBi", value, rp => { rp.BoldComplexScript = value != 0 ? new W.BoldComplexScript() : null; }); }
+            set { Set("BoldBi", value, rp => { rp.BoldComplexScript = value != 0 ? new W.BoldComplexScript() : new W.BoldComplexScript { Val = false }; }); }
         }
         public int Italic
         {
             get { return Get("Italic", rp => OnOff(rp.Italic), 0); }
-            set { Set("Italic", value, rp => { rp.Italic = value != 0 ? new W.Italic() : null; }); }
+            set { Set("Italic", value, rp => { rp.Italic = value != 0 ? new W.Italic() : new W.Italic { Val = false }; }); }
         }
         public int ItalicBi
         {
             get { return Get("ItalicBi", rp => OnOff(rp.ItalicComplexScript), 0); }
-            set { Set("ItalicBi", value, rp => { rp.ItalicComplexScript = value != 0 ? new W.ItalicComplexScript() : null; }); }
+            set { Set("ItalicBi", value, rp => { rp.ItalicComplexScript = value != 0 ? new W.ItalicComplexScript() : new W.ItalicComplexScript { Val = false }; }); }
         }
         public int Hidden
         {
@@ -552,7 +570,7 @@ namespace NetOffice.WordApi
             {
                 Set("Underline", value, rp =>
                 {
-                    rp.Underline = value == WdUnderline.wdUnderlineNone ? null : new W.Underline { Val = value == WdUnderline.wdUnderlineDouble ? W.UnderlineValues.Double : value == WdUnderline.wdUnderlineWords ? W.UnderlineValues.Words : W.UnderlineValues.Single };
+                    rp.Underline = new W.Underline { Val = value == WdUnderline.wdUnderlineNone ? W.UnderlineValues.None : value == WdUnderline.wdUnderlineDouble ? W.UnderlineValues.Double : value == WdUnderline.wdUnderlineWords ? W.UnderlineValues.Words : W.UnderlineValues.Single };
                 });
             }
         }

@@ -334,7 +334,7 @@ namespace NetOffice.WordApi.Model
             return styles?.Elements<W.Style>().FirstOrDefault(x => x.StyleId?.Value == id);
         }
 
-        private static IEnumerable<W.Style> StyleChain(DocModel doc, string id)
+        public static IEnumerable<W.Style> StyleChain(DocModel doc, string id)
         {
             var seen = new HashSet<string>();
             while (!string.IsNullOrEmpty(id) && seen.Add(id))
@@ -346,7 +346,7 @@ namespace NetOffice.WordApi.Model
             }
         }
 
-        private static string DefaultParaStyle(DocModel doc)
+        public static string DefaultParaStyle(DocModel doc)
         {
             var styles = doc.Main.StyleDefinitionsPart?.Styles;
             return styles?.Elements<W.Style>().FirstOrDefault(x => x.Type?.Value == W.StyleValues.Paragraph && x.Default?.Value == true)?.StyleId?.Value;

@@ -113,7 +113,7 @@ namespace Enterprise.Tests.Jobs
                 Assert.True(addin.GetPressed(Rc(app, "setBoldButton")));
 
                 // Elsewhere the toggles and the size box follow the new selection.
-                host.Run("--select-at", "8:8");
+                host.Run("--select-at", "17:17");
                 Assert.False(addin.GetPressed(Rc(app, "setBoldButton")));
                 host.Run("--select-at", name.Start + ":" + name.End);
                 Assert.True(addin.GetPressed(Rc(app, "setBoldButton")));
