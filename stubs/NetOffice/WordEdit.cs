@@ -519,6 +519,19 @@ namespace NetOffice.WordApi.Model
         {
             var doc = st.Doc;
             doc.PushUndo();
+            // a control showing its placeholder gets the new control in place of that text
+            var sdtAt = st.InnermostSdt(s, e);
+            if (sdtAt != null && ShowingPlaceholder(sdtAt))
+            {
+                var cs = st.ContentSpan(sdtAt);
+                if (s >= cs.Start && e <= cs.End)
+                {
+                    int r0 = DeleteRaw(st, cs.Start, cs.End, false);
+                    ClearPlaceholder(st, sdtAt);
+                    doc.Shift(st, cs.Start, r0, 0, null);
+                    s = e = cs.Start;
+                }
+            }
             int before = st.Length;
             bool block = st.SegsIn(s, e).Any(x => x.Kind == SegKind.ParaMark || x.Kind == SegKind.CellEnd || x.Kind == SegKind.RowEnd);
             var props = NewSdtProperties(doc, type);
