@@ -346,8 +346,11 @@ namespace NetOffice.WordApi.Model
     internal sealed partial class DocModel
     {
         public readonly AppModel App;
-        /// <summary>Held while the model is built or changed (a background task may read the document).</summary>
-        public readonly object Sync = new object();
+        /// <summary>
+        /// Held while the model is read or changed. Word's documents are its main thread's: that thread holds this (its Word's)
+        /// lock while it is busy, so a call from another thread (an add-in's background task) waits until Word is idle.
+        /// </summary>
+        public object Sync { get { return App; } }
         public MemoryStream Stream;
         public WordprocessingDocument Pkg;
         public string FullName;       // "" for an unsaved document

@@ -38,6 +38,7 @@ actions, carried out in order:
                         stays there: leaving it, e.g. by --select-at, raises its exit)
   --clipboard TEXT      put TEXT on the clipboard
   --clipboard-html FILE put FILE's text on the clipboard as ""HTML Format"" (as Excel does for a copied range)
+  --idle SECONDS        do nothing for SECONDS: Word's message loop runs, so the add-in's timers tick
   --save                save the document (Ctrl+S)
   --save-as PATH        F12, and answer Word's Save As dialog with PATH
   --open PATH           open another document
@@ -55,6 +56,8 @@ actions, carried out in order:
             // Word started by its user is visible (its windows own the add-in's dialogs).
             app.Visible = true;
             var host = new Host(app);
+            // Word's main thread is busy (it holds its lock) but between the user's actions and while idle.
+            System.Threading.Monitor.Enter(app.UnderlyingObject);
             int i = 0;
             if (args.Length > 0 && !args[0].StartsWith("--"))
             {
@@ -67,6 +70,7 @@ actions, carried out in order:
                 app.Documents.Add();
             }
             host.Connect(new GarteLixAddin());
+            System.Threading.Monitor.Exit(app.UnderlyingObject);
 
             int failures = 0;
             for (; i < args.Length; i++)
@@ -92,6 +96,7 @@ actions, carried out in order:
                 }
             }
 
+            System.Threading.Monitor.Enter(app.UnderlyingObject);
             host.PrintState();
             host.Shutdown();
             return failures == 0 ? 0 : 1;
@@ -141,7 +146,16 @@ actions, carried out in order:
             Console.WriteLine("ribbon loaded: {0} controls, onLoad {1}", Controls().Count(), onLoad ?? "(none)");
         }
 
+        /// <summary>Carries out one user action; Word is busy meanwhile (another thread's calls into it wait).</summary>
         public bool Run(string action, string value)
+        {
+            lock (app.UnderlyingObject)
+            {
+                return Act(action, value);
+            }
+        }
+
+        private bool Act(string action, string value)
         {
             switch (action)
             {
@@ -187,6 +201,10 @@ actions, carried out in order:
                     return true;
                 case "--clipboard":
                     app.ClipboardText = value;
+                    return true;
+                case "--idle":
+                    Console.WriteLine("idle {0} s", value);
+                    Idle(TimeSpan.FromSeconds(double.Parse(value)));
                     return true;
                 case "--save":
                     Console.WriteLine("save");
@@ -338,6 +356,23 @@ actions, carried out in order:
             }
             Console.WriteLine("choose {0} = \"{1}\"", tag, entry);
             item.Select();
+        }
+
+        /// <summary>The user does nothing: Word's message loop runs the WPF dispatcher (its timers tick) and Windows Forms' messages.</summary>
+        private void Idle(TimeSpan span)
+        {
+            // Word is idle: calls from other threads get in.
+            System.Threading.Monitor.Exit(app.UnderlyingObject);
+            var frame = new System.Windows.Threading.DispatcherFrame();
+            var end = new System.Windows.Threading.DispatcherTimer { Interval = span };
+            end.Tick += (s, e) => { end.Stop(); frame.Continue = false; };
+            var messages = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromMilliseconds(50) };
+            messages.Tick += (s, e) => System.Windows.Forms.Application.DoEvents();
+            end.Start();
+            messages.Start();
+            System.Windows.Threading.Dispatcher.PushFrame(frame);
+            messages.Stop();
+            System.Threading.Monitor.Enter(app.UnderlyingObject);
         }
 
         private MethodInfo Method(string name)
