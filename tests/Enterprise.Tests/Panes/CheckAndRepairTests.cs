@@ -33,11 +33,11 @@ namespace Enterprise.Tests.Panes
             host.Connect(new GarteLixAddin());
             try
             {
-                Assert.Equal(new[] { "XBRL.BasicInfo:False" }, Findings(doc));
+                Assert.Equal(new[] { "XBRL.BasicInfo:False", "XBRL.OtherMatters:False", "XBRL.FinancialReport:False" }, Findings(doc));
 
                 // The section's control goes (its text stays): the standard map still has it.
                 doc.ContentControls.Cast<ContentControl>().Single(c => c.Tag == "XBRL.BasicInfo").Delete(false);
-                Assert.Equal(new[] { "XBRL.BasicInfo:True" }, Findings(doc));
+                Assert.Equal(new[] { "XBRL.BasicInfo:True", "XBRL.OtherMatters:False", "XBRL.FinancialReport:False" }, Findings(doc));
             }
             finally
             {

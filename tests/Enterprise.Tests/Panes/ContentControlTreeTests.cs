@@ -37,10 +37,13 @@ namespace Enterprise.Tests.Panes
                 var model = new ContentControlPanelViewModel();
                 model.GenerateCCTree();
 
-                // One root: the basic-info section; the tuples' fields under their own tuple.
-                Assert.Equal("XBRL.BasicInfo(Item.CompanyName(Unknown!),Item.ReportDate,Item.NumberOfEmployees,Placeholder.Revenue,"
+                // One root a section; the tuples' fields under their own tuple, the check boxes and
+                // their labels under their (unmapped) group.
+                Assert.Equal("XBRL.BasicInfo(Item.CompanyName(Unknown!),Item.ReportDate,Item.NumberOfEmployees,Item.NumberOfEmployees.Again,Placeholder.Revenue,"
                     + "Placeholder.OperatingCosts,Placeholder.OperatingProfit,Tuple.MajorShareholder(Item.ShareholderName,Item.ShareholdingRatio),"
-                    + "Tuple.MajorShareholder(Item.ShareholderName,Item.ShareholdingRatio))", string.Join(";", model.ContentControls.Select(Show)));
+                    + "Tuple.MajorShareholder(Item.ShareholderName,Item.ShareholdingRatio));"
+                    + "XBRL.OtherMatters(同时选中时即视为选择\"是\"和\"否\"两者!(Item.MaterialLitigation,!,!,!),XBRL.NoLitigation,Item.AuditOpinion,XBRL.StandardOpinion);"
+                    + "XBRL.FinancialReport", string.Join(";", model.ContentControls.Select(Show)));
             }
             finally
             {

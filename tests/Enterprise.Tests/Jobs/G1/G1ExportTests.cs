@@ -148,9 +148,12 @@ namespace Enterprise.Tests.Jobs
         {
             using (var job = new G1Job())
             {
-                var employees = CC(job.Doc, "Item.NumberOfEmployees");
-                employees.LockContents = false;
-                employees.Range.Text = "";
+                foreach (string place in new[] { "Item.NumberOfEmployees", "Item.NumberOfEmployees.Again" })
+                {
+                    var employees = CC(job.Doc, place);
+                    employees.LockContents = false;
+                    employees.Range.Text = "";
+                }
                 job.Click("reviewBtn");
 
                 Assert.Equal(new[] { "生成概述补充成功。" }, job.Messages);

@@ -142,73 +142,42 @@ namespace Enterprise.Tests.Jobs
         {
             Run(true, (app, doc, host, addin) =>
             {
-                // A second place bound to the same fact (concept, context, unit), as a template may have.
-                var mapping = DocumentInfo.Get(doc).Mapping;
-                var first = (PRILATO.Common.XbrlMapping.Item)mapping.GetMappingById("Item.NumberOfEmployees");
-                mapping.HierarchicalMappings.Add(new PRILATO.Common.XbrlMapping.Item { Id = "Item.NumberOfEmployees.Again", Concept = first.Concept, ContextRef = first.ContextRef, UnitRef = first.UnitRef, Decimals = first.Decimals });
-                using (new TurnOffContentControlAddFobidden())
-                {
-                    doc.Content.InsertParagraphAfter();
-                    Range end = doc.Range(doc.Content.End - 1, doc.Content.End - 1);
-                    end.Text = "1,250";
-                    doc.ContentControls.Add(WdContentControlType.wdContentControlText, doc.Range(end.Start, end.Start + 5)).Tag = "Item.NumberOfEmployees.Again";
-                }
-                ConsistenceHelper.ReloadMultiMappingInfo(doc);
-
                 Range employees = Cc(doc, "Item.NumberOfEmployees").Range;
                 host.Run("--select-at", employees.Start + ":" + employees.End);
                 host.Run("--type", "2000");
                 Assert.Equal("2000", Cc(doc, "Item.NumberOfEmployees").Range.Text);
                 host.Run("--select", "Item.CompanyName");
                 Assert.Equal("2,000", Cc(doc, "Item.NumberOfEmployees").Range.Text);
+                // The shipped template binds the same fact (concept, context, unit) in a second place.
                 Assert.Equal("2,000", Cc(doc, "Item.NumberOfEmployees.Again").Range.Text);
             });
         }
 
-        /// <summary>
-        /// Adds to the report's mapping a switch item linked to a complementary pair of sections
-        /// (Sec.A for "yes", Sec.B for "no"), and puts the two sections at the end of the document.
-        /// </summary>
-        private static void AddSwitchedSections(Document doc, string switchId)
+        private static bool Has(Document doc, string tag)
         {
-            // Controls a template would hold; a user could not add them (E8 deletes them).
-            var mapping = DocumentInfo.Get(doc).Mapping;
-            mapping.HierarchicalMappings.Add(new PRILATO.Common.XbrlMapping.Item { Id = switchId, LinkTo = new System.Collections.Generic.List<string> { "Sec.A", "Sec.B" } });
-            mapping.HierarchicalMappings.Add(new PRILATO.Common.XbrlMapping.Section { Id = "Sec.A", SwitchGroup = "G", SwitchCase = "1" });
-            mapping.HierarchicalMappings.Add(new PRILATO.Common.XbrlMapping.Section { Id = "Sec.B", SwitchGroup = "G", SwitchCase = "2" });
-            using (new TurnOffContentControlAddFobidden())
-            foreach (string sec in new[] { "Sec.A", "Sec.B" })
-            {
-                doc.Content.InsertParagraphAfter();
-                Range end = doc.Range(doc.Content.End - 1, doc.Content.End - 1);
-                end.Text = sec + " text";
-                ContentControl cc = doc.ContentControls.Add(WdContentControlType.wdContentControlRichText, doc.Range(end.Start, end.Start + sec.Length + 5));
-                cc.Tag = sec;
-            }
+            return doc.ContentControls.Cast<ContentControl>().Any(c => c.Tag == tag);
         }
 
         [Fact]
-        public void ACheckBoxGroupChange_SwitchesTheLinkedSections()
+        public void TickingOneBoxOfTheSwitchPair_UnticksTheOther_AndSwitchesTheLinkedSections()
         {
             Run(true, (app, doc, host, addin) =>
             {
-                AddSwitchedSections(doc, "XBRL.Switch");
-                ContentControl yes, no;
-                using (new TurnOffContentControlAddFobidden())
-                {
-                    doc.Content.InsertParagraphAfter();
-                    yes = doc.ContentControls.Add(WdContentControlType.wdContentControlCheckBox, doc.Range(doc.Content.End - 1, doc.Content.End - 1));
-                    yes.Tag = "XBRL.Switch";
-                    doc.Content.InsertParagraphAfter();
-                    no = doc.ContentControls.Add(WdContentControlType.wdContentControlCheckBox, doc.Range(doc.Content.End - 1, doc.Content.End - 1));
-                }
+                // The sample's pair: 是 (Item.MaterialLitigation) unticked, 否 ticked, so only the
+                // "no litigation" section is there.
+                ContentControl yes = Cc(doc, "Item.MaterialLitigation");
+                ContentControl no = doc.ContentControls.Cast<ContentControl>().First(c => c.ParentContentControl?.ID == yes.ParentContentControl.ID && c.Type == WdContentControlType.wdContentControlCheckBox && c.ID != yes.ID);
+                Assert.True(Has(doc, "XBRL.NoLitigation") && !Has(doc, "XBRL.Litigation"));
+
+                // A click writes the box's bound CheckboxStatus node (E2), which unticks 否 and
+                // switches the sections from the template's building blocks (E3).
+                yes.Checked = true;
+                Assert.False(no.Checked);
+                Assert.True(Has(doc, "XBRL.Litigation") && !Has(doc, "XBRL.NoLitigation"));
+
                 no.Checked = true;
-
-                // What CheckBoxHandler raises when ticking "no" has cleared "yes" (E2 -> E3).
-                PRILATO.Common.WordAddin.CheckBoxHandler.CheckBoxStatusChanged(new PRILATO.Common.WordAddin.CheckBoxStatusChangedEventArgs(yes, no));
-
-                Assert.DoesNotContain(doc.ContentControls.Cast<ContentControl>(), c => c.Tag == "Sec.A");
-                Assert.Contains(doc.ContentControls.Cast<ContentControl>(), c => c.Tag == "Sec.B");
+                Assert.False(yes.Checked);
+                Assert.True(Has(doc, "XBRL.NoLitigation") && !Has(doc, "XBRL.Litigation"));
             });
         }
 
@@ -217,30 +186,16 @@ namespace Enterprise.Tests.Jobs
         {
             Run(true, (app, doc, host, addin) =>
             {
-                AddSwitchedSections(doc, "XBRL.SwitchList");
-                doc.Content.InsertParagraphAfter();
-                Range end = doc.Range(doc.Content.End - 1, doc.Content.End - 1);
-                ContentControl list;
-                using (new TurnOffContentControlAddFobidden())
-                {
-                    list = doc.ContentControls.Add(WdContentControlType.wdContentControlDropdownList, end);
-                    list.Tag = "XBRL.SwitchList";
-                    list.DropdownListEntries.Add("--请选择--");
-                    list.DropdownListEntries.Add("适用");
-                    list.DropdownListEntries[1].Select();
-                }
-
                 // Entering and leaving without a change switches nothing.
-                host.Run("--select", "XBRL.SwitchList");
+                host.Run("--select", "Item.AuditOpinion");
                 host.Run("--select", "Item.CompanyName");
-                Assert.Contains(doc.ContentControls.Cast<ContentControl>(), c => c.Tag == "Sec.A");
+                Assert.True(Has(doc, "XBRL.StandardOpinion") && !Has(doc, "XBRL.NonStandardOpinion"));
 
-                // A non-default entry counts as "no": Sec.A goes, Sec.B stays.
-                host.Run("--select", "XBRL.SwitchList");
-                list.DropdownListEntries[2].Select();
+                // The second entry counts as "no": the second section takes the first one's place.
+                host.Run("--select", "Item.AuditOpinion");
+                Cc(doc, "Item.AuditOpinion").DropdownListEntries[2].Select();
                 host.Run("--select", "Item.CompanyName");
-                Assert.DoesNotContain(doc.ContentControls.Cast<ContentControl>(), c => c.Tag == "Sec.A");
-                Assert.Contains(doc.ContentControls.Cast<ContentControl>(), c => c.Tag == "Sec.B");
+                Assert.True(Has(doc, "XBRL.NonStandardOpinion") && !Has(doc, "XBRL.StandardOpinion"));
             });
         }
 
