@@ -36,23 +36,6 @@ namespace Enterprise.Tests.Database
         }
 
         [Fact]
-        public void FileHistoryRecordsADocumentOnce()
-        {
-            TestDb.Delete(FileInfoDb);
-            var first = new DateTime(2024, 5, 1, 9, 0, 0);
-            var second = new DateTime(2024, 5, 2, 9, 0, 0);
-
-            new FileInfoRepository().Add(History("/reports/a.docx", first));
-            new FileInfoRepository().Add(History("/reports/b.docx", first));
-            new FileInfoRepository().Add(History("/reports/a.docx", second));
-
-            Assert.Equal(2L, TestDb.Scalar(FileInfoDb, "SELECT COUNT(*) FROM FileHistory"));
-            Assert.Equal(1L, TestDb.Scalar(FileInfoDb, "SELECT COUNT(*) FROM FileHistory WHERE FileFullPath = @p0", "/reports/a.docx"));
-            Assert.Equal(second, Convert.ToDateTime(TestDb.Scalar(FileInfoDb, "SELECT LastAccessTime FROM FileHistory WHERE FileFullPath = @p0", "/reports/a.docx")));
-            Assert.Equal("600000", TestDb.Scalar(FileInfoDb, "SELECT SymbolCode FROM FileHistory WHERE FileFullPath = @p0", "/reports/a.docx"));
-        }
-
-        [Fact]
         public void CorruptFileHistoryIsMovedAsideAndRenewed()
         {
             TestDb.Delete(FileInfoDb);

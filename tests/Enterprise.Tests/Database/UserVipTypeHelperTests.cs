@@ -10,9 +10,15 @@ namespace Enterprise.Tests.Database
     /// plain SQL.
     /// </summary>
     [Collection("LocalDatabase")]
-    public class UserVipTypeHelperTests
+    public class UserVipTypeHelperTests : IDisposable
     {
         private static readonly string UserDb = TestDb.PathBeside<UserInfoRepository>("UserInfo");
+
+        /// <summary>The user a test added goes with it: the add-in's other jobs find no user.</summary>
+        public void Dispose()
+        {
+            TestDb.Delete(UserDb);
+        }
 
         private static void OnlyUser(int vipType, DateTime? expireDate)
         {

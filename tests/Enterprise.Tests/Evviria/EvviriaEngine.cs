@@ -19,7 +19,6 @@ namespace Enterprise.Tests.Evviria
         [DllImport("EvviriaNative")] private static extern int FSCRT_File_CreateFromFileName(ref BStr path, uint mode, out IntPtr file);
         [DllImport("EvviriaNative")] private static extern int FSCRT_File_Release(IntPtr file);
         [DllImport("EvviriaNative")] private static extern int FSPDF_Doc_StartLoadWithFlag(IntPtr file, IntPtr password, uint flag, out IntPtr doc, out IntPtr progress);
-        [DllImport("EvviriaNative")] internal static extern int FSPDF_Doc_GetSignature(IntPtr doc, int index, out IntPtr sig);
         [DllImport("EvviriaNative")] internal static extern int FSPDF_TextPage_LoadWithOption(IntPtr page, int option, out IntPtr text);
         [DllImport("EvviriaNative")] internal static extern int FSPDF_TextPage_StartSearch(IntPtr text, ref BStr pattern, uint flags, int start, out IntPtr search);
         [DllImport("EvviriaNative")] internal static extern int FSPDF_TextPage_ExtractLinks(IntPtr text, out IntPtr link);

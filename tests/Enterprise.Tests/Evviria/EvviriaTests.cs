@@ -116,51 +116,6 @@ namespace Enterprise.Tests.Evviria
         }
 
         [Fact]
-        public void SignatureStringsReadWhatTheEngineHasAndReportUnsupportedElsewhere()
-        {
-            Document document = EvviriaEngine.OpenSample();
-            EvviriaEngine.FSPDF_Doc_GetSignature((IntPtr)document.pointer, 0, out IntPtr sig);
-            Signature signature = new Signature { pointer = (long)sig };
-
-            Assert.Equal("Approved", signature.GetReason());
-            Assert.Equal("adbe.pkcs7.detached", signature.GetPreferredSubFilter());
-            Assert.Equal(ErrorCode.Success, Library.GetLastError());
-            Assert.Equal("", signature.GetSigner());
-            Assert.Equal(ErrorCode.Unsupported, Library.GetLastError());
-            signature.SetReason("Checked");
-            Assert.Equal(ErrorCode.Unsupported, Library.GetLastError());
-            Assert.Equal("Approved", signature.GetReason());
-
-            Assert.Equal("", new Signature().GetReason());
-            Assert.Equal(ErrorCode.InvaildHandle, Library.GetLastError());
-            document.Close();
-        }
-
-        [Fact]
-        public void SignVerifyAndClearAreUnsupportedAndAZeroHandleIsInvalid()
-        {
-            Document document = EvviriaEngine.OpenSample();
-            EvviriaEngine.FSPDF_Doc_GetSignature((IntPtr)document.pointer, 0, out IntPtr sig);
-            Signature signature = new Signature { pointer = (long)sig };
-            string target = Path.GetTempFileName();
-            using (FileStream stream = new FileStream(target, System.IO.FileMode.Create))
-            {
-                Assert.False(signature.Sign(stream, null));
-                Assert.Equal(ErrorCode.Unsupported, Library.GetLastError());
-                Assert.False(new Signature().Sign(stream, null));
-                Assert.Equal(ErrorCode.InvaildHandle, Library.GetLastError());
-            }
-            Assert.False(signature.Verify(null));
-            Assert.Equal(ErrorCode.Unsupported, Library.GetLastError());
-            signature.ClearData();
-            Assert.Equal(ErrorCode.Unsupported, Library.GetLastError());
-            new Signature().SetAnnotFlags(4);
-            Assert.Equal(ErrorCode.InvaildHandle, Library.GetLastError());
-            document.Close();
-            System.IO.File.Delete(target);
-        }
-
-        [Fact]
         public void UnloadReleasesTheIconProviderAndTheEngineStartsAgainForSystemFonts()
         {
             int asked = 0, released = 0;

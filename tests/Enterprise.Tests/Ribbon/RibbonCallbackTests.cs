@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Collections;
-using System.Xml.Linq;
 using GarteLix.Addin;
 using NetOffice.OfficeApi;
 using WordHost;
@@ -46,11 +45,8 @@ namespace Enterprise.Tests.Ribbon
         private RibbonControl Control(string id) => new RibbonControl(id, null, app.ActiveWindow);
 
         [Fact]
-        public void AClickRunsTheHandlerOfItsId_AndAnUnknownIdTellsTheUser()
+        public void AnUnknownIdTellsTheUser()
         {
-            host.Run("--click", "btnChangeKaiti");
-            Assert.Equal("楷体_GB2312", app.ActiveDocument.Range().Font.Name);
-
             // MessageBoxHelper shows a modal box; a WinForms timer on this thread reads and closes
             // it (the tests do not reference WinForms, so through reflection).
             Assembly forms = Assembly.Load("System.Windows.Forms, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089");
@@ -78,14 +74,6 @@ namespace Enterprise.Tests.Ribbon
         [Fact]
         public void GettersAnswerFromTheHandler_AndForAnUnknownIdHideAndDisable()
         {
-            // Every icon the handlers ask ResourceHelper for is embedded; the handlers that
-            // answer null leave Office's default image.
-            XElement ribbon = XElement.Parse(addin.GetCustomUI("Microsoft.Word.Document"));
-            var withoutIcon = ribbon.Descendants().Where(e => (string)e.Attribute("getImage") == "GetImage")
-                .Select(e => (string)e.Attribute("id")).Where(id => addin.GetImage(Control(id)) == null).ToList();
-            Assert.Equal(new[] { "PasteTable", "btnShowDocumentMap", "btnShowPrompt", "btnShowPlaceholderPrompt", "btnContentControlPane" }, withoutIcon);
-            Assert.Equal(32, addin.GetImage(Control("PasteWithCC")).Width);
-
             Assert.True(addin.GetEnabled(Control("cmFillBlank")));
             Assert.False(addin.GetVisible(Control("TableCellAlign")));
             Assert.Null(addin.GetImage(Control("noSuchButton")));

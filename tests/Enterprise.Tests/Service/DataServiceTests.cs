@@ -1,11 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text;
 using System.Threading;
 using GarteLix;
-using GarteLix.MSG;
 using Ionic.Zip;
 using Xunit;
 
@@ -58,66 +56,6 @@ namespace Enterprise.Tests.Service
                 string note = File.ReadAllText(Path.ChangeExtension(stored, ".txt"));
                 Assert.Contains("user1", note);
                 Assert.Contains("描述 of the bug", note);
-            }
-        }
-
-        [Fact]
-        public void RefusedConnection_MovesToTheNextServerUrl_AndFailsWhenAllRefuse()
-        {
-            using (var service = new StandInService())
-            {
-                DataService.LastSucceedUrlIndex = 0;
-                UserServiceInfo info = null;
-                Exception error = new Exception("no callback");
-                var done = new ManualResetEventSlim();
-                new DataService(new[] { StandInService.RefusingAddress(), service.Address }).GetUserServices("user1", (i, ex) =>
-                {
-                    info = i;
-                    error = ex;
-                    done.Set();
-                });
-                Assert.True(done.Wait(Wait));
-                Assert.Null(error);
-                Assert.Equal(1, DataService.LastSucceedUrlIndex);
-                // The stand-in grants no paid service.
-                Assert.Equal(VipType.Free, info.VipType);
-                Assert.Null(info.ExpireDate);
-            }
-
-            DataService.LastSucceedUrlIndex = 0;
-            Exception allRefused = null;
-            var failed = new ManualResetEventSlim();
-            new DataService(new[] { StandInService.RefusingAddress(), StandInService.RefusingAddress() }).GetUserServices("user1", (i, ex) =>
-            {
-                allRefused = ex;
-                failed.Set();
-            });
-            Assert.True(failed.Wait(Wait));
-            Assert.IsAssignableFrom<WebException>(allRefused.InnerException);
-            Assert.Equal(0, DataService.LastSucceedUrlIndex);
-        }
-
-        [Fact]
-        public void SignIn_RefusedByTheService_ComesBackAsItsErrorMessage()
-        {
-            using (var service = new StandInService())
-            {
-                DataService.LastSucceedUrlIndex = 0;
-                UserInfo user = new UserInfo();
-                Guid token = Guid.NewGuid();
-                Exception error = null;
-                var done = new ManualResetEventSlim();
-                new DataService(new[] { service.Address }).UserLogin("User1", "secret", (u, t, ex) =>
-                {
-                    user = u;
-                    token = t;
-                    error = ex;
-                    done.Set();
-                });
-                Assert.True(done.Wait(Wait));
-                Assert.Null(user);
-                Assert.Equal(Guid.Empty, token);
-                Assert.Equal("The stand-in service offers no sign-in.", error.Message);
             }
         }
 

@@ -27,12 +27,6 @@ namespace Enterprise.Tests.Service
         /// <summary>The server URL as the shipped config gives it: host:port.</summary>
         public string Address { get { return "127.0.0.1:" + Server.Port; } }
 
-        /// <summary>A loopback address where nothing listens, so a connection is refused.</summary>
-        public static string RefusingAddress()
-        {
-            return "127.0.0.1:" + FreePort();
-        }
-
         static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);

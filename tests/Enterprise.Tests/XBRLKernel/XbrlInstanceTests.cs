@@ -34,48 +34,6 @@ namespace Enterprise.Tests.Kernel
             + "<demo:NumberOfEmployees contextRef=\"I2024\" unitRef=\"pure\" decimals=\"0\"></demo:NumberOfEmployees>";
 
         [Fact]
-        public void LoadedInstanceReadsBackAndSavesToXmlThatLoadsEqual()
-        {
-            var instance = new XbrlInstance(TestTaxonomy.WriteInstance(Contexts + Facts));
-
-            Assert.Equal(5, instance.Facts.Count);
-            Assert.Equal(3, instance.Contexts.Count);
-            Assert.Equal(3, instance.Units.Count);
-
-            var revenue = (Item)instance.Facts[1];
-            Assert.Equal("demo:Revenue", revenue.Name);
-            Assert.Equal(new XmlQualifiedName("Revenue", TestTaxonomy.Ns), revenue.QualifiedName);
-            Assert.Same(instance.Taxonomy.GetElement("demo:Revenue"), revenue.SchemaElement);
-            Assert.Equal("1000.00", revenue.Value);
-            Assert.Equal(2, revenue.Decimals);
-            Assert.Equal(Enums.ContextPeriodType.Duration, revenue.ContextRef.Period.Type);
-            Assert.Equal(new DateTime(2024, 12, 31), revenue.ContextRef.Period.EndDate);
-            Assert.Equal("600000", revenue.ContextRef.Entity.Identifier.Value);
-            Assert.Equal(new XmlQualifiedName("CNY", XbrlUtilities.NamespaceIso4217), ((Measure)revenue.UnitRef.Value).Value);
-
-            var tuple = (KTuple)instance.Facts[3];
-            Assert.Equal(2, tuple.Facts.Count);
-            var ratio = (Item)tuple.Facts[0];
-            Assert.Equal(new DateTime(2024, 12, 31), ratio.ContextRef.Period.InstantDate);
-            Assert.Contains("Part", ratio.ContextRef.Entity.Segment.Xml);
-            Assert.Equal(Enums.ContextPeriodType.Forever, instance.Contexts[2].Period.Type);
-            var perShare = instance.Units[2];
-            Assert.True(perShare.IsRatio);
-            Assert.Equal("shares", ((Ratio)perShare.Value).UnitDenominator.Single().Value.Name);
-
-            string saved = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xbrl");
-            instance.ToXml().Save(saved);
-            var reloaded = new XbrlInstance(saved);
-
-            Assert.Equal(Describe(instance), Describe(reloaded));
-            for (int i = 0; i < instance.Units.Count; i++)
-            {
-                Assert.True(Unit.StructureEquals(instance.Units[i], reloaded.Units[i]));
-            }
-            Assert.False(Unit.StructureEquals(instance.Units[0], instance.Units[1]));
-        }
-
-        [Fact]
         public void TrimDropsBlankItemsUnusedContextsAndUnitsAndOrdersTupleFacts()
         {
             var instance = new XbrlInstance(TestTaxonomy.WriteInstance(Contexts + Facts

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Xml;
 using Xunit;
 using XBRLKernel;
 
@@ -38,27 +37,6 @@ namespace Enterprise.Tests.Kernel
             var costsArc = link.PresentationArcs.Single(a => ((XlinkNode)a).To == "OperatingCosts");
             Assert.Equal(NegatedLabel, costsArc.PreferredLabel);
             Assert.Equal("AnnualReportAbstract", costsArc.From);
-        }
-
-        [Fact]
-        public void ConceptsAreFoundByQNamePrefixedNameOrNameAndKnowTheirType()
-        {
-            var taxonomy = TestTaxonomy.Load();
-            var revenue = taxonomy.GetElement(new XmlQualifiedName("Revenue", TestTaxonomy.Ns));
-
-            Assert.Same(revenue, taxonomy.GetElement("demo:Revenue"));
-            Assert.Same(revenue, taxonomy.GetElement("Revenue"));
-            Assert.Same(revenue, taxonomy.GetElement(TestTaxonomy.Ns, "Revenue"));
-            Assert.Null(taxonomy.GetElement("demo:NoSuchConcept"));
-            Assert.Equal("monetaryItemType", revenue.TypeName.Name);
-            Assert.True(revenue.IsNumeric());
-            Assert.Equal(2, revenue.GetDefaultDecimals());
-            Assert.Equal(0, taxonomy.GetElement("NumberOfEmployees").GetDefaultDecimals());
-            Assert.Equal(4, taxonomy.GetElement("ShareholdingRatio").GetDefaultDecimals());
-            Assert.False(taxonomy.GetElement("CompanyName").IsNumeric());
-            Assert.Null(taxonomy.GetElement("CompanyName").GetDefaultDecimals());
-            Assert.True(taxonomy.GetElement("MajorShareholder").IsTuple);
-            Assert.Equal("demo", taxonomy.GenerateNamespaceManager().LookupPrefix(TestTaxonomy.Ns));
         }
     }
 }

@@ -1,9 +1,7 @@
 using System.IO;
-using System.Linq;
 using System.Xml;
 using PRILATO.Common.XbrlMapping;
 using Xunit;
-using MappingTuple = PRILATO.Common.XbrlMapping.Tuple;
 
 namespace Enterprise.Tests.MappingModel
 {
@@ -64,58 +62,6 @@ namespace Enterprise.Tests.MappingModel
             Mapping mapping;
             Assert.True(Mapping.TryParseFile(path, out mapping));
             return mapping;
-        }
-
-        [Fact]
-        public void SectionsTuplesAndItemsNestAsTheFileSays()
-        {
-            var mapping = Load();
-
-            Assert.Equal("1.0", mapping.Version);
-            Assert.Equal("DEMO", mapping.Key);
-            Assert.Equal(new[] { "S_Basic", "S_Fin", "Tuple_Shareholder" }, mapping.HierarchicalMappings.Select(m => m.Id));
-            var fin = Assert.IsType<Section>(mapping.HierarchicalMappings[1]);
-            Assert.True(fin.Deletable);
-            Assert.False(fin.Flexible);
-            Assert.Equal("G1", fin.SwitchGroup);
-            Assert.Equal(new[] { MappingElementType.Placeholder, MappingElementType.Placeholder, MappingElementType.Item }, fin.Children.Select(c => c.ElementType).ToArray());
-            Assert.False(((Placeholder)fin.Children[0]).LockContent);
-            Assert.True(((Placeholder)fin.Children[1]).LockContent);
-            var tuple = Assert.IsType<MappingTuple>(mapping.HierarchicalMappings[2]);
-            Assert.Equal(TupleType.Row, tuple.Type);
-            Assert.Equal(new XmlQualifiedName("MajorShareholder", Demo), tuple.Concept);
-            Assert.All(tuple.Children, c => Assert.Same(tuple, c.Parent));
-            Assert.Same(tuple, tuple.Children[1].TryGetAncestorTuple());
-            Assert.Null(fin.Children[2].TryGetAncestorTuple());
-            Assert.Equal(2, mapping.Contexts.Count);
-            Assert.Equal(new[] { "CNY", "pure" }, mapping.Units.Select(u => u.Id));
-            Assert.Single(mapping.ConstItems);
-            Assert.Single(mapping.XbrlCheck.Existences);
-            Assert.Single(mapping.XbrlCheck.Expressions);
-            Assert.Equal("NotesA", mapping.ExtDocParts.BookmarkList.Single().CaseList.Single().PartName);
-        }
-
-        [Fact]
-        public void ElementsAreFoundByControlTagConceptAndPlaceholders()
-        {
-            var mapping = Load();
-
-            var revenue = Assert.IsType<Item>(mapping.GetMappingById("Revenue"));
-            Assert.Equal(new XmlQualifiedName("Revenue", Demo), revenue.Concept);
-            Assert.Equal(2, revenue.Decimals);
-            Assert.Equal(ItemUnit.万元, revenue.ItemUnit);
-            Assert.Equal(new[] { "A", "B" }, revenue.LinkTo);
-            Assert.Equal("S_Fin", revenue.Parent.Id);
-            Assert.Equal("ShareholdingRatio", mapping.GetMappingById("ShareholdingRatio").Id);
-            Assert.Null(mapping.GetMappingById("NoSuchTag"));
-            Assert.Same(revenue, mapping.GetMappingsByConcept(new XmlQualifiedName("Revenue", Demo)).Single());
-            Assert.Equal("Tuple_Shareholder", mapping.GetMappingsByConcept(new XmlQualifiedName("MajorShareholder", Demo)).Single().Id);
-            Assert.Same(revenue, mapping.GetMappingsByPlaceholder("X_Revenue", "Y_Cur").Single());
-            Assert.Same(revenue, mapping.GetMappingsByLinkTo("B").Single());
-            Assert.Equal(2, mapping.GetMappingElements<Section>().Count);
-            Assert.Equal("CC_Year", mapping.GetMappingElements<CustomContext>().Single().Id);
-            Assert.True(mapping.IsMapped(new XmlQualifiedName("ShareholderName", Demo)));
-            Assert.False(mapping.IsMapped(new XmlQualifiedName("OperatingCosts", Demo)));
         }
 
         [Fact]

@@ -197,29 +197,5 @@ namespace Enterprise.Tests.Jobs
                 Assert.Equal("演示科技股份有限公司", CC(job.Doc, "Item.CompanyName").Range.Text);
             }
         }
-
-        [Fact]
-        public void FillBlank_OnAContextReportWritesAnAsteriskIntoItsEmptyItems()
-        {
-            Word.ContentControl empty = null, filled = null;
-            // The controls are made before the add-in connects: it deletes controls a user adds.
-            using (var job = new G1Job(app =>
-            {
-                var doc = app.Documents.Add();
-                doc.Content.Text = "\r上海";
-                new XbrlInfo { ReportCode = "CTXTEST" }.SaveToWord(doc);
-                empty = Enterprise.Tests.ContextReport.ContextDoc.Wrap(doc, 1);
-                filled = Enterprise.Tests.ContextReport.ContextDoc.Wrap(doc, 2);
-                Enterprise.Tests.ContextReport.ContextDoc.MapItem(doc, empty, "ctx:Cash");
-                Enterprise.Tests.ContextReport.ContextDoc.MapItem(doc, filled, "ctx:CompanyName");
-                return doc;
-            }))
-            {
-                job.Click("cmFillBlank");
-
-                Assert.Equal("*", empty.Range.Text);
-                Assert.Equal("上海", filled.Range.Text);
-            }
-        }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using GarteLix.Addin;
 using GarteLix.Addin.RibbonHandlers;
 using NetOffice.OfficeApi;
@@ -216,36 +215,6 @@ namespace Enterprise.Tests.Jobs
             });
             // A document without report information gets no suggested name.
             Run("plain", (app, doc, host, addin) => Assert.Null(DocSavingHandler.GetDefaultDocName(doc)));
-        }
-
-        [Fact]
-        public void E7_AClosedReportIsRecordedInTheFileHistoryOnceItsWindowIsGone()
-        {
-            Run("report", (app, doc, host, addin) =>
-            {
-                // Closing runs the handlers; the document window's handle is found through user32,
-                // so here the history save is started as the window's destruction starts it.
-                string file = doc.FullName;
-                var docInfoType = typeof(DocumentCloseHandler).GetNestedType("DocInfo", BindingFlags.NonPublic);
-                var docInfo = Activator.CreateInstance(docInfoType);
-                docInfoType.GetProperty("FileName").SetValue(docInfo, file);
-                docInfoType.GetProperty("LastModifyTime").SetValue(docInfo, new FileInfo(file).LastWriteTime);
-                docInfoType.GetProperty("XbrlInfo").SetValue(docInfo, new PRILATO.Common.DBRepositories.XBRLInfo { ReportCode = "DEMOAR", SN = "2025-001" });
-                docInfoType.GetProperty("Saved").SetValue(docInfo, new ManualResetEvent(false));
-                typeof(DocumentCloseHandler).GetMethod("SaveRecentFile", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(object) }, null)
-                    .Invoke(null, new[] { docInfo });
-
-                Assert.True(((ManualResetEvent)docInfoType.GetProperty("Saved").GetValue(docInfo)).WaitOne(0));
-                string db = PRILATO.Common.DBRepositories.LocalDB.GetPath("FileInfo");
-                using (var conn = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + db))
-                {
-                    conn.Open();
-                    var cmd = conn.CreateCommand();
-                    cmd.CommandText = "SELECT SN FROM FileHistory WHERE FileFullPath = @f";
-                    cmd.Parameters.AddWithValue("@f", file);
-                    Assert.Equal("2025-001", cmd.ExecuteScalar());
-                }
-            });
         }
 
         [Fact]

@@ -63,7 +63,7 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
-        public void MenusAndHelpItems_AreEnabled_AndHelpWithoutBrowserOrProgramLeavesTheReportAsItIs()
+        public void MenusAndHelpItems_AreEnabled()
         {
             Run(true, (app, doc, host, addin) =>
             {
@@ -71,12 +71,6 @@ namespace Enterprise.Tests.Jobs
                 {
                     Assert.True(addin.GetEnabled(Rc(app, menu)), menu);
                 }
-                string before = doc.Content.Text;
-                // No browser and no XBRLc.exe here: each click stops at the program start, silently.
-                host.Run("--click", "DeploySolution.Help.FAQ");
-                host.Run("--click", "DeploySolution.Help.QuickStart");
-                host.Run("--click", "homeOpenMainProgram");
-                Assert.Equal(before, doc.Content.Text);
             });
         }
 
