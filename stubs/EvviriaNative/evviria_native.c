@@ -53,9 +53,7 @@ typedef struct { float left, top, right, bottom; } PD_RECTF;
     X(HTEXT, FPDFText_LoadPage, (HPAGE)) \
     X(HFIND, FPDFText_FindStart, (HTEXT, const unsigned short *, unsigned long, int)) \
     X(HLINK, FPDFLink_LoadWebLinks, (HTEXT)) \
-    X(int, FPDF_GetSignatureCount, (HDOC)) \
     X(HSIG, FPDF_GetSignatureObject, (HDOC, int)) \
-    X(int, FPDFDoc_GetAttachmentCount, (HDOC)) \
     X(float, FPDF_GetPageHeightF, (HPAGE))
 
 #define DECLARE(ret, name, args) static ret (*p_##name) args;
@@ -197,8 +195,6 @@ static ICONPROVIDER *g_iconProvider;
 static HDOC g_fontDoc; /* scratch document that holds the standard fonts */
 static void *g_privateKey, *g_privateData;
 
-EXPORT int FSCRT_Library_CreateDefaultMgr(void) { return ensure(); }
-EXPORT int FSCRT_PDFModule_Initialize(void) { return ensure(); }
 EXPORT int FSCRT_PDFModule_Finalize(void) { return g_initialized ? OK : E_MODULE; }
 
 EXPORT void FSCRT_Library_DestroyMgr(void)
@@ -226,14 +222,6 @@ EXPORT int FSCRT_Library_SetPrivateData(void *key, void *data, void *freeData)
     return OK;
 }
 
-EXPORT int FSCRT_Library_GetPrivateData(void *key, void **data)
-{
-    if (!data) return E_PARAM;
-    if (key != g_privateKey || !g_privateData) return E_NOTFOUND;
-    *data = g_privateData;
-    return OK;
-}
-
 /* Takes the provider after asking it for its ID; PDFium draws no icons, so nothing else calls it
  * until the library is destroyed, when its Release is called. */
 EXPORT int FSPDF_Annot_SetIconProvider(ICONPROVIDER *provider)
@@ -256,14 +244,6 @@ EXPORT int FSPDF_Doc_Close(HDOC doc)
     if (!doc) return E_PARAM;
     ENSURE();
     p_FPDF_CloseDocument(doc);
-    return OK;
-}
-
-EXPORT int FSPDF_Doc_CountPages(HDOC doc, int *count)
-{
-    if (!doc || !count) return E_PARAM;
-    ENSURE();
-    *count = p_FPDF_GetPageCount(doc);
     return OK;
 }
 
@@ -413,14 +393,6 @@ EXPORT int FSPDF_Doc_StartLoadWithFlag(FSFILE *file, FSCRT_BSTR *password, uint3
     }
 }
 
-EXPORT int FSPDF_Doc_CountSignatures(HDOC doc, int *count)
-{
-    if (!doc || !count) return E_PARAM;
-    ENSURE();
-    *count = p_FPDF_GetSignatureCount(doc);
-    return *count < 0 ? E_ERROR : OK;
-}
-
 EXPORT int FSPDF_Doc_GetSignature(HDOC doc, int index, HSIG *sig)
 {
     if (!doc || !sig || index < 0) return E_PARAM;
@@ -473,15 +445,6 @@ EXPORT int FSPDF_Doc_LoadAttachments(HDOC doc, ATTACHMENTS **attachments)
 }
 
 static void attachment_free(ATTACHMENT *a) { if (a) { free(a->name); free(a->data); free(a); } }
-
-/* Counts the document's embedded files (those there before and those inserted). */
-EXPORT int FSPDF_Attachments_CountAttachment(ATTACHMENTS *attachments, int *count)
-{
-    if (!attachments || !count) return E_PARAM;
-    ENSURE();
-    *count = p_FPDFDoc_GetAttachmentCount(attachments->doc);
-    return OK;
-}
 
 EXPORT int FSPDF_Attachments_Release(ATTACHMENTS *attachments)
 {

@@ -16,8 +16,6 @@ namespace ServiceStack
         {
         }
 
-        public int StatusCode { get; private set; }
-
         public string ErrorMessage { get; private set; }
 
         internal static WebServiceException From(HttpWebResponse response, WebException cause)
@@ -40,7 +38,6 @@ namespace ServiceStack
             response.Close();
             return new WebServiceException(statusCode + " " + errorMessage, cause)
             {
-                StatusCode = statusCode,
                 ErrorMessage = errorMessage
             };
         }

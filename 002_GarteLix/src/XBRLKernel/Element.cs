@@ -44,9 +44,6 @@ namespace XBRLKernel
             TypeName = ResolveQName(definition, (string)definition.Attribute("type"));
             SubstitutionGroup = ResolveQName(definition, (string)definition.Attribute("substitutionGroup"));
             PeriodType = (string)definition.Attribute(Xbrli + "periodType");
-            Balance = (string)definition.Attribute(Xbrli + "balance");
-            Abstract = (string)definition.Attribute("abstract") == "true";
-            Nillable = (string)definition.Attribute("nillable") == "true";
         }
 
         public XbrlSchema Schema { get; private set; }
@@ -65,13 +62,6 @@ namespace XBRLKernel
 
         /// <summary>"instant" or "duration".</summary>
         public string PeriodType { get; private set; }
-
-        /// <summary>"debit", "credit" or null.</summary>
-        public string Balance { get; private set; }
-
-        public bool Abstract { get; private set; }
-
-        public bool Nillable { get; private set; }
 
         internal XbrlTaxonomy Taxonomy { get; set; }
 

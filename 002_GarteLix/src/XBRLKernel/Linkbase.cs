@@ -43,9 +43,6 @@ namespace XBRLKernel
 
         /// <summary>xlink:to</summary>
         public string To { get; set; }
-
-        /// <summary>xlink:arcrole</summary>
-        public string ArcRole { get; set; }
     }
 
     /// <summary>
@@ -108,7 +105,6 @@ namespace XBRLKernel
                 {
                     From = from,
                     To = to,
-                    ArcRole = XbrlUtilities.GetXlinkAttributeValue(arc, "arcrole"),
                     FromLocator = result.Locators.FirstOrDefault(l => l.Label == from),
                     ToLocator = result.Locators.FirstOrDefault(l => l.Label == to),
                     Order = order,

@@ -25,7 +25,6 @@ namespace XBRLKernel
         public const string AttributeTypeId = "id";
 
         public const string RoleLabel = "http://www.xbrl.org/2003/role/label";
-        public const string RoleLink = "http://www.xbrl.org/2003/role/link";
 
         /// <summary>
         /// Prefix a mapping file's own namespace is bound to in XPath.
