@@ -203,6 +203,34 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
+        public void OpenJob_BuildReportPutsTheChosenStatementsPartAtItsBookmark()
+        {
+            using (var job = new G1Job())
+            {
+                // SetXbrlInfo has saved the job's statement type; the mapping's ExtDocParts name the
+                // template's building block for it.
+                DocumentInfo.Get(job.Doc).XbrlInfo.FinacialStatement = "母公司财务报表";
+
+                CallPrivate(typeof(OpenOrNewDocumentHandler), "BuildReport", job.Doc, new AppParas { OpType = OperationType.BuildReport });
+
+                Assert.Equal(new[] { "构建成功" }, job.Messages);
+                Assert.Equal("本报告的财务报表为母公司财务报表，仅包括公司本身。", job.Doc.Bookmarks["FinStatements"].Range.Text);
+                Assert.DoesNotContain("合并财务报表", job.Doc.Content.Text);
+            }
+        }
+
+        [Fact]
+        public void Open_AReportThatLostTheTemplatesCheckBoxesOffersTheRepair()
+        {
+            using (var job = new G1Job(a => a.Documents.Open(Copy("report_lost_checkboxes.docx"))))
+            {
+                // The box is closed (not Yes): nothing is repaired.
+                Assert.Equal(new[] { PRILATO.Common.Utils.StringHelper.Get("CheckboxMissingFromOpen") }, job.Messages);
+                Assert.Single(Directory.GetFiles(dir, "report_lost_checkboxes*"));
+            }
+        }
+
+        [Fact]
         public void OpenJob_AFileNotWrittenByWordIsDeletedAndIgnored()
         {
             OpenReport();
