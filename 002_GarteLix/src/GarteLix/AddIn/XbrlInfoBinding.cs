@@ -25,7 +25,7 @@ namespace GarteLix.Addin
 			{
 				foreach (CustomXMLPart xmlPart in xmlParts)
 				{
-					foreach (CustomXMLNode xmlnode in xmlPart.SelectNodes(@"//XbrlInfo/*"))
+					foreach (CustomXMLNode xmlnode in xmlPart.SelectNodes(string.Format(@"//{0}:{1}/*", XbrlInfo.Check_NSLocalName, XbrlInfo.Root_XElement)))
 					{
 						var nodeName = xmlnode.BaseName;
 

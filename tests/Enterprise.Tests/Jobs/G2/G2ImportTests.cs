@@ -230,6 +230,18 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
+        public void OpenJob_BuildReportShowsTheJobsReportInfoInTheBoundControl()
+        {
+            var doc = OpenReport();
+
+            CallPrivate(typeof(OpenOrNewDocumentHandler), "SetXbrlInfo", doc,
+                new AppParas { OpType = OperationType.BuildReport, ReportCode = "DEMOAR", CompanyName = "新名称股份有限公司" });
+
+            Assert.Equal("新名称股份有限公司", Text(doc, "Item.CompanyName"));
+            Assert.True(doc.SelectContentControlsByTag("Item.CompanyName").Cast<ContentControl>().First().XMLMapping.IsMapped);
+        }
+
+        [Fact]
         public void Enabled_ImportsNeedAReportAndConversionAPlainDocument()
         {
             var report = OpenReport();
