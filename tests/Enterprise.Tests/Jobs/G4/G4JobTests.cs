@@ -90,6 +90,8 @@ namespace Enterprise.Tests.Jobs
                 Assert.Equal("楷体_GB2312", doc.Paragraphs[1].Range.Font.Name);
                 host.Run("--click", "btnChangeHuawenkaiti");
                 Assert.Equal("华文楷体", Cc(doc, "Placeholder.Revenue").Range.Font.Name);
+                host.Run("--click", "btnChangeSongti");
+                Assert.Equal("宋体", Cc(doc, "Item.CompanyName").Range.Font.Name);
             });
         }
 

@@ -49,7 +49,11 @@ namespace GarteLix.Addin.RibbonHandlers
                     return;
                 }
 
-                if (control.Id == "btnChangeKaiti")
+                if (control.Id == "btnChangeSongti")
+                {
+                    SetFont(doc, "宋体");
+                }
+                else if (control.Id == "btnChangeKaiti")
                 {
                     SetFont(doc, "楷体_GB2312");
                 }
