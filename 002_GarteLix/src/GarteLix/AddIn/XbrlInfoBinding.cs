@@ -21,6 +21,9 @@ namespace GarteLix.Addin
 			//样本打开 绑定content
 
 			var mapping = DocumentInfo.Get(wordDoc).Mapping;
+			// A document given its report info by a job without a mapping (the plain document of
+			// the E1 convert job) has no concepts to bind.
+			if (mapping == null) return;
 			using (var xmlParts = wordDoc.CustomXMLParts.SelectByNamespace(ReportConsts.XbrlInfoNamespace))
 			{
 				foreach (CustomXMLPart xmlPart in xmlParts)
