@@ -11,6 +11,7 @@ using NetOffice.OfficeApi;
 using NetOffice.WordApi;
 using WordHost;
 using Xunit;
+using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace Enterprise.Tests.Jobs
 {
@@ -147,7 +148,16 @@ namespace Enterprise.Tests.Jobs
             host = new Host(app);
             app.Documents.Add();
             host.Connect(new GarteLixAddin());
-            var clean = app.Documents.Add();
+            // A plain document whose header holds the announcement number.
+            string cleanFile = Path.Combine(dir, "clean.docx");
+            using (var package = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Create(cleanFile, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+            {
+                var main = package.AddMainDocumentPart();
+                var header = main.AddNewPart<DocumentFormat.OpenXml.Packaging.HeaderPart>();
+                header.Header = new W.Header(new W.Paragraph(new W.Run(new W.Text("公告编号：2025-099"))));
+                main.Document = new W.Document(new W.Body(new W.Paragraph(), new W.SectionProperties(new W.HeaderReference { Id = main.GetIdOfPart(header) })));
+            }
+            var clean = app.Documents.Open(cleanFile);
             clean.Content.Text = "年度报告\r主要财务数据";
             string template = Path.Combine(PRILATO.Common.Utils.DllPathHelper.GetDllLocation(), "template", "DEMOAR.dotx");
 
@@ -158,6 +168,7 @@ namespace Enterprise.Tests.Jobs
             var info = DocumentInfo.Get(report);
             Assert.True(info.IsReport);
             Assert.Equal("母公司财务报表", info.XbrlInfo.FinacialStatement);
+            Assert.Equal("2025-099", new PRILATO.Common.XbrlInfo(report).GongGaoBianHao);
             Assert.Equal(0, clean.ContentControls.Count);
         }
 

@@ -593,7 +593,7 @@ namespace GarteLix.Addin.RibbonHandlers
                             var text = range.Text;
                             // The number is taken from the text after the label, which may end in
                             // a half-width or full-width colon.
-                            Match match = Regex.Match(text, @"公告编号[:：](.*)");
+                            Match match = Regex.Match(text, @"公告编号[:：]([^\r]*)");
                             if (match.Success)
                             {
                                 XbrlInfo info = new XbrlInfo(reportDoc);
