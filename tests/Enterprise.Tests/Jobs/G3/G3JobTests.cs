@@ -116,6 +116,9 @@ namespace Enterprise.Tests.Jobs
                 Assert.True(control("Item.NumberOfEmployees").ShowingPlaceholderText);
                 Assert.True(control("Item.CompanyName").ShowingPlaceholderText);
                 Assert.Equal("", Cell(doc, 4, 2));
+                // The header cells map to nothing and stay.
+                Assert.Equal("项目", Cell(doc, 1, 1));
+                Assert.Equal("本期金额", Cell(doc, 1, 2));
             });
         }
 

@@ -540,7 +540,9 @@ namespace PRILATO.Common.XbrlMapping
                             yd = yph.Placeholder.Id;
                         }
                         //获取单元格对应的科目
-                        var items = mapping.GetMappingsByPlaceholder(xd, yd);
+                        // A cell with no placeholder to its left or above it (a header) maps to
+                        // nothing.
+                        var items = xph == null && yph == null ? new List<Item>() : mapping.GetMappingsByPlaceholder(xd, yd);
                         Item im = null;
                         // Exactly one candidate is taken as is. With zero or several candidates,
                         // the choice depends on whether the cell lies inside a line-items tuple
