@@ -63,7 +63,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             {
                 var doc = contentControl.Range.Document;
                 var context = DocumentContext.GetContext(doc);
-                if (context == null || !context.IsReport || DocumentInfo.Get(doc).IsReport)
+                if (context == null || !context.IsReport)
                 {
                     return;
                 }
@@ -91,6 +91,13 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         {
                             XbrlUtils.SetCCValue(contentControl, formatted);
                         }
+                    }
+                    // The context has a taxonomy only with a configuration, which also makes the
+                    // document a report of the add-in's own: its choices and relations are the
+                    // add-in's to handle.
+                    if (DocumentInfo.Get(doc).IsReport)
+                    {
+                        return;
                     }
                     if (type == WdContentControlType.wdContentControlDropdownList || type == WdContentControlType.wdContentControlComboBox
                         || type == WdContentControlType.wdContentControlCheckBox)
