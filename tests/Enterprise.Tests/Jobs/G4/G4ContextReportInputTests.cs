@@ -1,16 +1,15 @@
-using System.Linq;
-using Enterprise.Tests.Jobs;
+using Enterprise.Tests.ContextReport;
 using PRILATO.Common;
 using Xunit;
 
-namespace Enterprise.Tests.ContextReport
+namespace Enterprise.Tests.Jobs
 {
     /// <summary>
     /// E9 on a context report of the shipped report code, whose context has the demo taxonomy,
     /// with the add-in connected as WordHost connects it.
     /// </summary>
     [Collection(ContextDoc.Collection)]
-    public class ContextReportInputTests
+    public class G4ContextReportInputTests
     {
         [Fact]
         public void LeavingAMappedNumberHoldingText_SaysTheInputIsWrong_AndKeepsTheCursorInIt()
