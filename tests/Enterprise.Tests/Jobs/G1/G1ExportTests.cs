@@ -164,15 +164,16 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
-        public void Summary_RaisesEveryNumberOfTheReportSN()
+        public void Summary_IsNumberedAfterTheReport()
         {
             using (var job = new G1Job())
             {
-                var info = DocumentInfo.Get(job.Doc).XbrlInfo;
+                var info = new XbrlInfo(job.Doc);
                 info.GongGaoBianHao = "2025-009";
-                typeof(GenerateSummary).GetMethod("ResetReportSN", BindingFlags.NonPublic | BindingFlags.Static)
-                    .Invoke(null, new object[] { job.Doc });
-                Assert.Equal("2026-010", new XbrlInfo(job.Doc).GongGaoBianHao);
+                info.SaveToWord(job.Doc);
+                job.Click("reviewBtn");
+
+                Assert.Equal("2025-010", new XbrlInfo(job.App.ActiveDocument).GongGaoBianHao);
             }
         }
 

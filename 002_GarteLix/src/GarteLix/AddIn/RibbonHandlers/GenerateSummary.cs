@@ -109,17 +109,19 @@ namespace GarteLix.Addin.RibbonHandlers
         }
 
         /// <summary>
-        /// This reads and saves the XBRL info of the new supplement, not of the source report.
+        /// This reads and saves the XBRL info of the new supplement, not of the source report. The
+        /// import has put the report's number into it, through the control bound to its number.
         /// </summary>
         private static void ResetReportSN(Document wordDoc)
         {
+            DocumentInfo.Get(wordDoc).ReloadXbrlInfo();
             XbrlInfo xbrlInfo = DocumentInfo.Get(wordDoc).XbrlInfo;
             string s = xbrlInfo.GongGaoBianHao;
             if (!string.IsNullOrEmpty(s))
             {
                 MatchEvaluator evaluator = ReplaceReportSN;
-                // Every digit run in the number is raised by one, not just the last one.
-                xbrlInfo.GongGaoBianHao = Regex.Replace(s, @"\d+", evaluator);
+                // The last digit run in the number is raised by one: "2025-009" becomes "2025-010".
+                xbrlInfo.GongGaoBianHao = Regex.Replace(s, @"\d+(?=\D*$)", evaluator);
                 xbrlInfo.SaveToWord(wordDoc);
             }
         }
