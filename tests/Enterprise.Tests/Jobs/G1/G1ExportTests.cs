@@ -103,6 +103,22 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
+        public void ExportReport_TheMappingsExistenceRuleFailsAnEmptyCompanyName()
+        {
+            using (var job = new G1Job())
+            {
+                var name = CC(job.Doc, "Item.CompanyName");
+                name.LockContents = false;
+                name.Range.Text = "";
+                job.Doc.Saved = true;
+                job.Click("bnExportingDoc");
+
+                Assert.Equal(new[] { "XBRL事实验证没有通过，可以继续导出XBRL实例文档，但是递交的时候可能会被驳回。还要继续导出吗？" }, job.Messages);
+                Assert.Empty(Directory.GetDirectories(job.Dir));
+            }
+        }
+
+        [Fact]
         public void ExportTemplate_IsOfferedForReportsWithATemplate_AndCopiesTheShippedFile()
         {
             using (var job = new G1Job())

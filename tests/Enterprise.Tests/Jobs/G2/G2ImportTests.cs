@@ -87,7 +87,7 @@ namespace Enterprise.Tests.Jobs
             Assert.Equal("示例实业股份有限公司", Text(doc, "Item.CompanyName"));
             Assert.Equal("860", Text(doc, "Item.NumberOfEmployees"));
             Assert.Equal(3, doc.SelectContentControlsByTag("Tuple.MajorShareholder").Count);
-            Assert.Contains("25,000,000", doc.Content.Text);
+            Assert.Contains("55,555,555.55", doc.Content.Text);
             Assert.DoesNotContain("12,000,000.00", doc.Content.Text);
         }
 
@@ -137,7 +137,7 @@ namespace Enterprise.Tests.Jobs
             int written = (int)CallPrivate(type, "SetTableData", doc, tables);
 
             Assert.True(written > 0);
-            Assert.Contains("15,000,000", doc.Content.Text);
+            Assert.Contains("31,415,926.53", doc.Content.Text);
             Assert.DoesNotContain("12,000,000.00", doc.Content.Text);
         }
 
@@ -177,7 +177,7 @@ namespace Enterprise.Tests.Jobs
             CallPrivate(typeof(OpenOrNewDocumentHandler), "CombineReport", doc,
                 new AppParas { OpType = OperationType.CombineWord, SubFilePath = sub });
 
-            Assert.Equal("25,000,000", PRILATO.Common.WordAddin.WordHelper.GetCellValue(doc.Tables[1].Cell(2, 2)));
+            Assert.Equal("55,555,555.55", PRILATO.Common.WordAddin.WordHelper.GetCellValue(doc.Tables[1].Cell(2, 2)));
             Assert.Equal("演示科技股份有限公司", Text(doc, "Item.CompanyName"));
             Assert.Equal(1, app.Documents.Count);
         }

@@ -195,9 +195,9 @@ namespace Enterprise.Tests.Jobs
                 Assert.Null(type.GetMethod("TryGetCellValues", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { "<table><tr><td>1</td></tr></table>" }));
 
                 type.GetMethod("SetCellsValue", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { doc.Tables[1], 2, 2, cells.Take(2).ToList() });
-                // Monetary items without a format show two decimals fewer than the mapping's 2.
-                Assert.Equal("1,500", Cell(doc, 2, 2));
-                Assert.Equal("900", Cell(doc, 3, 2));
+                // The mapping's money items are formatted 小数: they show its 2 decimals.
+                Assert.Equal("1,500.00", Cell(doc, 2, 2));
+                Assert.Equal("900.00", Cell(doc, 3, 2));
                 Assert.Equal("4,000,000.00", Cell(doc, 4, 2));
             });
         }
