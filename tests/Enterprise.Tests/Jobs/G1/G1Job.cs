@@ -12,7 +12,7 @@ namespace Enterprise.Tests.Jobs
     /// <summary>
     /// A copy of the shipped sample report opened in the Word stand-in, with GarteLixAddin
     /// connected by WordHost's host. Message boxes the job shows are read and closed as a user
-    /// would close them (Close, which is neither Yes nor OK).
+    /// would close them (Close, which is neither Yes nor OK), or answered with the answer given.
     /// </summary>
     internal sealed class G1Job : IDisposable
     {
@@ -23,9 +23,11 @@ namespace Enterprise.Tests.Jobs
         public readonly List<string> Messages = new List<string>();
         private readonly System.Threading.Timer closer;
         private readonly HashSet<object> seen = new HashSet<object>();
+        private readonly string answer;
 
-        public G1Job(Func<Application, Document> open = null)
+        public G1Job(Func<Application, Document> open = null, string answer = null)
         {
+            this.answer = answer;
             Dir = Path.Combine(Path.GetTempPath(), "g1job_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Dir);
             string report = Path.Combine(Dir, "report.docx");
@@ -77,7 +79,9 @@ namespace Enterprise.Tests.Jobs
                 }
                 var text = (string)type.GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
                 lock (Messages) Messages.Add(text);
-                Action close = () => type.GetMethod("Close").Invoke(form, null);
+                PropertyInfo result = type.GetProperty("DialogResult");
+                Action close = answer == null ? (Action)(() => type.GetMethod("Close").Invoke(form, null))
+                    : () => result.SetValue(form, Enum.Parse(result.PropertyType, answer));
                 type.GetMethod("BeginInvoke", new[] { typeof(Delegate) }).Invoke(form, new object[] { close });
             }
         }

@@ -183,6 +183,22 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
+        public void OpenJob_AReportOfAnOlderVersionIsUpgradedOnYes_IntoANewFileWithItsValues()
+        {
+            string old = Copy("report_v0.9.docx");
+            using (var job = new G1Job(a => a.Documents.Open(old), "Yes"))
+            {
+                Assert.StartsWith("检测到该定期报告有新的版本，是否升级？", Assert.Single(job.Messages));
+                var doc = job.App.ActiveDocument;
+                Assert.Equal(Path.Combine(dir, "report_v0.9_升级1.docx"), doc.FullName);
+                Assert.True(File.Exists(doc.FullName));
+                Assert.Equal("1.0", DocumentInfo.Get(doc).XbrlInfo.Version);
+                Assert.Equal("演示科技股份有限公司", Text(doc, "Item.CompanyName"));
+                Assert.Equal("12,000,000.00", PRILATO.Common.WordAddin.WordHelper.GetCellValue(doc.Tables[1].Cell(2, 2)));
+            }
+        }
+
+        [Fact]
         public void OpenJob_CompareImportsMarksTheDifferencesAndLeavesPlainText()
         {
             var doc = OpenReport();
