@@ -162,7 +162,7 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
-        public void OpenJob_CombineTakesTheSecondReportsValuesForWhatTheMainOneLacks()
+        public void OpenJob_CombineTakesWhatTheMainReportLacks_AndThePartsChosenFromTheSecond()
         {
             var doc = OpenReport();
             // The second report: the sample after an import of the other company's instance.
@@ -173,12 +173,17 @@ namespace Enterprise.Tests.Jobs
             subDoc.Close(false);
             doc.Activate();
             PRILATO.Common.WordAddin.WordHelper.SetCellValue(doc.Tables[1].Cell(2, 2), "");
+            // The employees' second place is emptied: the main report still holds the fact.
+            doc.SelectContentControlsByTag("Item.NumberOfEmployees.Again").Cast<ContentControl>().First().Range.Text = "";
 
+            // The configuration's only part (the report's presentation link) is taken from the second report.
             CallPrivate(typeof(OpenOrNewDocumentHandler), "CombineReport", doc,
-                new AppParas { OpType = OperationType.CombineWord, SubFilePath = sub });
+                new AppParas { OpType = OperationType.CombineWord, SubFilePath = sub, CombineProof = new List<bool> { false } });
 
             Assert.Equal("55,555,555.55", PRILATO.Common.WordAddin.WordHelper.GetCellValue(doc.Tables[1].Cell(2, 2)));
             Assert.Equal("演示科技股份有限公司", Text(doc, "Item.CompanyName"));
+            Assert.Equal("1,250", Text(doc, "Item.NumberOfEmployees"));
+            Assert.Equal("860", Text(doc, "Item.NumberOfEmployees.Again"));
             Assert.Equal(1, app.Documents.Count);
         }
 
