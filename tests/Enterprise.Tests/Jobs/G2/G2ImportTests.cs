@@ -88,7 +88,7 @@ namespace Enterprise.Tests.Jobs
             Assert.Equal("示例实业股份有限公司", Text(doc, "Item.CompanyName"));
             Assert.Equal("860", Text(doc, "Item.NumberOfEmployees"));
             Assert.Equal(3, doc.SelectContentControlsByTag("Tuple.MajorShareholder").Count);
-            Assert.Contains("25,000,000", doc.Content.Text);
+            Assert.Contains("55,555,555.55", doc.Content.Text);
             Assert.DoesNotContain("12,000,000.00", doc.Content.Text);
         }
 
@@ -138,7 +138,7 @@ namespace Enterprise.Tests.Jobs
             int written = (int)CallPrivate(type, "SetTableData", doc, tables);
 
             Assert.True(written > 0);
-            Assert.Contains("15,000,000", doc.Content.Text);
+            Assert.Contains("31,415,926.53", doc.Content.Text);
             Assert.DoesNotContain("12,000,000.00", doc.Content.Text);
         }
 
@@ -173,7 +173,7 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
-        public void OpenJob_CombineTakesTheSecondReportsValuesForWhatTheMainOneLacks()
+        public void OpenJob_CombineTakesWhatTheMainReportLacks_AndThePartsChosenFromTheSecond()
         {
             var doc = OpenReport();
             // The second report: the sample after an import of the other company's instance.
@@ -184,13 +184,34 @@ namespace Enterprise.Tests.Jobs
             subDoc.Close(false);
             doc.Activate();
             PRILATO.Common.WordAddin.WordHelper.SetCellValue(doc.Tables[1].Cell(2, 2), "");
+            // The employees' second place is emptied: the main report still holds the fact.
+            doc.SelectContentControlsByTag("Item.NumberOfEmployees.Again").Cast<ContentControl>().First().Range.Text = "";
 
+            // The configuration's only part (the report's presentation link) is taken from the second report.
             CallPrivate(typeof(OpenOrNewDocumentHandler), "CombineReport", doc,
-                new AppParas { OpType = OperationType.CombineWord, SubFilePath = sub });
+                new AppParas { OpType = OperationType.CombineWord, SubFilePath = sub, CombineProof = new List<bool> { false } });
 
-            Assert.Equal("25,000,000", PRILATO.Common.WordAddin.WordHelper.GetCellValue(doc.Tables[1].Cell(2, 2)));
+            Assert.Equal("55,555,555.55", PRILATO.Common.WordAddin.WordHelper.GetCellValue(doc.Tables[1].Cell(2, 2)));
             Assert.Equal("演示科技股份有限公司", Text(doc, "Item.CompanyName"));
+            Assert.Equal("1,250", Text(doc, "Item.NumberOfEmployees"));
+            Assert.Equal("860", Text(doc, "Item.NumberOfEmployees.Again"));
             Assert.Equal(1, app.Documents.Count);
+        }
+
+        [Fact]
+        public void OpenJob_AReportOfAnOlderVersionIsUpgradedOnYes_IntoANewFileWithItsValues()
+        {
+            string old = Copy("report_v0.9.docx");
+            using (var job = new G1Job(a => a.Documents.Open(old), "Yes"))
+            {
+                Assert.StartsWith("检测到该定期报告有新的版本，是否升级？", Assert.Single(job.Messages));
+                var doc = job.App.ActiveDocument;
+                Assert.Equal(Path.Combine(dir, "report_v0.9_升级1.docx"), doc.FullName);
+                Assert.True(File.Exists(doc.FullName));
+                Assert.Equal("1.0", DocumentInfo.Get(doc).XbrlInfo.Version);
+                Assert.Equal("演示科技股份有限公司", Text(doc, "Item.CompanyName"));
+                Assert.Equal("12,000,000.00", PRILATO.Common.WordAddin.WordHelper.GetCellValue(doc.Tables[1].Cell(2, 2)));
+            }
         }
 
         [Fact]
