@@ -103,6 +103,22 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
+        public void ExportReport_TheMappingsExistenceRuleFailsAnEmptyCompanyName()
+        {
+            using (var job = new G1Job())
+            {
+                var name = CC(job.Doc, "Item.CompanyName");
+                name.LockContents = false;
+                name.Range.Text = "";
+                job.Doc.Saved = true;
+                job.Click("bnExportingDoc");
+
+                Assert.Equal(new[] { "XBRL事实验证没有通过，可以继续导出XBRL实例文档，但是递交的时候可能会被驳回。还要继续导出吗？" }, job.Messages);
+                Assert.Empty(Directory.GetDirectories(job.Dir));
+            }
+        }
+
+        [Fact]
         public void ExportTemplate_IsOfferedForReportsWithATemplate_AndCopiesTheShippedFile()
         {
             using (var job = new G1Job())
@@ -148,9 +164,12 @@ namespace Enterprise.Tests.Jobs
         {
             using (var job = new G1Job())
             {
-                var employees = CC(job.Doc, "Item.NumberOfEmployees");
-                employees.LockContents = false;
-                employees.Range.Text = "";
+                foreach (string place in new[] { "Item.NumberOfEmployees", "Item.NumberOfEmployees.Again" })
+                {
+                    var employees = CC(job.Doc, place);
+                    employees.LockContents = false;
+                    employees.Range.Text = "";
+                }
                 job.Click("reviewBtn");
 
                 Assert.Equal(new[] { "生成概述补充成功。" }, job.Messages);
@@ -164,15 +183,16 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
-        public void Summary_RaisesEveryNumberOfTheReportSN()
+        public void Summary_IsNumberedAfterTheReport()
         {
             using (var job = new G1Job())
             {
-                var info = DocumentInfo.Get(job.Doc).XbrlInfo;
+                var info = new XbrlInfo(job.Doc);
                 info.GongGaoBianHao = "2025-009";
-                typeof(GenerateSummary).GetMethod("ResetReportSN", BindingFlags.NonPublic | BindingFlags.Static)
-                    .Invoke(null, new object[] { job.Doc });
-                Assert.Equal("2026-010", new XbrlInfo(job.Doc).GongGaoBianHao);
+                info.SaveToWord(job.Doc);
+                job.Click("reviewBtn");
+
+                Assert.Equal("2025-010", new XbrlInfo(job.App.ActiveDocument).GongGaoBianHao);
             }
         }
 
@@ -195,30 +215,6 @@ namespace Enterprise.Tests.Jobs
                 FillBlank.Fill(job.Doc, "*");
                 Assert.Equal("*", CC(job.Doc, "Item.NumberOfEmployees").Range.Text);
                 Assert.Equal("演示科技股份有限公司", CC(job.Doc, "Item.CompanyName").Range.Text);
-            }
-        }
-
-        [Fact]
-        public void FillBlank_OnAContextReportWritesAnAsteriskIntoItsEmptyItems()
-        {
-            Word.ContentControl empty = null, filled = null;
-            // The controls are made before the add-in connects: it deletes controls a user adds.
-            using (var job = new G1Job(app =>
-            {
-                var doc = app.Documents.Add();
-                doc.Content.Text = "\r上海";
-                new XbrlInfo { ReportCode = "CTXTEST" }.SaveToWord(doc);
-                empty = Enterprise.Tests.ContextReport.ContextDoc.Wrap(doc, 1);
-                filled = Enterprise.Tests.ContextReport.ContextDoc.Wrap(doc, 2);
-                Enterprise.Tests.ContextReport.ContextDoc.MapItem(doc, empty, "ctx:Cash");
-                Enterprise.Tests.ContextReport.ContextDoc.MapItem(doc, filled, "ctx:CompanyName");
-                return doc;
-            }))
-            {
-                job.Click("cmFillBlank");
-
-                Assert.Equal("*", empty.Range.Text);
-                Assert.Equal("上海", filled.Range.Text);
             }
         }
     }

@@ -11,6 +11,7 @@ using NetOffice.OfficeApi;
 using NetOffice.WordApi;
 using WordHost;
 using Xunit;
+using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace Enterprise.Tests.Jobs
 {
@@ -87,7 +88,7 @@ namespace Enterprise.Tests.Jobs
             Assert.Equal("示例实业股份有限公司", Text(doc, "Item.CompanyName"));
             Assert.Equal("860", Text(doc, "Item.NumberOfEmployees"));
             Assert.Equal(3, doc.SelectContentControlsByTag("Tuple.MajorShareholder").Count);
-            Assert.Contains("25,000,000", doc.Content.Text);
+            Assert.Contains("55,555,555.55", doc.Content.Text);
             Assert.DoesNotContain("12,000,000.00", doc.Content.Text);
         }
 
@@ -137,7 +138,7 @@ namespace Enterprise.Tests.Jobs
             int written = (int)CallPrivate(type, "SetTableData", doc, tables);
 
             Assert.True(written > 0);
-            Assert.Contains("15,000,000", doc.Content.Text);
+            Assert.Contains("31,415,926.53", doc.Content.Text);
             Assert.DoesNotContain("12,000,000.00", doc.Content.Text);
         }
 
@@ -147,7 +148,16 @@ namespace Enterprise.Tests.Jobs
             host = new Host(app);
             app.Documents.Add();
             host.Connect(new GarteLixAddin());
-            var clean = app.Documents.Add();
+            // A plain document whose header holds the announcement number.
+            string cleanFile = Path.Combine(dir, "clean.docx");
+            using (var package = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Create(cleanFile, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+            {
+                var main = package.AddMainDocumentPart();
+                var header = main.AddNewPart<DocumentFormat.OpenXml.Packaging.HeaderPart>();
+                header.Header = new W.Header(new W.Paragraph(new W.Run(new W.Text("公告编号：2025-099"))));
+                main.Document = new W.Document(new W.Body(new W.Paragraph(), new W.SectionProperties(new W.HeaderReference { Id = main.GetIdOfPart(header) })));
+            }
+            var clean = app.Documents.Open(cleanFile);
             clean.Content.Text = "年度报告\r主要财务数据";
             string template = Path.Combine(PRILATO.Common.Utils.DllPathHelper.GetDllLocation(), "template", "DEMOAR.dotx");
 
@@ -158,11 +168,12 @@ namespace Enterprise.Tests.Jobs
             var info = DocumentInfo.Get(report);
             Assert.True(info.IsReport);
             Assert.Equal("母公司财务报表", info.XbrlInfo.FinacialStatement);
+            Assert.Equal("2025-099", new PRILATO.Common.XbrlInfo(report).GongGaoBianHao);
             Assert.Equal(0, clean.ContentControls.Count);
         }
 
         [Fact]
-        public void OpenJob_CombineTakesTheSecondReportsValuesForWhatTheMainOneLacks()
+        public void OpenJob_CombineTakesWhatTheMainReportLacks_AndThePartsChosenFromTheSecond()
         {
             var doc = OpenReport();
             // The second report: the sample after an import of the other company's instance.
@@ -173,13 +184,34 @@ namespace Enterprise.Tests.Jobs
             subDoc.Close(false);
             doc.Activate();
             PRILATO.Common.WordAddin.WordHelper.SetCellValue(doc.Tables[1].Cell(2, 2), "");
+            // The employees' second place is emptied: the main report still holds the fact.
+            doc.SelectContentControlsByTag("Item.NumberOfEmployees.Again").Cast<ContentControl>().First().Range.Text = "";
 
+            // The configuration's only part (the report's presentation link) is taken from the second report.
             CallPrivate(typeof(OpenOrNewDocumentHandler), "CombineReport", doc,
-                new AppParas { OpType = OperationType.CombineWord, SubFilePath = sub });
+                new AppParas { OpType = OperationType.CombineWord, SubFilePath = sub, CombineProof = new List<bool> { false } });
 
-            Assert.Equal("25,000,000", PRILATO.Common.WordAddin.WordHelper.GetCellValue(doc.Tables[1].Cell(2, 2)));
+            Assert.Equal("55,555,555.55", PRILATO.Common.WordAddin.WordHelper.GetCellValue(doc.Tables[1].Cell(2, 2)));
             Assert.Equal("演示科技股份有限公司", Text(doc, "Item.CompanyName"));
+            Assert.Equal("1,250", Text(doc, "Item.NumberOfEmployees"));
+            Assert.Equal("860", Text(doc, "Item.NumberOfEmployees.Again"));
             Assert.Equal(1, app.Documents.Count);
+        }
+
+        [Fact]
+        public void OpenJob_AReportOfAnOlderVersionIsUpgradedOnYes_IntoANewFileWithItsValues()
+        {
+            string old = Copy("report_v0.9.docx");
+            using (var job = new G1Job(a => a.Documents.Open(old), "Yes"))
+            {
+                Assert.StartsWith("检测到该定期报告有新的版本，是否升级？", Assert.Single(job.Messages));
+                var doc = job.App.ActiveDocument;
+                Assert.Equal(Path.Combine(dir, "report_v0.9_升级1.docx"), doc.FullName);
+                Assert.True(File.Exists(doc.FullName));
+                Assert.Equal("1.0", DocumentInfo.Get(doc).XbrlInfo.Version);
+                Assert.Equal("演示科技股份有限公司", Text(doc, "Item.CompanyName"));
+                Assert.Equal("12,000,000.00", PRILATO.Common.WordAddin.WordHelper.GetCellValue(doc.Tables[1].Cell(2, 2)));
+            }
         }
 
         [Fact]
@@ -200,6 +232,34 @@ namespace Enterprise.Tests.Jobs
             Assert.Equal(0, doc.ContentControls.Count);
             Assert.Contains("示例实业股份有限公司", doc.Content.Text);
             Assert.True(string.IsNullOrEmpty(DocumentInfo.Get(doc).XbrlInfo.ReportCode));
+        }
+
+        [Fact]
+        public void OpenJob_BuildReportPutsTheChosenStatementsPartAtItsBookmark()
+        {
+            using (var job = new G1Job())
+            {
+                // SetXbrlInfo has saved the job's statement type; the mapping's ExtDocParts name the
+                // template's building block for it.
+                DocumentInfo.Get(job.Doc).XbrlInfo.FinacialStatement = "母公司财务报表";
+
+                CallPrivate(typeof(OpenOrNewDocumentHandler), "BuildReport", job.Doc, new AppParas { OpType = OperationType.BuildReport });
+
+                Assert.Equal(new[] { "构建成功" }, job.Messages);
+                Assert.Equal("本报告的财务报表为母公司财务报表，仅包括公司本身。", job.Doc.Bookmarks["FinStatements"].Range.Text);
+                Assert.DoesNotContain("合并财务报表", job.Doc.Content.Text);
+            }
+        }
+
+        [Fact]
+        public void Open_AReportThatLostTheTemplatesCheckBoxesOffersTheRepair()
+        {
+            using (var job = new G1Job(a => a.Documents.Open(Copy("report_lost_checkboxes.docx"))))
+            {
+                // The box is closed (not Yes): nothing is repaired.
+                Assert.Equal(new[] { PRILATO.Common.Utils.StringHelper.Get("CheckboxMissingFromOpen") }, job.Messages);
+                Assert.Single(Directory.GetFiles(dir, "report_lost_checkboxes*"));
+            }
         }
 
         [Fact]
@@ -227,6 +287,18 @@ namespace Enterprise.Tests.Jobs
             {
                 AppParas.ClearAppParas();
             }
+        }
+
+        [Fact]
+        public void OpenJob_BuildReportShowsTheJobsReportInfoInTheBoundControl()
+        {
+            var doc = OpenReport();
+
+            CallPrivate(typeof(OpenOrNewDocumentHandler), "SetXbrlInfo", doc,
+                new AppParas { OpType = OperationType.BuildReport, ReportCode = "DEMOAR", CompanyName = "新名称股份有限公司" });
+
+            Assert.Equal("新名称股份有限公司", Text(doc, "Item.CompanyName"));
+            Assert.True(doc.SelectContentControlsByTag("Item.CompanyName").Cast<ContentControl>().First().XMLMapping.IsMapped);
         }
 
         [Fact]
