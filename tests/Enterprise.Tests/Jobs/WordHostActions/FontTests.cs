@@ -33,7 +33,7 @@ namespace Enterprise.Tests.Jobs
                 job.Host.Run("--type", "5");
                 job.Host.Run("--select-at", "0");
                 cell = job.Doc.Tables[1].Cell(2, 2).Range;
-                Assert.Equal("512,000,000\r\a", cell.Text);
+                Assert.Equal("512,000,000.00\r\a", cell.Text);
                 Assert.Equal(-1, cell.Font.Bold);
             }
         }

@@ -34,8 +34,8 @@ namespace Enterprise.Tests.Jobs
                 {
                     Clipboard.GetMethod("Clear").Invoke(null, null);
                 }
-                Assert.Equal("15,000,000\r\a", job.Doc.Tables[1].Cell(2, 2).Range.Text);
-                Assert.Equal("9,000,000\r\a", job.Doc.Tables[1].Cell(3, 2).Range.Text);
+                Assert.Equal("15,000,000.00\r\a", job.Doc.Tables[1].Cell(2, 2).Range.Text);
+                Assert.Equal("9,000,000.00\r\a", job.Doc.Tables[1].Cell(3, 2).Range.Text);
                 Assert.Equal("4,000,000.00\r\a", job.Doc.Tables[1].Cell(4, 2).Range.Text);
             }
         }
