@@ -520,18 +520,7 @@ namespace NetOffice.WordApi.Model
             var doc = st.Doc;
             doc.PushUndo();
             // a control showing its placeholder gets the new control in place of that text
-            var sdtAt = st.InnermostSdt(s, e);
-            if (sdtAt != null && ShowingPlaceholder(sdtAt))
-            {
-                var cs = st.ContentSpan(sdtAt);
-                if (s >= cs.Start && e <= cs.End)
-                {
-                    int r0 = DeleteRaw(st, cs.Start, cs.End, false);
-                    ClearPlaceholder(st, sdtAt);
-                    doc.Shift(st, cs.Start, r0, 0, null);
-                    s = e = cs.Start;
-                }
-            }
+            DropShownPlaceholder(st, ref s, ref e, null);
             int before = st.Length;
             bool block = st.SegsIn(s, e).Any(x => x.Kind == SegKind.ParaMark || x.Kind == SegKind.CellEnd || x.Kind == SegKind.RowEnd);
             var props = NewSdtProperties(doc, type);
@@ -702,6 +691,19 @@ namespace NetOffice.WordApi.Model
             }
         }
 
+        /// <summary>Where [s,e) lies in a control showing its placeholder, that text goes and the span becomes the control's (empty) content.</summary>
+        private static void DropShownPlaceholder(StoryModel st, ref int s, ref int e, Range self)
+        {
+            var sdtAt = st.InnermostSdt(s, e);
+            if (sdtAt == null || !ShowingPlaceholder(sdtAt)) return;
+            var cs = st.ContentSpan(sdtAt);
+            if (s < cs.Start || e > cs.End) return;
+            int r0 = DeleteRaw(st, cs.Start, cs.End, false);
+            ClearPlaceholder(st, sdtAt);
+            st.Doc.Shift(st, cs.Start, r0, 0, self);
+            s = e = cs.Start;
+        }
+
         // ------------------------------------------------------------ blocks (files, building blocks, formatted text)
 
         /// <summary>Replaces [s,e) by copies of the given body elements (paragraphs, tables, controls). Returns the new span.</summary>
@@ -709,18 +711,7 @@ namespace NetOffice.WordApi.Model
         {
             var doc = st.Doc;
             doc.PushUndo();
-            var sdtAt = st.InnermostSdt(s, e);
-            if (sdtAt != null && ShowingPlaceholder(sdtAt))
-            {
-                var cs = st.ContentSpan(sdtAt);
-                if (s >= cs.Start && e <= cs.End)
-                {
-                    int r0 = DeleteRaw(st, cs.Start, cs.End, false);
-                    ClearPlaceholder(st, sdtAt);
-                    doc.Shift(st, cs.Start, r0, 0, self);
-                    s = e = cs.Start;
-                }
-            }
+            DropShownPlaceholder(st, ref s, ref e, self);
             int removed = DeleteRaw(st, s, e, true);
             int before = st.Length;
             var list = blocks.Select(b => b.CloneNode(true)).ToList();
