@@ -151,19 +151,12 @@ namespace NetOffice
     {
         private static readonly Core _default = new Core();
         public static Core Default { get { return _default; } }
-        public Settings Settings { get; } = new Settings();
         internal static int LiveProxies;
         /// <summary>Proxies created and not yet disposed.</summary>
         public int ProxyCount { get { return LiveProxies; } }
-        public void Initialize() { }
     }
 
     public class Settings
     {
-        public bool EnableEvents { get; set; } = true;
-        public bool EnableSafeMode { get; set; }
-        public bool EnableAutoDisposeEventArguments { get; set; } = true;
-        public bool EnableMoreDebugOutput { get; set; }
-        public static Settings Default { get { return Core.Default.Settings; } }
     }
 }

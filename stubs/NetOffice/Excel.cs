@@ -11,10 +11,7 @@ namespace NetOffice.ExcelApi
         public Workbooks Workbooks { get; }
         public bool DisplayAlerts { get; set; } = true;
         public bool AlertBeforeOverwriting { get; set; } = true;
-        public bool Visible { get; set; }
-        public bool ScreenUpdating { get; set; } = true;
-        public bool Quitted { get; private set; }
-        public void Quit() { Quitted = true; }
+        public void Quit() { }
     }
 
     public class Workbooks : COMObject
@@ -46,8 +43,6 @@ namespace NetOffice.ExcelApi
         internal Workbook(Application app, SpreadsheetDocument doc, MemoryStream ms, string fullName) { _app = app; _doc = doc; _ms = ms; FullName = fullName; }
 
         public string FullName { get; private set; }
-        public string Name { get { return Path.GetFileName(FullName); } }
-        public bool Saved { get; set; } = true;
 
         /// <summary>Writes the workbook to a new file (an existing file is replaced when alerts are off).</summary>
         public void SaveAs(object filename = null, object fileFormat = null, object password = null, object writeResPassword = null,
@@ -61,10 +56,7 @@ namespace NetOffice.ExcelApi
             _doc.Save();
             File.WriteAllBytes(path, _ms.ToArray());
             FullName = path;
-            Saved = true;
         }
-
-        public void Save() { SaveAs(FullName); }
 
         public void Close(object saveChanges = null, object filename = null, object routeWorkbook = null)
         {

@@ -13,8 +13,6 @@ namespace NetOffice.OfficeApi.Enums
     public enum MsoCTPDockPositionRestrict { msoCTPDockPositionRestrictNone = 0, msoCTPDockPositionRestrictNoChange = 1, msoCTPDockPositionRestrictNoHorizontal = 2, msoCTPDockPositionRestrictNoVertical = 3 }
     public enum MsoControlType { msoControlCustom = 0, msoControlButton = 1, msoControlEdit = 2, msoControlDropdown = 3, msoControlComboBox = 4, msoControlPopup = 10 }
     public enum MsoDocProperties { msoPropertyTypeNumber = 1, msoPropertyTypeBoolean = 2, msoPropertyTypeDate = 3, msoPropertyTypeString = 4, msoPropertyTypeFloat = 5 }
-    public enum MsoTriState { msoFalse = 0, msoTrue = -1, msoCTrue = 1, msoTriStateToggle = -3, msoTriStateMixed = -2 }
-    public enum MsoCustomXMLNodeType { msoCustomXMLNodeElement = 1, msoCustomXMLNodeAttribute = 2, msoCustomXMLNodeText = 3, msoCustomXMLNodeCData = 4, msoCustomXMLNodeProcessingInstruction = 7, msoCustomXMLNodeComment = 8, msoCustomXMLNodeDocument = 9 }
 }
 
 namespace NetOffice.OfficeApi.Behind
@@ -53,24 +51,16 @@ namespace NetOffice.OfficeApi
     /// <summary>The ribbon's refresh interface; the host reads what was asked.</summary>
     public class IRibbonUI
     {
-        public int InvalidateCount { get; private set; }
         public List<string> InvalidatedControls { get; } = new List<string>();
-        public string ActiveTab { get; private set; }
 
-        /// <summary>Raised on Invalidate (null) and InvalidateControl (the id), so a host can re-read getters.</summary>
-        public event Action<string> Invalidated;
-
-        public void Invalidate() { InvalidateCount++; Invalidated?.Invoke(null); }
-        public void InvalidateControl(string controlId) { InvalidatedControls.Add(controlId); Invalidated?.Invoke(controlId); }
-        public void InvalidateControlMso(string controlId) { InvalidateControl(controlId); }
-        public void ActivateTab(string controlId) { ActiveTab = controlId; }
-        public void ActivateTabMso(string controlId) { ActiveTab = controlId; }
+        public void Invalidate() { }
+        public void InvalidateControl(string controlId) { InvalidatedControls.Add(controlId); }
+        public void ActivateTab(string controlId) { }
     }
 
     // ------------------------------------------------------------------ task panes
 
     public delegate void CustomTaskPane_VisibleStateChangeEventHandler(_CustomTaskPane customTaskPaneInst);
-    public delegate void CustomTaskPane_DockPositionStateChangeEventHandler(_CustomTaskPane customTaskPaneInst);
 
     /// <summary>A custom task pane: it holds the control it was created with.</summary>
     public class _CustomTaskPane : COMObject
@@ -85,10 +75,8 @@ namespace NetOffice.OfficeApi
         public object Window { get; }
         public object ContentControl { get; }
         public MsoCTPDockPosition DockPosition { get; set; } = MsoCTPDockPosition.msoCTPDockPositionRight;
-        public MsoCTPDockPositionRestrict DockPositionRestrict { get; set; }
         public int Width { get; set; } = 300;
         public int Height { get; set; } = 600;
-        public bool Deleted { get; private set; }
 
         public bool Visible
         {
@@ -107,7 +95,6 @@ namespace NetOffice.OfficeApi
 
         public void Delete()
         {
-            Deleted = true;
             _visible = false;
             CustomTaskPaneRegistry.All.Remove(this as CustomTaskPane);
             var c = ContentControl as IDisposable;
@@ -120,7 +107,6 @@ namespace NetOffice.OfficeApi
         internal CustomTaskPane(string title, object window, object contentControl) : base(title, window, contentControl) { }
 
         public event CustomTaskPane_VisibleStateChangeEventHandler VisibleStateChangeEvent;
-        public event CustomTaskPane_DockPositionStateChangeEventHandler DockPositionStateChangeEvent;
 
         internal override void RaiseVisibleStateChange() { Ev.Each(VisibleStateChangeEvent, h => h(this)); }
     }
@@ -179,9 +165,7 @@ namespace NetOffice.OfficeApi
         public string Caption { get; set; }
         public bool Enabled { get; set; } = true;
         public string Tag { get; set; }
-        public bool Visible { get; set; } = true;
         public void Delete() { Owner?.Items.Remove(this); }
-        public void Delete(object temporary) { Delete(); }
     }
 
     public class CommandBarButton : CommandBarControl
@@ -193,8 +177,6 @@ namespace NetOffice.OfficeApi
     public class CommandBarControls : COMObject, IEnumerable<CommandBarControl>
     {
         internal readonly List<CommandBarControl> Items = new List<CommandBarControl>();
-        public int Count { get { return Items.Count; } }
-        public CommandBarControl this[object index] { get { return Items[Convert.ToInt32(index) - 1]; } }
 
         public CommandBarControl Add(object type = null, object id = null, object parameter = null, object before = null, object temporary = null)
         {
@@ -214,7 +196,6 @@ namespace NetOffice.OfficeApi
         internal CommandBar(string name) { Name = name; }
         public string Name { get; }
         public CommandBarControls Controls { get; } = new CommandBarControls();
-        public bool Visible { get; set; }
 
         public CommandBarControl FindControl(object type = null, object id = null, object tag = null, object visible = null, object recursive = null)
         {
@@ -242,16 +223,12 @@ namespace NetOffice.OfficeApi
 
         /// <summary>Built-in commands that are disabled (the host may add e.g. "Paste" when its clipboard is empty).</summary>
         public HashSet<string> DisabledMso { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-        public List<string> ExecutedMso { get; } = new List<string>();
 
         public bool GetEnabledMso(string idMso) { return !DisabledMso.Contains(idMso); }
-        public bool GetPressedMso(string idMso) { return false; }
-        public bool GetVisibleMso(string idMso) { return true; }
 
         /// <summary>Runs a built-in command; the host hooks the ones it plays.</summary>
         public void ExecuteMso(string idMso)
         {
-            ExecutedMso.Add(idMso);
             MsoExecuted?.Invoke(idMso);
         }
 
@@ -267,22 +244,11 @@ namespace NetOffice.OfficeApi
         public string Description { get; set; }
         public bool Connect { get; set; } = true;
         public object Object { get; set; }
-        public string Guid { get; set; } = "";
     }
 
     public class COMAddIns : COMObject, IEnumerable<COMAddIn>
     {
         internal readonly List<COMAddIn> Items = new List<COMAddIn>();
-        public int Count { get { return Items.Count; } }
-        public COMAddIn this[object index]
-        {
-            get
-            {
-                if (index is string) return Items.FirstOrDefault(a => a.ProgId == (string)index);
-                return Items[Convert.ToInt32(index) - 1];
-            }
-        }
-        public void Update() { }
         /// <summary>Registers an add-in (called when a COMAddin connects).</summary>
         public COMAddIn Register(string progId, string description, object obj)
         {
@@ -307,7 +273,6 @@ namespace NetOffice.OfficeApi
             get { return _owner.Store.Get(Name); }
             set { _owner.Store.Set(Name, value); }
         }
-        public MsoDocProperties Type { get { return _owner.Store.TypeOf(Name); } }
         public void Delete() { _owner.Store.Delete(Name); }
         public override object UnderlyingObject { get { return _owner.Store.Key + "|" + Name; } }
     }
@@ -328,20 +293,6 @@ namespace NetOffice.OfficeApi
     {
         internal readonly IPropertyStore Store;
         internal DocumentProperties(IPropertyStore store) { Store = store; }
-
-        public int Count { get { return Store.Names.Count(); } }
-
-        public DocumentProperty this[object index]
-        {
-            get
-            {
-                var name = index as string;
-                if (name == null) name = Store.Names.ElementAt(Convert.ToInt32(index) - 1);
-                if (!Store.Names.Contains(name, StringComparer.OrdinalIgnoreCase))
-                    throw new ArgumentException("Invalid procedure call or argument: " + name);
-                return new DocumentProperty(this, Store.Names.First(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase)));
-            }
-        }
 
         public DocumentProperty Add(string name, bool linkToContent, object type = null, object value = null, object linkSource = null)
         {
@@ -369,13 +320,9 @@ namespace NetOffice.OfficeApi.Tools
         public bool Visible { get; set; }
         public MsoCTPDockPosition DockPosition { get; set; } = MsoCTPDockPosition.msoCTPDockPositionRight;
         public MsoCTPDockPositionRestrict DockPositionRestrict { get; set; }
-        public int Width { get; set; }
-        public int Height { get; set; }
         public object[] Arguments { get; set; }
         public bool IsLoaded { get; set; }
         public CustomTaskPane Pane { get; set; }
-        public object Tag { get; set; }
-        public bool VisibleStateChange { get; set; }
 
         /// <summary>Hooks the pane's events to the info (nothing to hook here but the visible flag).</summary>
         public void AssignEvents()

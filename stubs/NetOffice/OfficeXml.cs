@@ -21,8 +21,6 @@ namespace NetOffice.OfficeApi.Model
         public bool Dirty;
         public readonly List<KeyValuePair<string, string>> Prefixes = new List<KeyValuePair<string, string>>();
         public CustomXMLPart_NodeAfterReplaceEventHandler NodeAfterReplace;
-        public CustomXMLPart_NodeAfterInsertEventHandler NodeAfterInsert;
-        public CustomXMLPart_NodeAfterDeleteEventHandler NodeAfterDelete;
 
         public string NamespaceUri { get { return Xml.DocumentElement?.NamespaceURI ?? ""; } }
 
@@ -232,8 +230,6 @@ namespace NetOffice.OfficeApi
     using NetOffice.OfficeApi.Enums;
 
     public delegate void CustomXMLPart_NodeAfterReplaceEventHandler(CustomXMLNode oldNode, CustomXMLNode newNode, bool inUndoRedo);
-    public delegate void CustomXMLPart_NodeAfterInsertEventHandler(CustomXMLNode newNode, bool inUndoRedo);
-    public delegate void CustomXMLPart_NodeAfterDeleteEventHandler(CustomXMLNode oldNode, CustomXMLNode oldParentNode, CustomXMLNode oldNextSibling, bool inUndoRedo);
 
     public class CustomXMLParts : COMObject, IEnumerable<CustomXMLPart>
     {
@@ -268,12 +264,6 @@ namespace NetOffice.OfficeApi
             return new CustomXMLParts(Store, Store.Parts.Where(p => p.NamespaceUri == (namespaceURI ?? "")).ToList());
         }
 
-        public CustomXMLPart SelectByID(string id)
-        {
-            var m = Store.FindById(id);
-            return m == null ? null : new CustomXMLPart(Store, m);
-        }
-
         public override object UnderlyingObject { get { return Store; } }
 
         public IEnumerator<CustomXMLPart> GetEnumerator() { return Items.Select(m => new CustomXMLPart(Store, m)).ToList().GetEnumerator(); }
@@ -287,12 +277,10 @@ namespace NetOffice.OfficeApi
 
         internal CustomXMLPart(CustomXmlStore store, XmlPartModel model) { Store = store; Model = model; }
 
-        public string Id { get { return Model.Id; } }
         public string XML { get { return Model.Xml.OuterXml; } }
         public string NamespaceURI { get { return Model.NamespaceUri; } }
         public bool BuiltIn { get { return false; } }
         public CustomXMLPrefixMappings NamespaceManager { get { return new CustomXMLPrefixMappings(Model); } }
-        public CustomXMLNode DocumentElement { get { return Model.Xml.DocumentElement == null ? null : new CustomXMLNode(this, Model.Xml.DocumentElement, null); } }
 
         public CustomXMLNode SelectSingleNode(string xPath)
         {
@@ -312,36 +300,10 @@ namespace NetOffice.OfficeApi
 
         public void Delete() { Store.Delete(Model); }
 
-        public bool Load(string filePath)
-        {
-            Model.Xml.Load(filePath);
-            Store.NodeChanged(Model, null, Model.Xml.DocumentElement, null, false);
-            return true;
-        }
-
-        public bool LoadXML(string xml)
-        {
-            Model.Xml.LoadXml(xml);
-            Store.NodeChanged(Model, null, Model.Xml.DocumentElement, null, false);
-            return true;
-        }
-
         public event CustomXMLPart_NodeAfterReplaceEventHandler NodeAfterReplaceEvent
         {
             add { Model.NodeAfterReplace += value; }
             remove { Model.NodeAfterReplace -= value; }
-        }
-
-        public event CustomXMLPart_NodeAfterInsertEventHandler NodeAfterInsertEvent
-        {
-            add { Model.NodeAfterInsert += value; }
-            remove { Model.NodeAfterInsert -= value; }
-        }
-
-        public event CustomXMLPart_NodeAfterDeleteEventHandler NodeAfterDeleteEvent
-        {
-            add { Model.NodeAfterDelete += value; }
-            remove { Model.NodeAfterDelete -= value; }
         }
 
         public override object UnderlyingObject { get { return Model; } }
@@ -351,8 +313,6 @@ namespace NetOffice.OfficeApi
     {
         private readonly List<CustomXMLNode> _items;
         internal CustomXMLNodes(List<CustomXMLNode> items) { _items = items; }
-        public int Count { get { return _items.Count; } }
-        public CustomXMLNode this[int index] { get { return _items[index - 1]; } }
         public IEnumerator<CustomXMLNode> GetEnumerator() { return _items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -366,27 +326,9 @@ namespace NetOffice.OfficeApi
         internal CustomXMLNode(CustomXMLPart part, XmlNode node, string xpath) { PartWrapper = part; Node = node; _xpath = xpath; }
 
         public string BaseName { get { return Node?.LocalName; } }
-        public string NamespaceURI { get { return Node?.NamespaceURI; } }
-        public string XML { get { return Node?.OuterXml; } }
 
         /// <summary>The path this node was selected with, or its positional path.</summary>
         public string XPath { get { return _xpath ?? (Node == null ? "" : CustomXmlStore.CanonicalXPath(PartWrapper.Model, Node)); } }
-
-        public MsoCustomXMLNodeType NodeType
-        {
-            get
-            {
-                switch (Node.NodeType)
-                {
-                    case XmlNodeType.Attribute: return MsoCustomXMLNodeType.msoCustomXMLNodeAttribute;
-                    case XmlNodeType.Text: return MsoCustomXMLNodeType.msoCustomXMLNodeText;
-                    case XmlNodeType.CDATA: return MsoCustomXMLNodeType.msoCustomXMLNodeCData;
-                    case XmlNodeType.Comment: return MsoCustomXMLNodeType.msoCustomXMLNodeComment;
-                    case XmlNodeType.Document: return MsoCustomXMLNodeType.msoCustomXMLNodeDocument;
-                    default: return MsoCustomXMLNodeType.msoCustomXMLNodeElement;
-                }
-            }
-        }
 
         public string NodeValue
         {
@@ -404,45 +346,8 @@ namespace NetOffice.OfficeApi
             }
         }
 
-        public string Text
-        {
-            get { return Node?.InnerText; }
-            set { NodeValue = value; }
-        }
-
         /// <summary>The Word document that owns the part.</summary>
         public object OwnerDocument { get { return new NetOffice.WordApi.Document(PartWrapper.Store.Doc); } }
-        public CustomXMLPart OwnerPart { get { return PartWrapper; } }
-
-        public CustomXMLNode ParentNode
-        {
-            get
-            {
-                var p = Node is XmlAttribute ? ((XmlAttribute)Node).OwnerElement : Node.ParentNode;
-                return p == null || p is XmlDocument ? null : new CustomXMLNode(PartWrapper, p, null);
-            }
-        }
-
-        public CustomXMLNodes ChildNodes
-        {
-            get { return new CustomXMLNodes(Node.ChildNodes.Cast<XmlNode>().Select(n => new CustomXMLNode(PartWrapper, n, null)).ToList()); }
-        }
-
-        public CustomXMLNodes Attributes
-        {
-            get { return new CustomXMLNodes((Node.Attributes?.Cast<XmlNode>() ?? Enumerable.Empty<XmlNode>()).Select(n => new CustomXMLNode(PartWrapper, n, null)).ToList()); }
-        }
-
-        public CustomXMLNode SelectSingleNode(string xPath)
-        {
-            var n = Node.SelectSingleNode(xPath, PartWrapper.Model.NsManager());
-            return n == null ? null : new CustomXMLNode(PartWrapper, n, null);
-        }
-
-        public CustomXMLNodes SelectNodes(string xPath)
-        {
-            return new CustomXMLNodes(Node.SelectNodes(xPath, PartWrapper.Model.NsManager()).Cast<XmlNode>().Select(n => new CustomXMLNode(PartWrapper, n, null)).ToList());
-        }
 
         public void AppendChildSubtree(string xml)
         {
@@ -452,32 +357,14 @@ namespace NetOffice.OfficeApi
             var added = frag.ChildNodes.Cast<XmlNode>().ToList();
             Node.AppendChild(frag);
             PartWrapper.Store.NodeChanged(PartWrapper.Model, null, added.FirstOrDefault(), null, false);
-            if (PartWrapper.Model.NodeAfterInsert != null)
-                foreach (var n in added) Ev.Each(PartWrapper.Model.NodeAfterInsert, h => h(new CustomXMLNode(PartWrapper, n, null), false));
-        }
-
-        public void AppendChildNode(string name = "", string namespaceURI = "", object nodeType = null, string nodeValue = "")
-        {
-            var doc = PartWrapper.Model.Xml;
-            XmlNode n;
-            int t = nodeType == null || nodeType is System.Reflection.Missing ? 1 : Convert.ToInt32(nodeType);
-            if (t == 2) { var a = doc.CreateAttribute(name, namespaceURI ?? ""); a.Value = nodeValue ?? ""; ((XmlElement)Node).Attributes.Append(a); n = a; }
-            else if (t == 3) { n = doc.CreateTextNode(nodeValue ?? ""); Node.AppendChild(n); }
-            else { n = doc.CreateElement(name, namespaceURI ?? ""); if (!string.IsNullOrEmpty(nodeValue)) n.InnerText = nodeValue; Node.AppendChild(n); }
-            PartWrapper.Store.NodeChanged(PartWrapper.Model, null, n, null, false);
         }
 
         public void Delete()
         {
-            var parent = Node is XmlAttribute ? ((XmlAttribute)Node).OwnerElement : Node.ParentNode;
             if (Node is XmlAttribute) ((XmlAttribute)Node).OwnerElement?.Attributes.Remove((XmlAttribute)Node);
             else Node.ParentNode?.RemoveChild(Node);
             PartWrapper.Store.NodeChanged(PartWrapper.Model, Node, null, null, false);
-            if (PartWrapper.Model.NodeAfterDelete != null)
-                Ev.Each(PartWrapper.Model.NodeAfterDelete, h => h(this, parent == null ? null : new CustomXMLNode(PartWrapper, parent, null), null, false));
         }
-
-        public bool HasChildNodes() { return Node.HasChildNodes; }
 
         public override object UnderlyingObject { get { return Node; } }
     }
@@ -487,17 +374,10 @@ namespace NetOffice.OfficeApi
         private readonly XmlPartModel _m;
         internal CustomXMLPrefixMappings(XmlPartModel m) { _m = m; }
 
-        public int Count { get { return _m.Prefixes.Count; } }
-
         public void AddNamespace(string prefix, string namespaceURI)
         {
             _m.Prefixes.RemoveAll(k => k.Key == prefix);
             _m.Prefixes.Add(new KeyValuePair<string, string>(prefix, namespaceURI));
-        }
-
-        public string LookupNamespace(string prefix)
-        {
-            return _m.Prefixes.FirstOrDefault(k => k.Key == prefix).Value ?? "";
         }
 
         public string LookupPrefix(string namespaceURI)

@@ -29,9 +29,6 @@ namespace NetOffice.Tools
 
     public delegate void OnConnectionEventHandler(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom);
     public delegate void OnDisconnectionEventHandler(ext_DisconnectMode removeMode, ref Array custom);
-    public delegate void OnStartupCompleteEventHandler(ref Array custom);
-    public delegate void OnAddInsUpdateEventHandler(ref Array custom);
-    public delegate void OnBeginShutdownEventHandler(ref Array custom);
 
     /// <summary>Name, description and load behaviour of a COM add-in class.</summary>
     [AttributeUsage(AttributeTargets.Class)]
@@ -39,11 +36,10 @@ namespace NetOffice.Tools
     {
         public COMAddinAttribute(string name, string description, int loadBehavior)
         {
-            Name = name; Description = description; LoadBehavior = loadBehavior;
+            Name = name; Description = description;
         }
         public string Name { get; }
         public string Description { get; }
-        public int LoadBehavior { get; }
     }
 
     /// <summary>Names the manifest resource that holds the add-in's ribbon XML.</summary>
@@ -57,7 +53,6 @@ namespace NetOffice.Tools
     [AttributeUsage(AttributeTargets.Class)]
     public class RegistryLocationAttribute : Attribute
     {
-        public RegistryLocationAttribute(RegistrySaveLocation value) { Value = value; }
-        public RegistrySaveLocation Value { get; }
+        public RegistryLocationAttribute(RegistrySaveLocation value) { }
     }
 }

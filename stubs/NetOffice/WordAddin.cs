@@ -58,9 +58,6 @@ namespace NetOffice.WordApi.Tools
 
         public event OnConnectionEventHandler OnConnection;
         public event OnDisconnectionEventHandler OnDisconnection;
-        public event OnStartupCompleteEventHandler OnStartupComplete;
-        public event OnAddInsUpdateEventHandler OnAddInsUpdate;
-        public event OnBeginShutdownEventHandler OnBeginShutdown;
 
         /// <summary>The ribbon's onLoad callback: keeps the ribbon so handlers can invalidate it.</summary>
         public void CustomUI_OnLoad(IRibbonUI ribbonUI) { RibbonUI = ribbonUI; }
@@ -86,9 +83,9 @@ namespace NetOffice.WordApi.Tools
             IsConnected = false;
         }
 
-        void IDTExtensibility2.OnAddInsUpdate(ref Array custom) { OnAddInsUpdate?.Invoke(ref custom); }
-        void IDTExtensibility2.OnStartupComplete(ref Array custom) { OnStartupComplete?.Invoke(ref custom); }
-        void IDTExtensibility2.OnBeginShutdown(ref Array custom) { OnBeginShutdown?.Invoke(ref custom); }
+        void IDTExtensibility2.OnAddInsUpdate(ref Array custom) { }
+        void IDTExtensibility2.OnStartupComplete(ref Array custom) { }
+        void IDTExtensibility2.OnBeginShutdown(ref Array custom) { }
 
         void ICustomTaskPaneConsumer.CTPFactoryAvailable(ICTPFactory ctpFactoryInst)
         {

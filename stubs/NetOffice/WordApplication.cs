@@ -17,8 +17,6 @@ namespace NetOffice.WordApi
     public delegate void Application_DocumentOpenEventHandler(Document doc);
     public delegate void Application_NewDocumentEventHandler(Document doc);
     public delegate void Application_QuitEventHandler();
-    public delegate void Application_StartupEventHandler();
-    public delegate void Application_WindowActivateEventHandler(Document doc, Window wn);
     public delegate void Application_WindowDeactivateEventHandler(Document doc, Window wn);
     public delegate void Application_WindowSelectionChangeEventHandler(Selection sel);
 
@@ -30,7 +28,6 @@ namespace NetOffice.WordApi
         public bool ScreenUpdating = true;
         /// <summary>Word started through automation is invisible until told otherwise.</summary>
         public bool Visible;
-        public bool DisplayAlerts = true;
         public string StatusBar = "";
         public WdCursorType Cursor = WdCursorType.wdCursorNormal;
         public readonly UndoRecordModel UndoRecordModel = new UndoRecordModel();
@@ -39,10 +36,8 @@ namespace NetOffice.WordApi
         public readonly Dictionary<string, TemplateModel> Templates = new Dictionary<string, TemplateModel>(StringComparer.OrdinalIgnoreCase);
         public bool CheckSpellingAsYouType = true, CheckGrammarAsYouType = true;
         public bool Quitted;
-        public int Hwnd = 0x10000;
         public int ScreenRefreshCount;
         public readonly List<string> ShownDialogs = new List<string>();
-        public readonly List<string> RunMacros = new List<string>();
         private int _newCount;
         /// <summary>What Selection.Paste inserts: copied content (Copy) or text the host puts here.</summary>
         public List<DocumentFormat.OpenXml.OpenXmlElement> ClipboardFragment;
@@ -54,7 +49,6 @@ namespace NetOffice.WordApi
         public Application_DocumentOpenEventHandler DocumentOpen;
         public Application_NewDocumentEventHandler NewDocument;
         public Application_QuitEventHandler Quit;
-        public Application_WindowActivateEventHandler WindowActivate;
         public Application_WindowDeactivateEventHandler WindowDeactivate;
         public Application_WindowSelectionChangeEventHandler WindowSelectionChange;
 
@@ -103,7 +97,6 @@ namespace NetOffice.WordApi
             var old = Active;
             if (old != null && !old.Closed) Ev.Each(WindowDeactivate, h => h(new Document(old), new Window(old.Window)));
             Active = doc;
-            if (doc != null) Ev.Each(WindowActivate, h => h(new Document(doc), new Window(doc.Window)));
             Ev.Each(DocumentChange, h => h());
         }
 
@@ -147,7 +140,6 @@ namespace NetOffice.WordApi
             Activate(doc);
             if (raise)
             {
-                Ev.Each(doc.OpenEvent, h => h());
                 Ev.Each(DocumentOpen, h => h(new Document(doc)));
             }
             return doc;
@@ -187,7 +179,6 @@ namespace NetOffice.WordApi
             doc.Saved = true;
             Docs.Add(doc);
             Activate(doc);
-            Ev.Each(doc.NewEvent, h => h());
             Ev.Each(NewDocument, h => h(new Document(doc)));
             return doc;
         }
@@ -242,7 +233,6 @@ namespace NetOffice.WordApi
             Ev.Each(DocumentBeforeClose, h => h(new Document(doc), ref cancel));
             if (cancel) return false;
             if (saveChanges == true && !doc.Saved && !string.IsNullOrEmpty(doc.FullName)) Save(doc, null, null, true);
-            Ev.Each(doc.CloseEvent, h => h());
             var win = new Window(doc.Window);
             bool wasActive = Active == doc;
             if (wasActive) Ev.Each(WindowDeactivate, h => h(new Document(doc), win));
@@ -389,13 +379,8 @@ namespace NetOffice.WordApi
         public Windows Windows { get { return new Windows(M); } }
         public bool ScreenUpdating { get { return M.ScreenUpdating; } set { M.ScreenUpdating = value; } }
         public bool Visible { get { return M.Visible; } set { M.Visible = value; } }
-        public object DisplayAlerts { get { return M.DisplayAlerts; } set { M.DisplayAlerts = value is bool ? (bool)value : global::System.Convert.ToInt32(value) != 0; } }
         public object StatusBar { get { return M.StatusBar; } set { M.StatusBar = global::System.Convert.ToString(value); } }
         public string Version { get { return "16.0"; } }
-        public string Name { get { return "Microsoft Word"; } }
-        public string Build { get { return "16.0.4266"; } }
-        public string Path { get { return AppDomain.CurrentDomain.BaseDirectory; } }
-        public int Hwnd { get { return M.Hwnd; } }
         public System System { get { return new System(M); } }
         public Options Options { get { return new Options(M); } }
         public Templates Templates { get { return new Templates(M); } }
@@ -403,7 +388,6 @@ namespace NetOffice.WordApi
         public FontNames FontNames { get { return new FontNames(); } }
         public OfficeApi.CommandBars CommandBars { get { return M.CommandBars; } }
         public OfficeApi.COMAddIns COMAddIns { get { return M.COMAddIns; } }
-        public Template NormalTemplate { get { return new Template(M, "Normal.dotm"); } }
 
         /// <summary>For the host: text that Selection.Paste inserts (what a user copied elsewhere); null uses the system clipboard.</summary>
         public string ClipboardText { get { return M.ClipboardText; } set { M.ClipboardText = value; M.ClipboardFragment = null; } }
@@ -423,16 +407,12 @@ namespace NetOffice.WordApi
             M.Quitted = true;
         }
 
-        /// <summary>Runs a macro by name; this Word has no VBA, so the name is only recorded.</summary>
-        public object Run(string macroName, params object[] args) { M.RunMacros.Add(macroName); return null; }
-
         public event Application_DocumentBeforeCloseEventHandler DocumentBeforeCloseEvent { add { M.DocumentBeforeClose += value; } remove { M.DocumentBeforeClose -= value; } }
         public event Application_DocumentBeforeSaveEventHandler DocumentBeforeSaveEvent { add { M.DocumentBeforeSave += value; } remove { M.DocumentBeforeSave -= value; } }
         public event Application_DocumentChangeEventHandler DocumentChangeEvent { add { M.DocumentChange += value; } remove { M.DocumentChange -= value; } }
         public event Application_DocumentOpenEventHandler DocumentOpenEvent { add { M.DocumentOpen += value; } remove { M.DocumentOpen -= value; } }
         public event Application_NewDocumentEventHandler NewDocumentEvent { add { M.NewDocument += value; } remove { M.NewDocument -= value; } }
         public event Application_QuitEventHandler QuitEvent { add { M.Quit += value; } remove { M.Quit -= value; } }
-        public event Application_WindowActivateEventHandler WindowActivateEvent { add { M.WindowActivate += value; } remove { M.WindowActivate -= value; } }
         public event Application_WindowDeactivateEventHandler WindowDeactivateEvent { add { M.WindowDeactivate += value; } remove { M.WindowDeactivate -= value; } }
         public event Application_WindowSelectionChangeEventHandler WindowSelectionChangeEvent { add { M.WindowSelectionChange += value; } remove { M.WindowSelectionChange -= value; } }
     }
@@ -443,21 +423,6 @@ namespace NetOffice.WordApi
         internal Documents(AppModel m) { M = m; }
 
         public int Count { get { return M.Docs.Count; } }
-
-        public Document this[object index]
-        {
-            get
-            {
-                if (index is string)
-                {
-                    var s = (string)index;
-                    var d = M.Docs.FirstOrDefault(x => string.Equals(x.FullName, s, StringComparison.OrdinalIgnoreCase) || string.Equals(x.DisplayName, s, StringComparison.OrdinalIgnoreCase));
-                    if (d == null) throw new global::System.Runtime.InteropServices.COMException("The requested member of the collection does not exist.");
-                    return new Document(d);
-                }
-                return new Document(M.Docs[global::System.Convert.ToInt32(index) - 1]);
-            }
-        }
 
         /// <summary>Opens a .docx/.dotx (raises DocumentOpen).</summary>
         public Document Open(object fileName, object confirmConversions = null, object readOnly = null, object addToRecentFiles = null,
@@ -476,11 +441,6 @@ namespace NetOffice.WordApi
             return new Document(M.Add(t));
         }
 
-        public void Close(object saveChanges = null, object originalFormat = null, object routeDocument = null)
-        {
-            foreach (var d in M.Docs.ToList()) M.Close(d, saveChanges is bool ? (bool?)(bool)saveChanges : null);
-        }
-
         public override object UnderlyingObject { get { return M.Docs; } }
         public IEnumerator<Document> GetEnumerator() { return M.Docs.ToList().Select(d => new Document(d)).GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
@@ -490,8 +450,6 @@ namespace NetOffice.WordApi
     {
         private readonly AppModel M;
         internal Windows(AppModel m) { M = m; }
-        public int Count { get { return M.Docs.Count; } }
-        public Window this[object index] { get { return new Window(M.Docs[global::System.Convert.ToInt32(index) - 1].Window); } }
         public IEnumerator<Window> GetEnumerator() { return M.Docs.ToList().Select(d => new Window(d.Window)).GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -502,7 +460,6 @@ namespace NetOffice.WordApi
         private readonly AppModel M;
         internal System(AppModel m) { M = m; }
         public WdCursorType Cursor { get { return M.Cursor; } set { M.Cursor = value; } }
-        public string OperatingSystem { get { return "Windows NT"; } }
     }
 
     public class Options : COMObject
@@ -516,8 +473,6 @@ namespace NetOffice.WordApi
     public class FontNames : COMObject, IEnumerable<string>
     {
         private static readonly string[] Names = { "宋体", "黑体", "仿宋", "楷体", "微软雅黑", "Arial", "Calibri", "Cambria", "Times New Roman", "Segoe UI Symbol", "MS Gothic" };
-        public int Count { get { return Names.Length; } }
-        public string this[int index] { get { return Names[index - 1]; } }
         public IEnumerator<string> GetEnumerator() { return ((IEnumerable<string>)Names).GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -536,7 +491,6 @@ namespace NetOffice.WordApi
         internal Dialog(AppModel m, WdWordDialog type) { M = m; Type = type; }
         public WdWordDialog Type { get; }
         public int Show(object timeOut = null) { M.ShownDialogs.Add(Type.ToString()); return 0; }
-        public int Display(object timeOut = null) { return Show(timeOut); }
     }
 
     public class Templates : COMObject, IEnumerable<Template>
@@ -553,16 +507,6 @@ namespace NetOffice.WordApi
                 return l;
             }
         }
-        public int Count { get { return Paths.Count; } }
-        public Template this[object index]
-        {
-            get
-            {
-                var p = Paths;
-                if (index is string) { var s = p.FirstOrDefault(x => string.Equals(x, (string)index, StringComparison.OrdinalIgnoreCase) || string.Equals(global::System.IO.Path.GetFileName(x), (string)index, StringComparison.OrdinalIgnoreCase)); return s == null ? null : new Template(M, s); }
-                return new Template(M, p[global::System.Convert.ToInt32(index) - 1]);
-            }
-        }
         public IEnumerator<Template> GetEnumerator() { return Paths.Select(p => new Template(M, p)).ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -573,11 +517,8 @@ namespace NetOffice.WordApi
         private readonly AppModel M;
         internal Template(AppModel m, string fullName) { M = m; FullName = fullName ?? ""; }
         public string FullName { get; }
-        public string Name { get { return global::System.IO.Path.GetFileName(FullName); } }
-        public string Path { get { return global::System.IO.Path.GetDirectoryName(FullName) ?? ""; } }
         internal TemplateModel Model { get { return M.LoadTemplate(FullName); } }
         public BuildingBlockEntries BuildingBlockEntries { get { return new BuildingBlockEntries(M, Model); } }
-        public void Save() { }
         public override object UnderlyingObject { get { return FullName.ToLowerInvariant(); } }
     }
 
@@ -586,9 +527,6 @@ namespace NetOffice.WordApi
     {
         private readonly AppModel M;
         internal UndoRecord(AppModel m) { M = m; }
-        public bool IsRecordingCustomRecord { get { return M.UndoRecordModel.Recording; } }
-        public string CustomRecordName { get { return M.UndoRecordModel.Name; } }
-        public int CustomRecordLevel { get { return M.UndoRecordModel.Depth; } }
 
         public void StartCustomRecord(string name = "")
         {

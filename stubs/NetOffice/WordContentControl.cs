@@ -83,7 +83,6 @@ namespace NetOffice.WordApi
         }
 
         public string ID { get { return IdOf(Sdt); } }
-        public Application Application { get { return new Application(D.App); } }
 
         public string Tag
         {
@@ -164,12 +163,6 @@ namespace NetOffice.WordApi
             else Lock = null;
         }
 
-        public bool Temporary
-        {
-            get { return Sdt.SdtProperties?.GetFirstChild<W.TemporarySdt>() != null; }
-            set { Props.RemoveAllChildren<W.TemporarySdt>(); if (value) Props.AppendChild(new W.TemporarySdt()); }
-        }
-
         public WdContentControlAppearance Appearance
         {
             get
@@ -214,30 +207,6 @@ namespace NetOffice.WordApi
             }
         }
 
-        public void SetPlaceholderText(object buildingBlock = null, object range = null, object text = null)
-        {
-            var t = text as string ?? (buildingBlock as BuildingBlock)?.Value ?? (range as Range)?.Text;
-            if (t == null) return;
-            var glossary = D.Main.GlossaryDocumentPart ?? D.Main.AddNewPart<GlossaryDocumentPart>();
-            if (glossary.GlossaryDocument == null) glossary.GlossaryDocument = new W.GlossaryDocument(new W.DocParts());
-            var parts = glossary.GlossaryDocument.DocParts ?? glossary.GlossaryDocument.AppendChild(new W.DocParts());
-            var name = "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}";
-            parts.AppendChild(new W.DocPart(
-                new W.DocPartProperties(new W.DocPartName { Val = name }, new W.Category(new W.Name { Val = "常规" }, new W.Gallery { Val = W.DocPartGalleryValues.Placeholder }),
-                    new W.Behaviors(new W.Behavior { Val = W.DocPartBehaviorValues.Content }), new W.DocPartId { Val = name }),
-                new W.DocPartBody(new W.Paragraph(new W.Run(Edit.NewText(t))))));
-            glossary.GlossaryDocument.Save();
-            Props.RemoveAllChildren<W.SdtPlaceholder>();
-            Props.AppendChild(new W.SdtPlaceholder(new W.DocPartReference { Val = name }));
-            if (ShowingPlaceholderText)
-            {
-                var sp = Story.ContentSpan(Sdt);
-                Props.RemoveAllChildren<W.ShowingPlaceholder>();
-                Edit.ReplaceText(Story, sp.Start, sp.End, "", null);
-                Edit.ShowPlaceholder(Story, Sdt);
-            }
-        }
-
         public bool Checked
         {
             get { return Binding.IsChecked(Sdt); }
@@ -271,12 +240,6 @@ namespace NetOffice.WordApi
         public ContentControlListEntries DropdownListEntries { get { return new ContentControlListEntries(this); } }
 
         public XMLMapping XMLMapping { get { return new XMLMapping(this); } }
-
-        public string DateDisplayFormat
-        {
-            get { return Sdt.SdtProperties?.GetFirstChild<W.SdtContentDate>()?.DateFormat?.Val?.Value ?? ""; }
-            set { var d = Props.GetFirstChild<W.SdtContentDate>(); if (d != null) d.DateFormat = new W.DateFormat { Val = value }; }
-        }
 
         /// <summary>Removes the control; its content stays unless deleteContents. Raises ContentControlBeforeDelete.</summary>
         public void Delete(bool deleteContents = false)
@@ -331,8 +294,6 @@ namespace NetOffice.WordApi
             return new ContentControlListEntry(this, item);
         }
 
-        public void Clear() { foreach (var i in Items) i.Remove(); Owner.D.Changed(); }
-
         public IEnumerator<ContentControlListEntry> GetEnumerator() { return Items.Select(i => new ContentControlListEntry(this, i)).ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -345,7 +306,6 @@ namespace NetOffice.WordApi
 
         public string Text { get { return _item.DisplayText?.Value ?? ""; } set { _item.DisplayText = value; _owner.Owner.D.Changed(); } }
         public string Value { get { return _item.Value?.Value ?? ""; } set { _item.Value = value; _owner.Owner.D.Changed(); } }
-        public int Index { get { return _item.Parent == null ? 0 : _item.Parent.Elements<W.ListItem>().ToList().IndexOf(_item) + 1; } }
 
         public void Delete() { _item.Remove(); _owner.Owner.D.Changed(); }
 
@@ -357,9 +317,6 @@ namespace NetOffice.WordApi
             var sp = st.ContentSpan(cc.Sdt);
             Edit.ReplaceText(st, sp.Start, sp.End, Text, null);
         }
-
-        public void MoveUp() { var p = _item.PreviousSibling<W.ListItem>(); if (p != null) { _item.Remove(); p.InsertBeforeSelf(_item); } }
-        public void MoveDown() { var n = _item.NextSibling<W.ListItem>(); if (n != null) { _item.Remove(); n.InsertAfterSelf(_item); } }
 
         public override object UnderlyingObject { get { return _item; } }
     }
@@ -373,7 +330,6 @@ namespace NetOffice.WordApi
 
         public bool IsMapped { get { return B != null; } }
         public string XPath { get { return B?.XPath?.Value ?? ""; } }
-        public string PrefixMappings { get { return B?.PrefixMappings?.Value ?? ""; } }
 
         public OfficeApi.CustomXMLPart CustomXMLPart
         {
@@ -454,8 +410,6 @@ namespace NetOffice.WordApi
         private readonly TemplateModel T;
         internal BuildingBlockEntries(AppModel m, TemplateModel t) { M = m; T = t; }
 
-        public int Count { get { return T?.DocParts.Count() ?? 0; } }
-
         public BuildingBlock this[object index]
         {
             get
@@ -477,10 +431,6 @@ namespace NetOffice.WordApi
         private readonly OpenXmlPart _part;
 
         internal BuildingBlock(AppModel m, W.DocPart dp, OpenXmlPart part) { M = m; _dp = dp; _part = part; }
-
-        public string Name { get { return _dp.DocPartProperties?.DocPartName?.Val?.Value ?? ""; } }
-        public string Description { get { return _dp.DocPartProperties?.Description?.Val?.Value ?? ""; } }
-        public string ID { get { return _dp.DocPartProperties?.DocPartId?.Val?.Value ?? ""; } }
 
         private List<OpenXmlElement> Blocks
         {
@@ -513,8 +463,6 @@ namespace NetOffice.WordApi
             var sp = Edit.InsertBlocks(where.Story, where.Start, where.End, copies, null);
             return new Range(where.Story, sp.Start, sp.End);
         }
-
-        public void Delete() { _dp.Remove(); }
 
         public override object UnderlyingObject { get { return _dp; } }
     }

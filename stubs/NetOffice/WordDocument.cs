@@ -16,9 +16,6 @@ namespace NetOffice.WordApi
     public delegate void Document_ContentControlBeforeDeleteEventHandler(ContentControl oldContentControl, bool inUndoRedo);
     public delegate void Document_ContentControlOnEnterEventHandler(ContentControl contentControl);
     public delegate void Document_ContentControlOnExitEventHandler(ContentControl contentControl, ref bool cancel);
-    public delegate void Document_CloseEventHandler();
-    public delegate void Document_OpenEventHandler();
-    public delegate void Document_NewEventHandler();
 
     public class _Document : COMObject
     {
@@ -42,7 +39,6 @@ namespace NetOffice.WordApi
         public string Name { get { return D.DisplayName; } }
         public string Path { get { return string.IsNullOrEmpty(D.FullName) ? "" : global::System.IO.Path.GetDirectoryName(D.FullName); } }
         public bool Saved { get { return D.Saved; } set { D.Saved = value; } }
-        public bool ReadOnly { get { return D.ReadOnly; } }
         public WdDocumentType Type { get { return D.IsTemplateFile ? WdDocumentType.wdTypeTemplate : WdDocumentType.wdTypeDocument; } }
         public int CompatibilityMode { get { return (int)WdCompatibilityMode.wdWord2013; } }
         public bool TrackRevisions
@@ -61,7 +57,6 @@ namespace NetOffice.WordApi
         }
 
         public Window ActiveWindow { get { Alive(); return new Window(D.Window); } }
-        public Windows Windows { get { return new Windows(D.App); } }
 
         public Range Content { get { Alive(); return new Range(D.MainStory, 0, D.MainStory.Length); } }
 
@@ -85,12 +80,6 @@ namespace NetOffice.WordApi
         {
             Alive();
             return new ContentControls(D, () => D.AllSdts().Where(s => (s.SdtProperties?.GetFirstChild<W.Tag>()?.Val?.Value ?? "") == (tag ?? "")).ToList());
-        }
-
-        public ContentControls SelectContentControlsByTitle(string title)
-        {
-            Alive();
-            return new ContentControls(D, () => D.AllSdts().Where(s => (s.SdtProperties?.GetFirstChild<W.SdtAlias>()?.Val?.Value ?? "") == (title ?? "")).ToList());
         }
 
         public Tables Tables { get { Alive(); return new Tables(D.MainStory, () => D.Body.Elements<W.Table>().Concat(D.Body.Elements<W.SdtBlock>().SelectMany(s => s.Descendants<W.Table>().Where(t => !t.Ancestors<W.Table>().Any()))).Where(t => D.MainStory.Contains(t)).OrderBy(t => D.MainStory.OrderOf(t)).ToList()); } }
@@ -176,15 +165,10 @@ namespace NetOffice.WordApi
 
         public void UndoClear() { D.UndoStack.Clear(); }
 
-        public void Select() { new Selection(D.Window).SetRange(0, D.MainStory.Length); }
-
         public event Document_ContentControlAfterAddEventHandler ContentControlAfterAddEvent { add { D.CcAfterAdd += value; } remove { D.CcAfterAdd -= value; } }
         public event Document_ContentControlBeforeDeleteEventHandler ContentControlBeforeDeleteEvent { add { D.CcBeforeDelete += value; } remove { D.CcBeforeDelete -= value; } }
         public event Document_ContentControlOnEnterEventHandler ContentControlOnEnterEvent { add { D.CcOnEnter += value; } remove { D.CcOnEnter -= value; } }
         public event Document_ContentControlOnExitEventHandler ContentControlOnExitEvent { add { D.CcOnExit += value; } remove { D.CcOnExit -= value; } }
-        public event Document_CloseEventHandler CloseEvent { add { D.CloseEvent += value; } remove { D.CloseEvent -= value; } }
-        public event Document_OpenEventHandler OpenEvent { add { D.OpenEvent += value; } remove { D.OpenEvent -= value; } }
-        public event Document_NewEventHandler NewEvent { add { D.NewEvent += value; } remove { D.NewEvent -= value; } }
 
         public new bool IsDisposed { get { return base.IsDisposed || D.Closed; } }
     }

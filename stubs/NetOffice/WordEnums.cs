@@ -25,8 +25,6 @@ namespace NetOffice.WordApi.Enums
 
     public enum WdExportFormat { wdExportFormatPDF = 17, wdExportFormatXPS = 18 }
 
-    public enum WdExportOptimizeFor { wdExportOptimizeForPrint = 0, wdExportOptimizeForOnScreen = 1 }
-
     public enum WdFieldType
     {
         wdFieldEmpty = -1, wdFieldRef = 3, wdFieldIndexEntry = 4, wdFieldTOCEntry = 9, wdFieldTOC = 13,
@@ -92,12 +90,6 @@ namespace NetOffice.WordApi.Enums
     public enum WdWordDialog { wdDialogFileOpen = 80, wdDialogFileSaveAs = 84, wdDialogContentControlProperties = 2394 }
 
     public enum WdBuiltInStyle { wdStyleNormal = -1, wdStyleHeading1 = -2, wdStyleHeading2 = -3, wdStyleHeading3 = -4 }
-
-    public enum WdCollapseDirection { wdCollapseEnd = 0, wdCollapseStart = 1 }
-
-    public enum WdOriginalFormat { wdWordDocument = 0, wdOriginalDocumentFormat = 1, wdPromptUser = 2 }
-
-    public enum WdSaveOptions { wdDoNotSaveChanges = 0, wdSaveChanges = -1, wdPromptToSaveChanges = -2 }
 
     public enum WdCompatibilityMode { wdWord2003 = 11, wdWord2007 = 12, wdWord2010 = 14, wdWord2013 = 15, wdCurrent = 65535 }
 }

@@ -26,9 +26,6 @@ namespace NetOffice.WordApi
         public int End { get { return S.End; } set { SetRange(Math.Min(S.Start, value), value); } }
         public Range Range { get { return new Range(S.Story, S.Start, S.End); } }
         public Document Document { get { return new Document(D); } }
-        public Application Application { get { return new Application(D.App); } }
-        public WdStoryType StoryType { get { return (WdStoryType)S.Story.StoryType; } }
-        public string Text { get { return Range.Text; } set { var r = Range; r.Text = value; S.Start = r.Start; S.End = r.End; } }
 
         /// <summary>Moves the selection as a user would (raises ContentControlOnExit/OnEnter and WindowSelectionChange).</summary>
         public void SetRange(int start, int end)
@@ -37,27 +34,12 @@ namespace NetOffice.WordApi
             D.App.MoveSelection(Win, S.Story, start, end);
         }
 
-        /// <summary>Puts the selection into another story (e.g. a header) at [start,end).</summary>
-        public void Select(Range range) { range.Select(); }
-
         public object Information(WdInformation type) { return RangeInfo.Information(S.Story, S.Start, S.End, type); }
 
         public Cells Cells { get { return Range.Cells; } }
         public Tables Tables { get { return Range.Tables; } }
-        public Rows Rows { get { return Range.Rows; } }
-        public Paragraphs Paragraphs { get { return Range.Paragraphs; } }
         public Font Font { get { return Range.Font; } }
-        public ParagraphFormat ParagraphFormat { get { return Range.ParagraphFormat; } }
-        public ContentControls ContentControls { get { return Range.ContentControls; } }
         public ContentControl ParentContentControl { get { return Range.ParentContentControl; } }
-        public Bookmarks Bookmarks { get { return Range.Bookmarks; } }
-        public Find Find { get { return Range.Find; } }
-
-        public void Collapse(object direction = null)
-        {
-            int d = Document.IsGiven(direction) ? Convert.ToInt32(direction) : 1;
-            if (d == 0) SetRange(S.End, S.End); else SetRange(S.Start, S.Start);
-        }
 
         public int MoveLeft(object unit = null, object count = null, object extend = null)
         {
@@ -68,17 +50,6 @@ namespace NetOffice.WordApi
             int ns = Math.Max(0, s - n);
             SetRange(ns, ext ? e : ns);
             return s - ns;
-        }
-
-        public int MoveRight(object unit = null, object count = null, object extend = null)
-        {
-            int n = Document.IsGiven(count) ? Convert.ToInt32(count) : 1;
-            bool ext = Document.IsGiven(extend) && Convert.ToInt32(extend) != 0;
-            int s = S.Start, e = S.End;
-            if (!ext && s != e) { SetRange(e, e); return 1; }
-            int ne = Math.Min(S.Story.Length, e + n);
-            SetRange(ext ? s : ne, ne);
-            return ne - e;
         }
 
         /// <summary>Types text at the selection (replacing it), as the keyboard does.</summary>
@@ -156,15 +127,6 @@ namespace NetOffice.WordApi
             SetRange(sp.Start, sp.Start);
         }
 
-        public void InsertRowsBelow(object numRows = null)
-        {
-            int n = Document.IsGiven(numRows) ? Convert.ToInt32(numRows) : 1;
-            var rows = S.Story.Overlapping<W.TableRow>(S.Start, S.End);
-            if (rows.Count == 0) throw new global::System.Runtime.InteropServices.COMException("The selection is not in a table.");
-            var last = rows[rows.Count - 1];
-            for (int i = 0; i < n; i++) RowOps.InsertRow(S.Story, RowOps.EmptyCopy(last), null, last);
-        }
-
         public void Copy()
         {
             D.App.ClipboardFragment = Edit.CopyFragment(S.Story, S.Start, S.End);
@@ -186,20 +148,9 @@ namespace NetOffice.WordApi
         public Document Document { get { return new Document(W_.Doc); } }
         public Selection Selection { get { return new Selection(W_); } }
         public View View { get { return new View(W_); } }
-        public Application Application { get { return new Application(W_.Doc.App); } }
         public string Caption { get { return W_.Doc.DisplayName; } }
         public int Hwnd { get { return W_.Hwnd; } }
         public bool DocumentMap { get { return W_.DocumentMap; } set { W_.DocumentMap = value; } }
-        public bool Visible { get; set; } = true;
-        public bool Active { get { return W_.Doc.App.Active == W_.Doc; } }
-        public int Left { get; set; }
-        public int Top { get; set; }
-        public int Width { get; set; } = 1024;
-        public int Height { get; set; } = 768;
-        public int UsableWidth { get { return Width; } }
-        public int UsableHeight { get { return Height; } }
-
-        public void Activate() { W_.Doc.App.Activate(W_.Doc); }
 
         // A plain layout for the screen-position calls: one line of 15 px for every 50 positions, 7 px per position across.
         private const int LineChars = 50, LinePx = 15, CharPx = 7, OriginX = 100, OriginY = 100;
@@ -226,9 +177,6 @@ namespace NetOffice.WordApi
         }
 
         public void ScrollIntoView(object obj, object start = null) { W_.LastScrolledTo = (obj as Range)?.Start ?? 0; }
-        public void SmallScroll(object down = null, object up = null, object toRight = null, object toLeft = null) { }
-
-        public void Close(object saveChanges = null, object routeDocument = null) { new Document(W_.Doc).Close(saveChanges); }
 
         public override object UnderlyingObject { get { return W_; } }
     }
@@ -240,9 +188,6 @@ namespace NetOffice.WordApi
         public bool ReadingLayout { get { return W_.ReadingLayout; } set { W_.ReadingLayout = value; } }
         public bool ShowHiddenText { get { return W_.ShowHiddenText; } set { W_.ShowHiddenText = value; } }
         public WdViewType Type { get { return (WdViewType)W_.ViewType; } set { W_.ViewType = (int)value; } }
-        public WdRevisionsMarkup MarkupMode { get; set; } = WdRevisionsMarkup.wdRevisionsMarkupAll;
-        public bool ShowRevisionsAndComments { get; set; } = true;
-        public bool RevisionsView { get; set; }
     }
 
     // ------------------------------------------------------------------ paragraphs
@@ -263,7 +208,6 @@ namespace NetOffice.WordApi
                 return new Paragraph(St, items[index - 1]);
             }
         }
-        public Paragraph First { get { var i = Items; return i.Count == 0 ? null : new Paragraph(St, i[0]); } }
         public Paragraph Last { get { var i = Items; return i.Count == 0 ? null : new Paragraph(St, i[i.Count - 1]); } }
         public IEnumerator<Paragraph> GetEnumerator() { return Items.Select(p => new Paragraph(St, p)).ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
@@ -276,9 +220,6 @@ namespace NetOffice.WordApi
         internal Paragraph(StoryModel st, W.Paragraph p) { St = st; P = p; }
 
         public Range Range { get { var sp = St.SpanOf(P); return new Range(St, sp.Start, sp.End); } }
-        public WdOutlineLevel OutlineLevel { get { return (WdOutlineLevel)RangeInfo.OutlineLevelOf(St.Doc, P); } set { Range.ParagraphFormat.OutlineLevel = value; } }
-        public WdParagraphAlignment Alignment { get { return RangeInfo.AlignmentOf(St.Doc, P); } set { Range.ParagraphFormat.Alignment = value; } }
-        public ParagraphFormat Format { get { return Range.ParagraphFormat; } }
 
         private List<W.Paragraph> All { get { return St.Elements.OfType<W.Paragraph>().ToList(); } }
 
@@ -287,13 +228,6 @@ namespace NetOffice.WordApi
             int n = Document.IsGiven(count) ? Convert.ToInt32(count) : 1;
             var all = All; int i = all.IndexOf(P) + n;
             return i >= 0 && i < all.Count && all.IndexOf(P) >= 0 ? new Paragraph(St, all[i]) : null;
-        }
-
-        public Paragraph Previous(object count = null)
-        {
-            int n = Document.IsGiven(count) ? Convert.ToInt32(count) : 1;
-            var all = All; int i = all.IndexOf(P) - n;
-            return i >= 0 && all.IndexOf(P) >= 0 ? new Paragraph(St, all[i]) : null;
         }
 
         public override object UnderlyingObject { get { return P; } }
@@ -317,8 +251,6 @@ namespace NetOffice.WordApi
             }
         }
 
-        public int Count { get { return Names.Count; } }
-
         public Bookmark this[object index]
         {
             get
@@ -329,8 +261,6 @@ namespace NetOffice.WordApi
                 return new Bookmark(D, _within?.Story ?? D.MainStory, name);
             }
         }
-
-        public bool Exists(string name) { return (_within?.Story ?? D.MainStory).Bookmarks.ContainsKey(name); }
 
         /// <summary>Adds (or moves) a bookmark over the range (default: the collection's range, else the selection).</summary>
         public Bookmark Add(string name, object range = null)
@@ -382,9 +312,6 @@ namespace NetOffice.WordApi
         public Range Range { get { var sp = Sp; return new Range(St, sp.Start, sp.End); } }
         public int Start { get { return Sp.Start; } set { var sp = Sp; BookmarkOps.Place(St, Name, value, Math.Max(value, sp.End)); } }
         public int End { get { return Sp.End; } set { var sp = Sp; BookmarkOps.Place(St, Name, Math.Min(sp.Start, value), value); } }
-        public bool Empty { get { return Sp.Start == Sp.End; } }
-        public void Delete() { BookmarkOps.Remove(St, Name); }
-        public void Select() { Range.Select(); }
         public override object UnderlyingObject { get { return D.GetHashCode() + "|bm|" + Name.ToLowerInvariant(); } }
     }
 
@@ -411,19 +338,6 @@ namespace NetOffice.WordApi
         }
 
         private List<W.DocumentVariable> Items { get { return Vars(false)?.Elements<W.DocumentVariable>().ToList() ?? new List<W.DocumentVariable>(); } }
-
-        public int Count { get { return Items.Count; } }
-
-        public Variable this[object index]
-        {
-            get
-            {
-                var items = Items;
-                W.DocumentVariable v = index is string ? items.FirstOrDefault(x => string.Equals(x.Name?.Value, (string)index, StringComparison.OrdinalIgnoreCase)) : items.ElementAtOrDefault(Convert.ToInt32(index) - 1);
-                // like Word, an unknown name gives a variable that fails on Value
-                return new Variable(this, v, index as string);
-            }
-        }
 
         public Variable Add(string name, object value = null)
         {
@@ -453,7 +367,6 @@ namespace NetOffice.WordApi
 
         public string Name { get { return _v?.Name?.Value ?? _name; } }
         public string Value { get { return V.Val?.Value ?? ""; } set { V.Val = value ?? ""; _owner.Touched(); } }
-        public int Index { get { return _v?.Parent == null ? 0 : _v.Parent.Elements<W.DocumentVariable>().ToList().IndexOf(_v) + 1; } }
         public void Delete() { if (_v?.Parent != null) { _v.Remove(); _owner.Touched(); } }
         public override object UnderlyingObject { get { return (object)_v ?? _name; } }
     }
@@ -484,8 +397,6 @@ namespace NetOffice.WordApi
             return next == null ? st.SpanOf(marker.Parent).Start : st.SpanOf(next).Start;
         }
 
-        public int Count { get { return Items.Count; } }
-
         /// <summary>Adds a comment over the range.</summary>
         public Comment Add(Range range, object text = null)
         {
@@ -515,16 +426,7 @@ namespace NetOffice.WordApi
         private readonly DocModel D;
         private readonly W.Comment C;
         internal Comment(DocModel d, W.Comment c) { D = d; C = c; }
-        public string Author { get { return C.Author?.Value ?? ""; } }
         public string Text { get { return string.Concat(C.Descendants<W.Text>().Select(t => t.Text)); } }
-        public void Delete()
-        {
-            var id = C.Id?.Value;
-            foreach (var m in D.AllStoriesElements().Where(x => (x is W.CommentRangeStart && ((W.CommentRangeStart)x).Id?.Value == id) || (x is W.CommentRangeEnd && ((W.CommentRangeEnd)x).Id?.Value == id)).ToList()) m.Remove();
-            foreach (var r in D.AllStoriesElements().OfType<W.CommentReference>().Where(x => x.Id?.Value == id).ToList()) r.Parent?.Remove();
-            C.Remove();
-            D.Changed();
-        }
         public override object UnderlyingObject { get { return C; } }
     }
 
@@ -553,9 +455,6 @@ namespace NetOffice.WordApi
             }
         }
 
-        public int Count { get { return Items.Count; } }
-        public void AcceptAll() { foreach (var x in Items) Revision.Accept(x); D.Changed(); }
-        public void RejectAll() { foreach (var x in Items) Revision.Reject(x); D.Changed(); }
         public IEnumerator<Revision> GetEnumerator() { return Items.Select(x => new Revision(D, x)).ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -565,35 +464,7 @@ namespace NetOffice.WordApi
         private readonly DocModel D;
         private readonly OpenXmlElement X;
         internal Revision(DocModel d, OpenXmlElement x) { D = d; X = x; }
-        public string Author { get { return X.GetAttributes().FirstOrDefault(a => a.LocalName == "author").Value ?? ""; } }
-        public void Accept() { Accept(X); D.Changed(); }
-        public void Reject() { Reject(X); D.Changed(); }
 
-        internal static void Accept(OpenXmlElement x)
-        {
-            if (x.Parent == null) return;
-            if (x is W.InsertedRun) { foreach (var c in x.ChildElements.ToList()) { c.Remove(); x.InsertBeforeSelf(c); } x.Remove(); }
-            else if (x is W.DeletedRun || x is W.ParagraphPropertiesChange || x is W.RunPropertiesChange || x is W.Inserted) x.Remove();
-            else if (x is W.Deleted) x.Remove();
-        }
-
-        internal static void Reject(OpenXmlElement x)
-        {
-            if (x.Parent == null) return;
-            if (x is W.InsertedRun) x.Remove();
-            else if (x is W.DeletedRun)
-            {
-                foreach (var c in x.ChildElements.ToList())
-                {
-                    c.Remove();
-                    foreach (var dt in c.Descendants<W.DeletedText>().ToList()) dt.InsertAfterSelf(new W.Text(dt.Text) { Space = SpaceProcessingModeValues.Preserve });
-                    foreach (var dt in c.Descendants<W.DeletedText>().ToList()) dt.Remove();
-                    x.InsertBeforeSelf(c);
-                }
-                x.Remove();
-            }
-            else x.Remove();
-        }
         public override object UnderlyingObject { get { return X; } }
     }
 
@@ -621,9 +492,6 @@ namespace NetOffice.WordApi
             }
         }
 
-        public int Count { get { return Items.Count; } }
-        public Field this[int index] { get { return new Field(D, Items[index - 1]); } }
-        public int Update() { return 0; }
         public IEnumerator<Field> GetEnumerator() { return Items.Select(x => new Field(D, x)).ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -692,7 +560,6 @@ namespace NetOffice.WordApi
         private readonly int _s, _e;
         internal InlineShapes(StoryModel st, int s, int e) { St = st; _s = s; _e = e; }
         private List<Seg> Items { get { return St.SegsIn(_s, Math.Min(_e, St.Length)).Where(x => x.Kind == SegKind.Char && (x.El is W.Drawing || x.El is W.Picture || x.El is W.EmbeddedObject) && (!(x.El is W.Drawing) || x.El.Descendants<DocumentFormat.OpenXml.Drawing.Wordprocessing.Inline>().Any())).ToList(); } }
-        public int Count { get { return Items.Count; } }
         public IEnumerator<InlineShape> GetEnumerator() { return Items.Select(x => new InlineShape(St, x.El)).ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -703,7 +570,6 @@ namespace NetOffice.WordApi
         private readonly OpenXmlElement X;
         internal InlineShape(StoryModel st, OpenXmlElement x) { St = st; X = x; }
         public Range Range { get { var seg = St.Segs.FirstOrDefault(s => s.El == X); int p = seg?.Start ?? 0; return new Range(St, p, seg == null ? p : p + 1); } }
-        public void Delete() { var r = Range; r.Delete(); }
         public override object UnderlyingObject { get { return X; } }
     }
 
@@ -712,14 +578,12 @@ namespace NetOffice.WordApi
         private readonly DocModel D;
         internal Shapes(DocModel d) { D = d; }
         private List<OpenXmlElement> Items { get { return D.Body.Descendants<W.Drawing>().Where(x => x.Descendants<DocumentFormat.OpenXml.Drawing.Wordprocessing.Anchor>().Any()).Cast<OpenXmlElement>().ToList(); } }
-        public int Count { get { return Items.Count; } }
         public IEnumerator<Shape> GetEnumerator() { return Items.Select(x => new Shape(D, x)).ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class ShapeRange : COMObject, IEnumerable<Shape>
     {
-        public int Count { get { return 0; } }
         public IEnumerator<Shape> GetEnumerator() { return new List<Shape>().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -730,7 +594,6 @@ namespace NetOffice.WordApi
         private readonly OpenXmlElement X;
         internal Shape(DocModel d, OpenXmlElement x) { D = d; X = x; }
         public TextFrame TextFrame { get { return new TextFrame(D, X); } }
-        public string Name { get { return X.Descendants<DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties>().FirstOrDefault()?.Name?.Value ?? ""; } }
         public override object UnderlyingObject { get { return X; } }
     }
 
@@ -739,7 +602,6 @@ namespace NetOffice.WordApi
         private readonly DocModel D;
         private readonly OpenXmlElement X;
         internal TextFrame(DocModel d, OpenXmlElement x) { D = d; X = x; }
-        public bool HasText { get { return X.Descendants<W.TextBoxContent>().Any(); } }
 
         /// <summary>The text box's own story.</summary>
         public Range TextRange
@@ -762,10 +624,6 @@ namespace NetOffice.WordApi
         private readonly DocModel D;
         internal Sections(DocModel d) { D = d; }
         private List<W.SectionProperties> Items { get { return D.Body.Descendants<W.SectionProperties>().ToList(); } }
-        public int Count { get { return Items.Count; } }
-        public Section this[int index] { get { return new Section(D, Items[index - 1]); } }
-        public Section First { get { return this[1]; } }
-        public Section Last { get { return this[Count]; } }
         public IEnumerator<Section> GetEnumerator() { return Items.Select(s => new Section(D, s)).ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -776,7 +634,6 @@ namespace NetOffice.WordApi
         private readonly W.SectionProperties S;
         internal Section(DocModel d, W.SectionProperties s) { D = d; S = s; }
         public HeadersFooters Headers { get { return new HeadersFooters(D, S, true); } }
-        public HeadersFooters Footers { get { return new HeadersFooters(D, S, false); } }
         public override object UnderlyingObject { get { return S; } }
     }
 
@@ -803,18 +660,6 @@ namespace NetOffice.WordApi
             }
         }
 
-        public int Count { get { return Items.Count; } }
-        public HeaderFooter this[object index]
-        {
-            get
-            {
-                // index is WdHeaderFooterIndex: 1 primary, 2 first page, 3 even pages
-                int i = Convert.ToInt32(index);
-                int st = _headers ? (i == 2 ? 10 : i == 3 ? 6 : 7) : (i == 2 ? 11 : i == 3 ? 8 : 9);
-                var m = Items.FirstOrDefault(x => x.StoryType == st);
-                return new HeaderFooter(D, m, st);
-            }
-        }
         public IEnumerator<HeaderFooter> GetEnumerator() { return Items.Select(s => new HeaderFooter(D, s, s.StoryType)).ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -825,8 +670,6 @@ namespace NetOffice.WordApi
         private readonly StoryModel St;
         private readonly int _type;
         internal HeaderFooter(DocModel d, StoryModel st, int type) { D = d; St = st; _type = type; }
-        public bool Exists { get { return St != null; } }
-        public bool IsHeader { get { return _type == 6 || _type == 7 || _type == 10; } }
         public Range Range
         {
             get
@@ -844,17 +687,6 @@ namespace NetOffice.WordApi
         private readonly DocModel D;
         internal StoryRanges(DocModel d) { D = d; }
         private List<StoryModel> Firsts { get { return D.Stories.Where(s => s.StoryType != 5).GroupBy(s => s.StoryType).Select(g => g.First()).OrderBy(s => s.StoryType).ToList(); } }
-        public int Count { get { return Firsts.Count; } }
-        public Range this[object index]
-        {
-            get
-            {
-                int t = Convert.ToInt32(index);
-                var st = D.Stories.FirstOrDefault(s => s.StoryType == t);
-                if (st == null) throw new global::System.Runtime.InteropServices.COMException("The requested member of the collection does not exist.");
-                return new Range(st, 0, st.Length);
-            }
-        }
         public IEnumerator<Range> GetEnumerator() { return Firsts.Select(s => new Range(s, 0, s.Length)).ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }

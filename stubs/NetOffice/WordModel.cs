@@ -369,9 +369,6 @@ namespace NetOffice.WordApi.Model
         public Document_ContentControlBeforeDeleteEventHandler CcBeforeDelete;
         public Document_ContentControlOnEnterEventHandler CcOnEnter;
         public Document_ContentControlOnExitEventHandler CcOnExit;
-        public Document_CloseEventHandler CloseEvent;
-        public Document_OpenEventHandler OpenEvent;
-        public Document_NewEventHandler NewEvent;
         public readonly WindowModel Window;
         public OfficeApi.Model.CustomXmlStore XmlStore;
         public readonly List<OpenXmlElement> UndoStack = new List<OpenXmlElement>();

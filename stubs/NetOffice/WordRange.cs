@@ -90,8 +90,6 @@ namespace NetOffice.WordApi
         }
 
         public void InsertParagraphAfter() { InsertAfter("\r"); }
-        public void InsertParagraphBefore() { InsertBefore("\r"); }
-        public void InsertParagraph() { Text = "\r"; }
 
         /// <summary>Inserts the body of another .docx at this range.</summary>
         public void InsertFile(string fileName, object range = null, object confirmConversions = null, object link = null, object attachment = null)
@@ -168,30 +166,6 @@ namespace NetOffice.WordApi
             return (End - Start) - before;
         }
 
-        public int StartOf(object unit = null, object extend = null)
-        {
-            var u = Document.IsGiven(unit) ? (WdUnits)Convert.ToInt32(unit) : WdUnits.wdWord;
-            var sp = RangeInfo.ExpandSpan(Story, Start, Start, u);
-            int moved = Start - sp.Start;
-            RawStart = sp.Start; if (!(extend is int && (int)extend == 1)) RawEnd = RawStart;
-            return moved;
-        }
-
-        public int EndOf(object unit = null, object extend = null)
-        {
-            var u = Document.IsGiven(unit) ? (WdUnits)Convert.ToInt32(unit) : WdUnits.wdWord;
-            var sp = RangeInfo.ExpandSpan(Story, Math.Max(Start, End - 1), End, u);
-            int moved = sp.End - End;
-            RawEnd = sp.End; if (!(extend is int && (int)extend == 1)) RawStart = RawEnd;
-            return moved;
-        }
-
-        public void Collapse(object direction = null)
-        {
-            int d = Document.IsGiven(direction) ? Convert.ToInt32(direction) : 1;
-            if (d == 0) RawStart = End; else RawEnd = Start;
-        }
-
         public Range Next(object unit = null, object count = null)
         {
             var u = Document.IsGiven(unit) ? (WdUnits)Convert.ToInt32(unit) : WdUnits.wdCharacter;
@@ -220,23 +194,6 @@ namespace NetOffice.WordApi
             return new Range(Story, sp.Start, sp.End);
         }
 
-        public int Move(object unit = null, object count = null)
-        {
-            var u = Document.IsGiven(unit) ? (WdUnits)Convert.ToInt32(unit) : WdUnits.wdCharacter;
-            int n = Document.IsGiven(count) ? Convert.ToInt32(count) : 1;
-            int moved = 0;
-            var sp = new Span(n >= 0 ? End : Start, n >= 0 ? End : Start);
-            for (int i = 0; i < Math.Abs(n); i++)
-            {
-                var nx = n >= 0 ? RangeInfo.NextUnit(Story, sp, u) : RangeInfo.PreviousUnit(Story, sp, u);
-                if (nx == null) break;
-                sp = n >= 0 ? new Span(nx.Value.Start, nx.Value.Start) : new Span(nx.Value.Start, nx.Value.Start);
-                moved += n >= 0 ? 1 : -1;
-            }
-            RawStart = RawEnd = sp.Start;
-            return moved;
-        }
-
         public void Select()
         {
             D.App.MoveSelection(D.Window, Story, Start, End);
@@ -253,7 +210,6 @@ namespace NetOffice.WordApi
         public ParagraphFormat ParagraphFormat { get { return new ParagraphFormat(Story, Start, End); } }
         public ListFormat ListFormat { get { return new ListFormat(Story, Start, End); } }
         public int Bold { get { return Font.Bold; } set { Font.Bold = value; } }
-        public int Italic { get { return Font.Italic; } set { Font.Italic = value; } }
 
         // ------------------------------------------------------------ collections
 
@@ -285,7 +241,6 @@ namespace NetOffice.WordApi
                 });
             }
         }
-        public Columns Columns { get { var t = RangeInfo.InnermostTableAt(Story, Start); return new Columns(Story, t); } }
 
         public ContentControls ContentControls
         {
@@ -308,10 +263,7 @@ namespace NetOffice.WordApi
         public Bookmarks Bookmarks { get { return new Bookmarks(D, this); } }
         public Comments Comments { get { return new Comments(D, this); } }
         public Revisions Revisions { get { return new Revisions(D, null, Story, Start, End); } }
-        public Fields Fields { get { return new Fields(D, Story.Root, Story, Start, End); } }
-        public InlineShapes InlineShapes { get { return new InlineShapes(Story, Start, End); } }
         public ShapeRange ShapeRange { get { return new ShapeRange(); } }
-        public Sections Sections { get { return new Sections(D); } }
 
         public Find Find { get { return _find ?? (_find = new Find(this)); } }
         private Find _find;
@@ -364,10 +316,8 @@ namespace NetOffice.WordApi
         public bool Format { get; set; }
         public bool MatchCase { get; set; }
         public bool MatchWholeWord { get; set; }
-        public bool MatchWildcards { get; set; }
         public ParagraphFormat ParagraphFormat { get { return _pf ?? (_pf = new ParagraphFormat()); } set { _pf = value; } }
         private ParagraphFormat _pf;
-        public Replacement Replacement { get; } = new Replacement();
 
         public void ClearFormatting() { _pf = new ParagraphFormat(); Format = false; }
 
@@ -442,8 +392,6 @@ namespace NetOffice.WordApi
 
     public class Replacement : COMObject
     {
-        public string Text { get; set; } = "";
-        public void ClearFormatting() { }
     }
 
     // ------------------------------------------------------------------ character formatting
@@ -452,10 +400,8 @@ namespace NetOffice.WordApi
     {
         private readonly StoryModel _st;
         private readonly int _s, _e;
-        private readonly Dictionary<string, object> _standalone;
 
         internal Font(StoryModel st, int s, int e) { _st = st; _s = s; _e = e; }
-        public Font() { _standalone = new Dictionary<string, object>(); }
 
         private W.RunProperties FirstProps()
         {
@@ -486,7 +432,6 @@ namespace NetOffice.WordApi
 
         private T Get<T>(string key, Func<W.RunProperties, T> get, T dflt)
         {
-            if (_standalone != null) { object v; return _standalone.TryGetValue(key, out v) ? (T)v : dflt; }
             return get(Effective());
         }
 
@@ -511,7 +456,6 @@ namespace NetOffice.WordApi
 
         private void Set(string key, object value, Action<W.RunProperties> set)
         {
-            if (_standalone != null) { _standalone[key] = value; return; }
             Apply(set);
         }
 
@@ -573,18 +517,6 @@ namespace NetOffice.WordApi
                     rp.Underline = new W.Underline { Val = value == WdUnderline.wdUnderlineNone ? W.UnderlineValues.None : value == WdUnderline.wdUnderlineDouble ? W.UnderlineValues.Double : value == WdUnderline.wdUnderlineWords ? W.UnderlineValues.Words : W.UnderlineValues.Single };
                 });
             }
-        }
-        public int Color
-        {
-            get { return Get("Color", rp => rp.Color?.Val != null && rp.Color.Val.Value != "auto" ? BgrFromHex(rp.Color.Val.Value) : -16777216, -16777216); }
-            set { Set("Color", value, rp => { rp.Color = new W.Color { Val = value == -16777216 ? "auto" : string.Format("{0:X2}{1:X2}{2:X2}", value & 0xFF, (value >> 8) & 0xFF, (value >> 16) & 0xFF) }; }); }
-        }
-
-        private static int BgrFromHex(string hex)
-        {
-            int v;
-            if (!int.TryParse(hex, global::System.Globalization.NumberStyles.HexNumber, null, out v)) return 0;
-            return ((v & 0xFF) << 16) | (v & 0xFF00) | ((v >> 16) & 0xFF);
         }
 
         internal void CopyFrom(Font other)
@@ -678,8 +610,6 @@ namespace NetOffice.WordApi
                 return p == null ? "" : Numbering.ListStringOf(_st, p) ?? "";
             }
         }
-
-        public int ListType { get { var p = First; return p != null && Numbering.NumPrOf(_st.Doc, p) != null ? 2 : 0; } }
 
         public void RemoveNumbers(object numberType = null)
         {

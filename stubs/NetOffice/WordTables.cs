@@ -40,8 +40,6 @@ namespace NetOffice.WordApi
         public Rows Rows { get { return new Rows(St, () => RangeInfo.RowsOf(T), T); } }
         public Columns Columns { get { return new Columns(St, T); } }
         public Borders Borders { get { return new Borders(St.Doc, T); } }
-        public int NestingLevel { get { return T.Ancestors<W.Table>().Count() + 1; } }
-        public Tables Tables { get { return new Tables(St, () => T.Descendants<W.Table>().Where(x => RangeInfo.TableOf(x) != null && x.Ancestors<W.Table>().First() == T).ToList()); } }
 
         /// <summary>True when every row has the same cells and no cell is merged.</summary>
         public bool Uniform
@@ -69,14 +67,6 @@ namespace NetOffice.WordApi
             if (column < 1 || column > cells.Count) throw new global::System.Runtime.InteropServices.COMException("The requested member of the collection does not exist.");
             return new Cell(St, cells[column - 1]);
         }
-
-        public void Delete()
-        {
-            var sp = St.SpanOf(T);
-            Edit.Delete(St, sp.Start, sp.End, null);
-        }
-
-        public void Select() { Range.Select(); }
 
         public override object UnderlyingObject { get { return T; } }
     }
@@ -166,11 +156,6 @@ namespace NetOffice.WordApi
 
         public Range Range { get { var sp = St.SpanOf(R); return new Range(St, sp.Start, sp.End); } }
         public Cells Cells { get { return new Cells(St, () => RangeInfo.CellsOf(R)); } }
-        public int Index { get { return RangeInfo.RowIndex(R); } }
-        public bool IsFirst { get { return Index == 1; } }
-        public bool IsLast { get { var t = RangeInfo.TableOf(R); return t != null && RangeInfo.RowsOf(t).LastOrDefault() == R; } }
-        public Row Next { get { var t = RangeInfo.TableOf(R); var rows = RangeInfo.RowsOf(t); int i = rows.IndexOf(R); return i + 1 < rows.Count ? new Row(St, rows[i + 1]) : null; } }
-        public Row Previous { get { var t = RangeInfo.TableOf(R); var rows = RangeInfo.RowsOf(t); int i = rows.IndexOf(R); return i > 0 ? new Row(St, rows[i - 1]) : null; } }
 
         public void Delete()
         {
@@ -179,7 +164,6 @@ namespace NetOffice.WordApi
             Edit.Delete(St, sp.Start, sp.End, null);
         }
 
-        public void Select() { Range.Select(); }
         public override object UnderlyingObject { get { return R; } }
     }
 
@@ -199,7 +183,6 @@ namespace NetOffice.WordApi
                 return new Cell(St, items[index - 1]);
             }
         }
-        public WdCellVerticalAlignment VerticalAlignment { set { foreach (var c in this) c.VerticalAlignment = value; } }
         public IEnumerator<Cell> GetEnumerator() { return Items.Select(c => new Cell(St, c)).ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -213,8 +196,6 @@ namespace NetOffice.WordApi
         public Range Range { get { var sp = St.SpanOf(C); return new Range(St, sp.Start, sp.End); } }
         public int RowIndex { get { var r = C.Ancestors<W.TableRow>().FirstOrDefault(); return r == null ? -1 : RangeInfo.RowIndex(r); } }
         public int ColumnIndex { get { return RangeInfo.ColumnIndex(C); } }
-        public Row Row { get { return new Row(St, C.Ancestors<W.TableRow>().First()); } }
-        public Tables Tables { get { return new Tables(St, () => C.Elements<W.Table>().ToList()); } }
 
         /// <summary>The next cell of the table (across rows), or null after the last.</summary>
         public Cell Next
@@ -225,17 +206,6 @@ namespace NetOffice.WordApi
                 var all = RangeInfo.CellsOf(t);
                 int i = all.IndexOf(C);
                 return i >= 0 && i + 1 < all.Count ? new Cell(St, all[i + 1]) : null;
-            }
-        }
-
-        public Cell Previous
-        {
-            get
-            {
-                var t = RangeInfo.TableOf(C);
-                var all = RangeInfo.CellsOf(t);
-                int i = all.IndexOf(C);
-                return i > 0 ? new Cell(St, all[i - 1]) : null;
             }
         }
 
@@ -317,12 +287,6 @@ namespace NetOffice.WordApi
 
         public void Select() { Range.Select(); }
 
-        public void Delete(object shiftCells = null)
-        {
-            var sp = St.SpanOf(C);
-            Edit.Delete(St, sp.Start, sp.End - 1, null);
-        }
-
         public override object UnderlyingObject { get { return C; } }
     }
 
@@ -370,7 +334,5 @@ namespace NetOffice.WordApi
                 D.Changed();
             }
         }
-
-        public bool Enable { get { return OutsideLineStyle != WdLineStyle.wdLineStyleNone; } set { OutsideLineStyle = value ? WdLineStyle.wdLineStyleSingle : WdLineStyle.wdLineStyleNone; } }
     }
 }
