@@ -155,8 +155,4 @@ namespace NetOffice
         /// <summary>Proxies created and not yet disposed.</summary>
         public int ProxyCount { get { return LiveProxies; } }
     }
-
-    public class Settings
-    {
-    }
 }

@@ -5,26 +5,17 @@ namespace NetOffice.Tools
 {
     public enum ext_ConnectMode
     {
-        ext_cm_AfterStartup = 0,
-        ext_cm_Startup = 1,
-        ext_cm_External = 2,
-        ext_cm_CommandLine = 3,
-        ext_cm_Solution = 4,
-        ext_cm_UISetup = 5
+        ext_cm_Startup = 1
     }
 
     public enum ext_DisconnectMode
     {
-        ext_dm_HostShutdown = 0,
-        ext_dm_UserClosed = 1,
-        ext_dm_UISetupComplete = 2,
-        ext_dm_SolutionClosed = 3
+        ext_dm_HostShutdown = 0
     }
 
     public enum RegistrySaveLocation
     {
-        InstallScopeCurrentUser = 0,
-        InstallScopeLocalMachine = 1
+        InstallScopeCurrentUser = 0
     }
 
     public delegate void OnConnectionEventHandler(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom);

@@ -94,11 +94,6 @@ namespace NetOffice.WordApi.Model
             return res;
         }
 
-        public static List<W.Paragraph> ParagraphsIn(StoryModel st, int s, int e)
-        {
-            return st.Overlapping<W.Paragraph>(s, e);
-        }
-
         private static W.RunProperties LastRunProps(OpenXmlElement container)
         {
             var r = container.Descendants<W.Run>().LastOrDefault(x => x.RunProperties != null || x.ChildElements.Any(IsRunContent));

@@ -19,27 +19,24 @@ namespace NetOffice.WordApi.Enums
         wdContentControlRepeatingSection = 9
     }
 
-    public enum WdCursorType { wdCursorWait = 0, wdCursorIBeam = 1, wdCursorNormal = 2, wdCursorNorthwestArrow = 3 }
+    public enum WdCursorType { wdCursorWait = 0, wdCursorNormal = 2 }
 
-    public enum WdDocumentType { wdTypeDocument = 0, wdTypeTemplate = 1, wdTypeFrameset = 2 }
+    public enum WdDocumentType { wdTypeDocument = 0, wdTypeTemplate = 1 }
 
-    public enum WdExportFormat { wdExportFormatPDF = 17, wdExportFormatXPS = 18 }
+    public enum WdExportFormat { wdExportFormatPDF = 17 }
 
     public enum WdFieldType
     {
-        wdFieldEmpty = -1, wdFieldRef = 3, wdFieldIndexEntry = 4, wdFieldTOCEntry = 9, wdFieldTOC = 13,
+        wdFieldEmpty = -1, wdFieldRef = 3, wdFieldTOC = 13,
         wdFieldPage = 33, wdFieldPageRef = 37, wdFieldHyperlink = 88, wdFieldDocVariable = 64
     }
 
-    public enum WdFindWrap { wdFindStop = 0, wdFindContinue = 1, wdFindAsk = 2 }
+    public enum WdFindWrap { wdFindStop = 0 }
 
     public enum WdInformation
     {
-        wdActiveEndAdjustedPageNumber = 1, wdActiveEndSectionNumber = 2, wdActiveEndPageNumber = 3,
-        wdNumberOfPagesInDocument = 4, wdFirstCharacterColumnNumber = 9, wdFirstCharacterLineNumber = 10,
         wdWithInTable = 12, wdStartOfRangeRowNumber = 13, wdEndOfRangeRowNumber = 14, wdMaximumNumberOfRows = 15,
-        wdStartOfRangeColumnNumber = 16, wdEndOfRangeColumnNumber = 17, wdMaximumNumberOfColumns = 18,
-        wdAtEndOfRowMarker = 31, wdInHeaderFooter = 28, wdInContentControl = 46
+        wdStartOfRangeColumnNumber = 16, wdMaximumNumberOfColumns = 18, wdInHeaderFooter = 28, wdInContentControl = 46
     }
 
     public enum WdLineStyle { wdLineStyleNone = 0, wdLineStyleSingle = 1, wdLineStyleDot = 2, wdLineStyleDouble = 7 }
@@ -60,7 +57,7 @@ namespace NetOffice.WordApi.Enums
 
     public enum WdRevisionsMarkup { wdRevisionsMarkupNone = 0, wdRevisionsMarkupSimple = 1, wdRevisionsMarkupAll = 2 }
 
-    public enum WdRulerStyle { wdAdjustNone = 0, wdAdjustProportional = 1, wdAdjustFirstColumn = 2, wdAdjustSameWidth = 3 }
+    public enum WdRulerStyle { wdAdjustNone = 0 }
 
     public enum WdSaveFormat
     {
@@ -87,9 +84,9 @@ namespace NetOffice.WordApi.Enums
 
     public enum WdViewType { wdNormalView = 1, wdOutlineView = 2, wdPrintView = 3, wdPrintPreview = 4, wdMasterView = 5, wdWebView = 6, wdReadingView = 7 }
 
-    public enum WdWordDialog { wdDialogFileOpen = 80, wdDialogFileSaveAs = 84, wdDialogContentControlProperties = 2394 }
+    public enum WdWordDialog { wdDialogContentControlProperties = 2394 }
 
     public enum WdBuiltInStyle { wdStyleNormal = -1, wdStyleHeading1 = -2, wdStyleHeading2 = -3, wdStyleHeading3 = -4 }
 
-    public enum WdCompatibilityMode { wdWord2003 = 11, wdWord2007 = 12, wdWord2010 = 14, wdWord2013 = 15, wdCurrent = 65535 }
+    public enum WdCompatibilityMode { wdWord2013 = 15 }
 }

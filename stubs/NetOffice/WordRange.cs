@@ -390,10 +390,6 @@ namespace NetOffice.WordApi
         }
     }
 
-    public class Replacement : COMObject
-    {
-    }
-
     // ------------------------------------------------------------------ character formatting
 
     public class Font : COMObject

@@ -74,12 +74,6 @@ namespace NetOffice.WordApi.Model
                         var c = CellAt(st, s);
                         return c == null ? -1 : ColumnIndex(c);
                     }
-                case WdInformation.wdEndOfRangeColumnNumber:
-                    {
-                        int p = e > s ? e - 1 : e;
-                        var c = CellAt(st, p);
-                        return c == null ? -1 : ColumnIndex(c);
-                    }
                 case WdInformation.wdMaximumNumberOfRows:
                     {
                         var t = InnermostTableAt(st, s);
@@ -90,19 +84,6 @@ namespace NetOffice.WordApi.Model
                         var t = InnermostTableAt(st, s);
                         return t == null ? -1 : RowsOf(t).Select(r => CellsOf(r).Count).DefaultIfEmpty(0).Max();
                     }
-                case WdInformation.wdAtEndOfRowMarker:
-                    {
-                        var seg = st.SegAt(s);
-                        return seg != null && seg.Kind == SegKind.RowEnd;
-                    }
-                case WdInformation.wdActiveEndAdjustedPageNumber:
-                case WdInformation.wdActiveEndPageNumber:
-                case WdInformation.wdActiveEndSectionNumber:
-                case WdInformation.wdNumberOfPagesInDocument:
-                    return 1;
-                case WdInformation.wdFirstCharacterLineNumber:
-                case WdInformation.wdFirstCharacterColumnNumber:
-                    return 1;
                 default:
                     return -1;
             }
