@@ -1,4 +1,4 @@
-// Stands in for NetOffice's core (NetOffice.ICOMObject, COMObject, Core, Factory, Settings): the proxy base every Word/Office wrapper derives from.
+// Stands in for NetOffice's core (NetOffice.ICOMObject, COMObject, Core, Factory): the proxy base every Word/Office wrapper derives from.
 using System;
 using System.Collections.Generic;
 
