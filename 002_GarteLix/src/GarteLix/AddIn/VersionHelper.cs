@@ -91,7 +91,7 @@ namespace GarteLix.Addin
                     newDocInfo.XbrlInfo.Version = latestReportVersion;
                     newDocInfo.XbrlInfo.SaveToWord(newDocment);
 
-                    XbrlInfoBinding.BindXbrlInfoToCC(wordDoc);
+                    XbrlInfoBinding.BindXbrlInfoToCC(newDocment);
                     ExtDocPartHelper.Switch(newDocment);
                     // The facts exported above are loaded into the fresh template without asking
                     // the user to save.

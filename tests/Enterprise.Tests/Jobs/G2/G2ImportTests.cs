@@ -211,6 +211,9 @@ namespace Enterprise.Tests.Jobs
                 Assert.Equal("1.0", DocumentInfo.Get(doc).XbrlInfo.Version);
                 Assert.Equal("演示科技股份有限公司", Text(doc, "Item.CompanyName"));
                 Assert.Equal("12,000,000.00", PRILATO.Common.WordAddin.WordHelper.GetCellValue(doc.Tables[1].Cell(2, 2)));
+                // The new report's report-info control is bound to its part; the old report is untouched.
+                Assert.True(doc.SelectContentControlsByTag("Item.CompanyName")[1].XMLMapping.IsMapped);
+                Assert.True(job.App.Documents.Cast<Document>().Single(d => d.FullName == old).Saved);
             }
         }
 

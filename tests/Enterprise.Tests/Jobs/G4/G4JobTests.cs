@@ -26,14 +26,23 @@ namespace Enterprise.Tests.Jobs
 
         private static void Run(bool report, Action<Application, Document, Host, GarteLixAddin> job)
         {
-            var app = new Application();
+            string copy = null;
             if (report)
             {
                 string dir = Path.Combine(Path.GetTempPath(), "g4_" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(dir);
-                string copy = Path.Combine(dir, "report.docx");
+                copy = Path.Combine(dir, "report.docx");
                 File.Copy(Sample, copy);
-                app.Documents.Open(copy);
+            }
+            Run(copy, job);
+        }
+
+        private static void Run(string file, Action<Application, Document, Host, GarteLixAddin> job)
+        {
+            var app = new Application();
+            if (file != null)
+            {
+                app.Documents.Open(file);
             }
             else
             {
@@ -149,6 +158,11 @@ namespace Enterprise.Tests.Jobs
             });
         }
 
+        private static ContentControl No(Document doc, ContentControl yes)
+        {
+            return doc.ContentControls.Cast<ContentControl>().First(c => c.ParentContentControl?.ID == yes.ParentContentControl.ID && c.Type == WdContentControlType.wdContentControlCheckBox && c.ID != yes.ID);
+        }
+
         private static bool Has(Document doc, string tag)
         {
             return doc.ContentControls.Cast<ContentControl>().Any(c => c.Tag == tag);
@@ -157,21 +171,27 @@ namespace Enterprise.Tests.Jobs
         [Fact]
         public void TickingOneBoxOfTheSwitchPair_UnticksTheOther_AndSwitchesTheLinkedSections()
         {
+            string saved = null;
             Run(true, (app, doc, host, addin) =>
             {
                 // The sample's pair: 是 (Item.MaterialLitigation) unticked, 否 ticked, so only the
                 // "no litigation" section is there.
                 ContentControl yes = Cc(doc, "Item.MaterialLitigation");
-                ContentControl no = doc.ContentControls.Cast<ContentControl>().First(c => c.ParentContentControl?.ID == yes.ParentContentControl.ID && c.Type == WdContentControlType.wdContentControlCheckBox && c.ID != yes.ID);
                 Assert.True(Has(doc, "XBRL.NoLitigation") && !Has(doc, "XBRL.Litigation"));
 
                 // A click writes the box's bound CheckboxStatus node (E2), which unticks 否 and
                 // switches the sections from the template's building blocks (E3).
                 yes.Checked = true;
-                Assert.False(no.Checked);
+                Assert.False(No(doc, yes).Checked);
                 Assert.True(Has(doc, "XBRL.Litigation") && !Has(doc, "XBRL.NoLitigation"));
-
-                no.Checked = true;
+                doc.Save();
+                saved = doc.FullName;
+            });
+            // Saved and opened again, the pair still excludes.
+            Run(saved, (app, doc, host, addin) =>
+            {
+                ContentControl yes = Cc(doc, "Item.MaterialLitigation");
+                No(doc, yes).Checked = true;
                 Assert.False(yes.Checked);
                 Assert.True(Has(doc, "XBRL.NoLitigation") && !Has(doc, "XBRL.Litigation"));
             });

@@ -529,9 +529,10 @@ namespace PRILATO.Common.WordAddin
                                     {
                                         Dictionary<string, ContentControl> dic = WordHelper.GetAllContentControlsDic(doc);
 
-                                        // This updates the in-memory copy only. Nothing here saves
-                                        // it back to the document.
+                                        // The record is saved back to the document, so the group
+                                        // still excludes after the report is saved and reopened.
                                         existing.IsChecked = newStatus;
+                                        statuses.SaveToWord(doc);
 
                                         var groupCCs = statuses.CheckBoxs.Where(c => c.GroupName == existing.GroupName && c.CCId != existing.CCId);
 
