@@ -7,6 +7,7 @@ namespace Nordalio
     {
         Debug,
         Information,
-        Warning
+        Warning,
+        Error
     }
 }

@@ -248,7 +248,7 @@ namespace Nordalio.Config
                 this.ConsoleColor.Colors.Add(new Color() { Level = Nordalio.LogLevel.Debug.ToString(), BackgroundColor = System.ConsoleColor.Black.ToString(), ForegroundColor = System.ConsoleColor.White.ToString() });
                 this.ConsoleColor.Colors.Add(new Color() { Level = Nordalio.LogLevel.Information.ToString(), BackgroundColor = System.ConsoleColor.Black.ToString(), ForegroundColor = System.ConsoleColor.Green.ToString() });
                 this.ConsoleColor.Colors.Add(new Color() { Level = Nordalio.LogLevel.Warning.ToString(), BackgroundColor = System.ConsoleColor.Yellow.ToString(), ForegroundColor = System.ConsoleColor.Blue.ToString() });
-                this.ConsoleColor.Colors.Add(new Color() { Level = Nordalio.LogLevel.Debug.ToString(), BackgroundColor = System.ConsoleColor.Yellow.ToString(), ForegroundColor = System.ConsoleColor.Red.ToString() });
+                this.ConsoleColor.Colors.Add(new Color() { Level = Nordalio.LogLevel.Error.ToString(), BackgroundColor = System.ConsoleColor.Yellow.ToString(), ForegroundColor = System.ConsoleColor.Red.ToString() });
             }
         }
 

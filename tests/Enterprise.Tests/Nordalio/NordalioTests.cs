@@ -34,7 +34,7 @@ namespace Enterprise.Tests.Nordalio
             Assert.Equal("Daily", loaded.FolderMode.Mode);
             Assert.Equal("2MB", loaded.MaxFileSize.MaxSize);
             Assert.Equal(config.LogPath.Path, loaded.LogPath.Path);
-            Assert.Equal(new[] { "Debug", "Information", "Warning", "Debug" }, loaded.ConsoleColor.Colors.Select(c => c.Level));
+            Assert.Equal(new[] { "Debug", "Information", "Warning", "Error" }, loaded.ConsoleColor.Colors.Select(c => c.Level));
             Assert.Equal("Red", loaded.ConsoleColor.Colors[3].ForegroundColor);
             File.Delete(path);
         }
