@@ -119,7 +119,7 @@ namespace Nordalio
                 else if (size.IndexOf(Constants.GB) != -1)  //GB
                 {
                     string nSize = size.Substring(0, size.IndexOf(Constants.GB));
-                    MaxFileSize = Int32.Parse(nSize) * 1024 * 1024 * 1024;
+                    MaxFileSize = (int)Math.Min((long)Int32.Parse(nSize) * 1024 * 1024 * 1024, Int32.MaxValue);
                 }
             }
             catch (Exception) { }
@@ -179,7 +179,7 @@ namespace Nordalio
             int day = this.CurrentLogDate % 100;
             DateTime dt = new DateTime(year, month, day);
 
-            string[] fes = Directory.GetFiles(logFileRootPath, string.Format("{0}", this.ModuleName), SearchOption.TopDirectoryOnly);
+            string[] fes = Directory.GetFiles(logFileRootPath, string.Format("*{0}_*{1}", this.ModuleName, Constants.LOG_EXT), SearchOption.TopDirectoryOnly);
             foreach (string fe in fes)
             {
                 FileInfo fi = new FileInfo(fe);
@@ -197,7 +197,7 @@ namespace Nordalio
 
             //确定最大的后缀
             int maxSuffix = 0;
-            fes = Directory.GetFiles(logFileRootPath, string.Format("{0}", this.ModuleName), SearchOption.TopDirectoryOnly);
+            fes = Directory.GetFiles(logFileRootPath, string.Format("*{0}_*{1}", this.ModuleName, Constants.LOG_EXT), SearchOption.TopDirectoryOnly);
             foreach (string fe in fes)
             {
                 // The suffix is the text between the last occurrence of the module name and the
@@ -207,7 +207,7 @@ namespace Nordalio
                 string suffixStr = fe.Substring(s, e - s);
                 if (string.IsNullOrWhiteSpace(suffixStr)) { continue; }
                 Int32 suffix = 0;
-                if (Int32.TryParse(suffixStr, out suffix))
+                if (Int32.TryParse(suffixStr.TrimStart('_'), out suffix))
                 {
                     if (suffix > maxSuffix)
                     {

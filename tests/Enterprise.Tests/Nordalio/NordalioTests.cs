@@ -104,6 +104,11 @@ namespace Enterprise.Tests.Nordalio
             {
                 Assert.EndsWith("_Import_0.log", zip.Entries.Single().Name);
             }
+            // A restarted logger goes on in the last file; a new _0 would overwrite the archive later.
+            NordalioFileLogger restarted = new NordalioFileLogger(Config("Monthly", "1KB"), "Import");
+            restarted.Open();
+            restarted.Close();
+            Assert.Equal(names, Directory.GetFiles(day).Select(Path.GetFileName).OrderBy(n => n).ToArray());
         }
 
         [Fact]
