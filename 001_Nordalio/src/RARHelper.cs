@@ -57,10 +57,15 @@ namespace Nordalio
                     Process proc = new Process();
                     proc.StartInfo = processStartInfo;
                     proc.Start();
-                    // The call blocks until the archiver exits. True is returned without checking
-                    // its exit code.
+                    // The call blocks until the archiver exits. A non-zero exit code is reported
+                    // as failure.
                     proc.WaitForExit();  //等待进程执行完
+                    int exitCode = proc.ExitCode;
                     proc.Close();
+                    if (exitCode != 0)
+                    {
+                        return false;
+                    }
                 }
                 
                 return true;
@@ -108,7 +113,12 @@ namespace Nordalio
                     proc.StartInfo = processStartInfo;
                     proc.Start();
                     proc.WaitForExit();  //等待进程执行完
+                    int exitCode = proc.ExitCode;
                     proc.Close();
+                    if (exitCode != 0)
+                    {
+                        return false;
+                    }
                 }
 
                 return true;
