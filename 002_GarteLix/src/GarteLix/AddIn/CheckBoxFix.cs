@@ -217,7 +217,7 @@ namespace GarteLix.Addin
                                             string ccid = PRILATO.Common.WordAddin.SdtIdHelper.ConvertSdtIdValToCCId(sdtid.Val);
 
                                             ContentControl cc;
-                                            ccs.TryGetValue(ccid, out cc);
+                                            if ( ccs.TryGetValue(ccid, out cc) )
 
                                             using ( var r = cc.Range )
                                             {
@@ -303,7 +303,7 @@ namespace GarteLix.Addin
                                             {
                                                 //恢复checkbox控件特有元素
                                                 var prop = checkbox.Descendants<SdtProperties>().FirstOrDefault();
-                                                if ( prop != null )
+                                                if ( prop != null && !prop.Elements<SdtContentCheckBox>().Any() )
                                                 {
                                                     SdtContentCheckBox chkbox = new SdtContentCheckBox();
 
