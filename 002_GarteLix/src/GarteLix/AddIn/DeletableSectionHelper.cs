@@ -201,7 +201,7 @@ namespace GarteLix.Addin
 
                                     if (tagOccurrenceInAncestorTuple != null)
                                     {
-                                        return;
+                                        continue;
                                     }
                                     else
                                     {
@@ -539,6 +539,8 @@ namespace GarteLix.Addin
                         using (ContentControls ccs = sourceWordDoc.SelectContentControlsByTag(targetSection.Parent.Id))
                         {
                             rootCC = ccs.FirstOrDefault();
+                            if (rootCC != null)
+                                WordHelper.ResetParentObject(rootCC, sourceControlRange);
                         }
                     }
 
