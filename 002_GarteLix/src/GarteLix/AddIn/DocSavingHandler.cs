@@ -19,7 +19,7 @@ namespace GarteLix.Addin
         {
             wordApp = NetOffice.WordApi.GlobalHelperModules.GlobalModule.Application;
             // The version string looks like "14.0", and SaveAs2 exists only from 14 on.
-            WordVersion = (int)double.Parse(wordApp.Version);
+            WordVersion = (int)double.Parse(wordApp.Version, System.Globalization.CultureInfo.InvariantCulture);
             wordApp.DocumentBeforeSaveEvent += Application_DocumentBeforeSaveEvent;
         }
 
@@ -41,6 +41,8 @@ namespace GarteLix.Addin
                         return;
                     }
                     IsSavingDoc = true;
+                    try
+                    {
                     // Applies to documents with no existing file on disk, such as new ones.
                     if (string.IsNullOrEmpty(Doc.Name) || string.IsNullOrEmpty(Doc.FullName) || !File.Exists(Doc.FullName))
                     {
@@ -71,7 +73,11 @@ namespace GarteLix.Addin
                         // it never shows for these documents.
                         Cancel = true;
                     }
-                    IsSavingDoc = false;
+                    }
+                    finally
+                    {
+                        IsSavingDoc = false;
+                    }
                 }
             }
             catch
