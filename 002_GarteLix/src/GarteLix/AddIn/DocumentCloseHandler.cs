@@ -89,7 +89,7 @@ namespace GarteLix.Addin
                 {
                     // Waits up to WaitMS (120000 ms, two minutes) and then lets Word quit even if
                     // some saves are unfinished.
-                    WaitHandle.WaitAll(signList.ToArray(), WaitMS);
+                    WaitAllSignals(signList.ToArray(), WaitMS);
                 }
             }
         }
@@ -113,13 +113,26 @@ namespace GarteLix.Addin
             var signList = DocInfoDic.Values.Select(r => r.Saved).ToArray();
             if (signList != null && signList.Length > 0)
             {
-                WaitHandle.WaitAll(signList, WaitMS);
+                WaitAllSignals(signList, WaitMS);
             }
 
             // Guards against disposing the application proxy twice.
             if (wordApp != null && !wordApp.IsDisposed && !wordApp.IsCurrentlyDisposing)
             {
                 wordApp.Dispose(true);
+            }
+        }
+
+        /// <summary>
+        /// Waits for each signal in turn, sharing one overall time limit.
+        /// </summary>
+        private static void WaitAllSignals(WaitHandle[] handles, int timeoutMs)
+        {
+            var sw = Stopwatch.StartNew();
+            foreach (var h in handles)
+            {
+                int remaining = Math.Max(0, timeoutMs - (int)sw.ElapsedMilliseconds);
+                h.WaitOne(remaining);
             }
         }
 
