@@ -172,8 +172,8 @@ namespace GarteLix.Addin
                 return;
 
             // The field holds a duplicated proxy. Calls from inside this class pass that field
-            // itself, which keeps the proxy and its events and releases only the child COM objects
-            // from the last pass. A different document disposes the old proxy and gets a fresh
+            // itself, which keeps the proxy, releases only the child COM objects from the last
+            // pass and registers the events again. A different document disposes the old proxy and gets a fresh
             // duplicate, with events and drop target registered again.
             if (this.wordDoc != null)
             {
@@ -184,6 +184,7 @@ namespace GarteLix.Addin
                 else
                 {
                     this.wordDoc.DisposeChildInstances();
+                    RegisterEvents();
                 }
             }                
 
@@ -575,7 +576,7 @@ namespace GarteLix.Addin
             {
                 tag = parentCc.Tag;
 
-                if(tag.StartsWith(Constants.MAPPING_SECTION_TAG_HEADER))
+                if(!string.IsNullOrEmpty(tag) && tag.StartsWith(Constants.MAPPING_SECTION_TAG_HEADER))
                 {
                     HeaderModel parentHeader = null;
                     try
@@ -742,6 +743,7 @@ namespace GarteLix.Addin
                                             }
                                         }, docInfo.Mapping);
 
+                                        header_Tuple.Parent = parentHeader;
                                         if (parentHeader.SubHeaders == null)
                                         {
                                             parentHeader.SubHeaders = new ObservableCollection<HeaderModel>();
@@ -854,7 +856,7 @@ namespace GarteLix.Addin
                 {
                     tag = parentCc.Tag;
 
-                    if (tag.StartsWith(Constants.MAPPING_SECTION_TAG_HEADER))
+                    if (!string.IsNullOrEmpty(tag) && tag.StartsWith(Constants.MAPPING_SECTION_TAG_HEADER))
                     {
                         HeaderModel parentHeader = null;
                         try
@@ -904,8 +906,14 @@ namespace GarteLix.Addin
                     Thread.Sleep(50);
                     view.Dispatcher.Invoke(new Action(() =>
                     {
-                        Refresh(wordDoc);
-                        refreshing = false;
+                        try
+                        {
+                            Refresh(wordDoc);
+                        }
+                        finally
+                        {
+                            refreshing = false;
+                        }
                     }));
                 });
             }
