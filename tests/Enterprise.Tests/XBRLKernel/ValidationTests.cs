@@ -20,7 +20,7 @@ namespace Enterprise.Tests.Kernel
         // the context ids they use have the form "-cs_" + 40 characters.
         private static readonly string Ctx = "-cs_" + new string('a', 40);
 
-        private static XbrlInstance Instance(string revenue, string costs, string profit)
+        private static XbrlInstance Instance(string revenue, string costs, string profit, string decimals = "2")
         {
             var taxonomy = TestTaxonomy.Load();
             var instance = XbrlInstance.CreateFromTaxonomy(new[] { TestTaxonomy.SchemaLocation });
@@ -31,7 +31,7 @@ namespace Enterprise.Tests.Kernel
             instance.Units.Add(unit);
             foreach (var pair in new[] { new[] { "Revenue", revenue }, new[] { "OperatingCosts", costs }, new[] { "OperatingProfit", profit } })
             {
-                instance.Facts.Add(new KItem(instance, taxonomy.GetElement(pair[0]), context, pair[1], unit, "2", null, null, null));
+                instance.Facts.Add(new KItem(instance, taxonomy.GetElement(pair[0]), context, pair[1], unit, decimals, null, null, null));
             }
             return instance;
         }
@@ -65,6 +65,8 @@ namespace Enterprise.Tests.Kernel
             Assert.Equal("demo:OperatingProfit", error.MainItem.Name);
             Assert.Contains("营业利润(500.00)", error.ErrorMessage);
             Assert.Empty(Instance("1000.00", "600.00", "400.00").VerifyEquations(check));
+            // Facts in thousands (decimals -3) are checked too.
+            Assert.Equal(500000d, Assert.Single(Instance("1000000.00", "600000.00", "500000.00", "-3").VerifyEquations(check)).RightValue);
             // A rule whose fact is missing is skipped, not reported.
             Assert.Empty(Instance("1000.00", "", "500.00").VerifyEquations(check));
         }

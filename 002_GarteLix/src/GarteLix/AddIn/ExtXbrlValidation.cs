@@ -176,7 +176,7 @@ namespace GarteLix.Addin
         /// Substitutes item values for the tokens in an equation and evaluates each side as XPath 2
         /// arithmetic.
         /// </summary>
-        protected class EquationCalculator
+        private class EquationCalculator
         {
             /// <summary>
             /// The key is the item name directly followed by ContextRefName, with no separator.
@@ -393,7 +393,7 @@ namespace GarteLix.Addin
                     // The unboxing accepts only a boxed decimal. Any other result type throws, and
                     // the catch marks the side unevaluable.
                     leftValue = (double)(decimal)nav.XPath2Evaluate(leftExpression);
-                    leftValue = Math.Round(leftValue, decimals);
+                    leftValue = decimals >= 0 ? Math.Round(leftValue, decimals) : Math.Round(leftValue / Math.Pow(10, -decimals)) * Math.Pow(10, -decimals);
                 }
                 catch
                 {
@@ -402,7 +402,7 @@ namespace GarteLix.Addin
                 try
                 {
                     rightValue = (double)(decimal)nav.XPath2Evaluate(rightExpression);
-                    rightValue = Math.Round(rightValue, decimals);
+                    rightValue = decimals >= 0 ? Math.Round(rightValue, decimals) : Math.Round(rightValue / Math.Pow(10, -decimals)) * Math.Pow(10, -decimals);
                 }
                 catch
                 {
@@ -464,7 +464,11 @@ namespace GarteLix.Addin
                     string value = match.Value;
                     if (thisFactValueDic.TryGetValue(value, out Item item))
                     {
-                        double doubleValue = Convert.ToDouble(item.Value);
+                        double doubleValue;
+                        if (!double.TryParse(item.Value, out doubleValue))
+                        {
+                            return false;
+                        }
                         _precondition = _precondition.Replace(value, doubleValue.ToString());
                     }
                     else
