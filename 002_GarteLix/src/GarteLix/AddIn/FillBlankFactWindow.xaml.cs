@@ -77,10 +77,10 @@ namespace GarteLix.Addin
 
         private void BtnReplaceAll_Click(object sender, RoutedEventArgs e)
         {
-            string replaceText = Constants.REQUIRED;
+            string replaceText = Constants.FILLING_LINE;
             if (CbxOption.SelectedIndex == 1)
             {
-                replaceText = Constants.FILLING_LINE;
+                replaceText = Constants.REQUIRED;
             }
 
             // The three scopes wrap the whole batch and are disposed in reverse order once the
@@ -111,10 +111,10 @@ namespace GarteLix.Addin
 
         private void BtnReplace_Click(object sender, RoutedEventArgs e)
         {
-            string replaceText = Constants.REQUIRED;
+            string replaceText = Constants.FILLING_LINE;
             if (CbxOption.SelectedIndex == 1)
             {
-                replaceText = Constants.FILLING_LINE;
+                replaceText = Constants.REQUIRED;
             }
 
             // With nothing selected nothing is replaced, but the screen is still refreshed.
