@@ -238,11 +238,20 @@ namespace GarteLix.Addin
                         {
                             int startIndex = 0;
                             Range switcherRange = switcherControl.Range;
+                            if (switcherControl.Type == WdContentControlType.wdContentControlCheckBox)
+                            {
+                                ContentControl outerChoiceCC = switcherControl.ParentContentControl;
+                                if (outerChoiceCC != null && outerChoiceCC.Type == WdContentControlType.wdContentControlRichText
+                                    && !string.IsNullOrEmpty(outerChoiceCC.Tag) && outerChoiceCC.Tag.StartsWith("CHOICE-+", StringComparison.OrdinalIgnoreCase))
+                                {
+                                    switcherRange = outerChoiceCC.Range;
+                                }
+                            }
                             switcherRange.Expand(WdUnits.wdParagraph);
                             // Deletion starts one character before the paragraph after the
-                            // switcher, so the paragraph mark that ends the switcher's paragraph
-                            // is removed as well. For example, if the next paragraph starts at
-                            // 120, deletion starts at 119.
+                            // switcher (or its outer choice control), so the paragraph mark that
+                            // ends that paragraph is removed as well. For example, if the next
+                            // paragraph starts at 120, deletion starts at 119.
                             startIndex = switcherRange.Next(WdUnits.wdParagraph).Start - 1;
 
                             Range flexibleRange = wordDoc.Range(startIndex, sectionRange.End);
@@ -393,8 +402,15 @@ namespace GarteLix.Addin
             if (switcherControl.Type == WdContentControlType.wdContentControlCheckBox)
             {
                 // For a checkbox, section content starts at the end of the switcher's first
-                // paragraph. For other types it starts one character past the control's end.
+                // paragraph, or of the last paragraph of its outer choice control. For other
+                // types it starts one character past the control's end.
                 flexibleStartIndex = switcherControl.Range.Paragraphs[1].Range.End;
+                ContentControl outerChoiceCC = switcherControl.ParentContentControl;
+                if (outerChoiceCC != null && outerChoiceCC.Type == WdContentControlType.wdContentControlRichText
+                    && !string.IsNullOrEmpty(outerChoiceCC.Tag) && outerChoiceCC.Tag.StartsWith("CHOICE-+", StringComparison.OrdinalIgnoreCase))
+                {
+                    flexibleStartIndex = outerChoiceCC.Range.Paragraphs.Last.Range.End;
+                }
             }
             else
             {
