@@ -122,6 +122,10 @@ namespace GarteLix.Addin
             this.RaisePropertyChanged(() => this.CanDelSection);
             this.RaisePropertyChanged(() => this.CanRecoverSection);
             this.RaisePropertyChanged(() => this.IsDeleted);
+            this.RaisePropertyChanged(() => this.FlexibleOperationVisible);
+            this.RaisePropertyChanged(() => this.CanDelTuple);
+            this.RaisePropertyChanged(() => this.CanInsertTuple);
+            this.RaisePropertyChanged(() => this.ContextMenuVisibility);
             this.RaisePropertyChanged(() => this.SwitchableSection1Visibility);
             this.RaisePropertyChanged(() => this.SwitchableSection2Visibility);
             this.RaisePropertyChanged(() => this.SwitchableSection3Visibility);
@@ -234,7 +238,7 @@ namespace GarteLix.Addin
                     {
                         return PRILATO.Common.WordAddin.SectionType.Flexible;
                     }
-                    if (this.SectionType == (PRILATO.Common.WordAddin.SectionType.Flexible | PRILATO.Common.WordAddin.SectionType.Deletable))
+                    if (this.SectionType == (PRILATO.Common.WordAddin.SectionType.Flexible | PRILATO.Common.WordAddin.SectionType.Tuple))
                     {
                         return PRILATO.Common.WordAddin.SectionType.Tuple;
                     }
