@@ -272,9 +272,9 @@ namespace GarteLix.Addin
             if (Year > 0)
             {
                 // The third '_'-separated segment of the context id holds the period token. Ids
-                // with fewer than three segments throw here. Example: Year = 2023 and "x_y_Prev"
+                // with fewer than three segments are kept whole. Example: Year = 2023 and "x_y_Prev"
                 // gives "2021".
-                context = context.Split('_')[2].Replace("Y", Year.ToString()).Replace("FY", (Year - 1).ToString())
+                context = (context.Split('_').ElementAtOrDefault(2) ?? context).Replace("FY", (Year - 1).ToString()).Replace("Y", Year.ToString())
                         .Replace("Prev", (Year - 2).ToString()).Replace("I", Year.ToString());
             }
             else
@@ -283,7 +283,7 @@ namespace GarteLix.Addin
                 {
                     context = "BalanceDateCurrent";
                 }
-                context = context.Split('_')[2].Replace("Y", "年初").Replace("FY", "年末").Replace("Prev", "上年初");
+                context = (context.Split('_').ElementAtOrDefault(2) ?? context).Replace("FY", "年末").Replace("Y", "年初").Replace("Prev", "上年初");
             }
 
             // When Year is set, every "I" was already replaced above. So this step only changes
