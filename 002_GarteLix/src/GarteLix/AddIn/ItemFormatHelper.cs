@@ -268,6 +268,7 @@ namespace GarteLix.Addin
                             return null;
                         }
                     }
+                    return null;
                 }
                 else if (xbrlEle.TypeName.Name.IndexOf("dateItemType", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
@@ -345,7 +346,8 @@ namespace GarteLix.Addin
                     decimal? d = ParseDecimal(value);
                     if (d.HasValue)
                     {
-                        formattedValue = d.Value.ToString(String.Format("N{0}", decimals)).Replace(",", "");
+                        decimal amount = itemUnit == ItemUnit.万元 ? d.Value * 10000 : d.Value;
+                        formattedValue = amount.ToString(String.Format("N{0}", decimals)).Replace(",", "");
                         result = true;
                     }
                     else
