@@ -82,7 +82,7 @@ namespace GarteLix.Addin
                         if (item.LinkTo.Count == 2)
                         {
                             Section linkedSec = mapping.GetMappingById(item.LinkTo.First()) as Section;
-                            if (!string.IsNullOrEmpty(linkedSec.SwitchGroup) && !string.IsNullOrEmpty(linkedSec.SwitchCase))
+                            if (linkedSec != null && !string.IsNullOrEmpty(linkedSec.SwitchGroup) && !string.IsNullOrEmpty(linkedSec.SwitchCase))
                             {
                                 isCplxLinkSec = true;
                             }
