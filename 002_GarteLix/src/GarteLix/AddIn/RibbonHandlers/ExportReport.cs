@@ -1220,12 +1220,12 @@ namespace GarteLix.Addin.RibbonHandlers
                             {
                                 // Word list entries are 1-based: the first entry means true, the
                                 // second false. Fewer than two entries throws, which is logged and
-                                // reported as a failure. The values written are "True" or "False",
-                                // as bool.ToString gives them.
+                                // reported as a failure. The values written are "true" or "false",
+                                // lowercased as XML boolean requires.
                                 if (contentControlValue.Trim() == listEntries[1].Text)
-                                    value = true.ToString();
+                                    value = true.ToString().ToLower();
                                 else if (contentControlValue.Trim() == listEntries[2].Text)
-                                    value = false.ToString();
+                                    value = false.ToString().ToLower();
                                 else
                                 {
                                     value = null;
