@@ -646,6 +646,8 @@ namespace GarteLix.Addin.RibbonHandlers
                 foreach (Item im in candidateItems)
                 {
                     var schemaElement = xbrlInstance.Taxonomy.GetElement(im.Concept);
+                    if (schemaElement == null)
+                        continue;
                     var ctxRef = im.ContextRef;
                     string newRef;
                     if (importingContext.ContextIdMapping.TryGetValue(ctxRef, out newRef))
@@ -1341,6 +1343,8 @@ namespace GarteLix.Addin.RibbonHandlers
                     }
                     catch (Exception)
                     { }
+                    if (correspondingCC == null)
+                        break;
 
 
                     foreach (MappingElementBase child in tupleMapping.Children)
@@ -1402,9 +1406,12 @@ namespace GarteLix.Addin.RibbonHandlers
                                 exportContext.Mapping = importingContext.Mapping;
                                 exportContext.PlaceholderInfoCache = placeholderInfoCache;
                                 exportContext.TupleIdSeq = 0;
+                                var tempFacts = new List<Fact>();
                                 ExportReport.ExportSectionToXbrl(exportContext, subSectionMapping, ccsInsubSection
-                                    , actualTuple.Facts);
-                                XbrlInstance.RemoveBlankItems(facts);
+                                    , tempFacts);
+                                XbrlInstance.RemoveBlankItems(tempFacts);
+                                if (tempFacts.Count > 0)
+                                    continue;
                             }
                             
 
