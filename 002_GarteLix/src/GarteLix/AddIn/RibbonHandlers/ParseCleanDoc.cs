@@ -384,7 +384,8 @@ namespace GarteLix.Addin.RibbonHandlers
                                         var cleanDocCell = cleanDocCells.FirstOrDefault(c => c.RowIndex == cell.RowIndex && c.ColumnIndex == cell.ColumnIndex);
                                         if (cleanDocCell != null)
                                         {
-                                            var pattern = @"({0}){1}({2})";
+                                            var mark = "\u2611|\u2610|\u25A1|" + Regex.Escape(XbrlConsts.是);
+                                            var pattern = string.Format(@"({0}){1}({2})", mark, "([^\u2611\u2610\u25A1]*?)", mark);
                                             var cleanDocCellValue = WordHelper.GetCellValue(cleanDocCell);
 
                                             if (!string.IsNullOrEmpty(cleanDocCellValue))
