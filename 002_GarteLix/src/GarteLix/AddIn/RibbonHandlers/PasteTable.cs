@@ -173,6 +173,8 @@ namespace GarteLix.Addin.RibbonHandlers
                     // If dwSize is zero than there is no data in the clipboard. Don't return empty data, return null.
                     if (dwSize == 0)
                     {
+                        GlobalUnlock(htmlDataPtr);
+                        CloseClipboard();
                         return null;
                     }
                     // Create a byte array the same size as the data in the clipboard.
