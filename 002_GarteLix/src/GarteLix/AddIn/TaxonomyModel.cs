@@ -84,6 +84,7 @@ namespace GarteLix.Addin
                 foreach (var p in pms)
                 {
                     //只要找到任意一个该元素可以被唯一确定的便返回
+                    if (PresentationLinkToElementsDic[p] == null) continue;
                     var found = PresentationLinkToElementsDic[p].FirstOrDefault(em => em.Ele.QName == conceptName && em.ZhLabel == label);
                     if (found != null) return found;
                 }
@@ -107,6 +108,7 @@ namespace GarteLix.Addin
                 foreach (var p in pms)
                 {
                     // A link listed more than once for this concept is scanned once per listing.
+                    if (PresentationLinkToElementsDic[p] == null) continue;
                     list.AddRange(PresentationLinkToElementsDic[p].Where(em => em.Ele.QName == conceptName));
                 }
             }
