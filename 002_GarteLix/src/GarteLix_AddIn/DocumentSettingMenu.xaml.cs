@@ -189,7 +189,7 @@ namespace GarteLix_AddIn
                 }
             }
             ReportNumber = cbx_ReportNumber.Text;
-            ReportDate = (DateTime)cbx_ReportDate.SelectedDate;
+            ReportDate = cbx_ReportDate.SelectedDate ?? default(DateTime);
             IsRelation = (bool)cbx_Relation.IsChecked;
             // For other reports ReportYear and FinacialStatement keep their constructor values.
             if (IsYearReport)
