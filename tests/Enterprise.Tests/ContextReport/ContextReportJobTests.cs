@@ -182,6 +182,24 @@ namespace Enterprise.Tests.ContextReport
         }
 
         [Fact]
+        public void ExportPdfAndXbrl_ResolvesTheYearTokensOfTheContextIds()
+        {
+            XbrlUtilities.SetTaxonomyDirectory(Path.Combine(Path.GetDirectoryName(typeof(GarteLix.Addin.GarteLixAddin).Assembly.Location), "TigerXBRLTaxonomy"));
+            var doc = ContextDoc.Create("860", "500");
+            new PRILATO.Common.XbrlInfo { ReportCode = "DEMOAR", ReportYear = 2025, ZhengQuanDaiMa = "600000" }.SaveToWord(doc);
+            ContextDoc.MapItem(doc, ContextDoc.Wrap(doc, 1), "NumberOfEmployees", "[yearPartSTART-1]1231[INSTANT]");
+            ContextDoc.MapItem(doc, ContextDoc.Wrap(doc, 2), "OperatingProfit", "[yearPartSTART]0101[PERIOD_START][yearPartEND]0630[PERIOD_END]");
+            string pdf = Path.Combine(ContextDoc.TempDir(), "report.pdf");
+
+            ExportPDFAndXbrl.ExportTo(doc, pdf);
+
+            var items = new XbrlInstance(Path.ChangeExtension(pdf, ".xbrl")).FetchAllItems();
+            Assert.Equal(new System.DateTime(2024, 12, 31), items.Single(i => i.QualifiedName.Name == "NumberOfEmployees").ContextRef.Period.EndDate);
+            var profit = items.Single(i => i.QualifiedName.Name == "OperatingProfit").ContextRef.Period;
+            Assert.Equal(new[] { new System.DateTime(2025, 1, 1), new System.DateTime(2025, 6, 30) }, new[] { profit.StartDate, profit.EndDate });
+        }
+
+        [Fact]
         public void Combine_TakesTheSecondReportsValuesForEmptyFactsOnly()
         {
             var main = ContextDoc.Create("", "7");

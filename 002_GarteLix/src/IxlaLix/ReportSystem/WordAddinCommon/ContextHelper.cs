@@ -21,7 +21,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 if (delta == 0)
                     return contextId.Replace(arr[2], string.Format("[yearPartContextCurrentYear]"));
                 else
-                    return contextId.Replace(arr[2], string.Format("[yearPartContextCurrentYear-" + delta));
+                    return contextId.Replace(arr[2], string.Format("[yearPartContextCurrentYear-" + delta + "]"));
             }
             catch
             {
@@ -118,9 +118,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     deltaMonth = 6;
                 }
 
-                if (m.Groups[1].Success)
+                if (m.Groups[9].Success)
                 {
-                    int deltaYear = int.Parse(m.Groups[1].Value);
+                    int deltaYear = int.Parse(m.Groups[9].Value.Trim('-'));
                     startDate = startDate.AddYears(0 - deltaYear);
                 }
                 // endDate = startDate + period − 1 day. With 2020 and no offset, biyearly ends
@@ -130,22 +130,22 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
                 if (m.Groups[3].Value == GlobalConsts.Token.START)
                 {
-                    realContextId = string.Format("{0}[PERIOD_START]{1}[PERIOD_END]", GlobalConsts.Dates.yearPartContextSTART, GlobalConsts.Dates.PERIOD_START, startDate, endDate);
+                    realContextId = string.Format("{0}{2:yyyyMMdd}[PERIOD_START]{3:yyyyMMdd}[PERIOD_END]", GlobalConsts.Dates.yearPartContextSTART, GlobalConsts.Dates.PERIOD_START, startDate, endDate);
                 }
                 else if (m.Groups[3].Value == GlobalConsts.Token.ENDSINGLE)
                 {
                     // Instant forms use the period end as their single date.
                     startDate = endDate;
-                    realContextId = string.Format("{0}[INSTANT]{1}", GlobalConsts.Dates.yearPartContextSTART, GlobalConsts.Dates.INSTANT, startDate);
+                    realContextId = string.Format("{0}{2:yyyyMMdd}[INSTANT]", GlobalConsts.Dates.yearPartContextSTART, GlobalConsts.Dates.INSTANT, startDate);
                 }
                 else if (m.Groups[3].Value == GlobalConsts.Token.END)
                 {
-                    realContextId = string.Format("{0}[PERIOD_START]{1}[PERIOD_END]", GlobalConsts.Dates.yearPartContextEND, GlobalConsts.Dates.PERIOD_START, startDate, endDate);
+                    realContextId = string.Format("{0}{2:yyyyMMdd}[PERIOD_START]{3:yyyyMMdd}[PERIOD_END]", GlobalConsts.Dates.yearPartContextEND, GlobalConsts.Dates.PERIOD_START, startDate, endDate);
                 }
                 else
                 {
                     startDate = endDate;
-                    realContextId = string.Format("{0}[INSTANT]{1}", GlobalConsts.Dates.yearPartContextEND, GlobalConsts.Dates.INSTANT, startDate);
+                    realContextId = string.Format("{0}{2:yyyyMMdd}[INSTANT]", GlobalConsts.Dates.yearPartContextEND, GlobalConsts.Dates.INSTANT, startDate);
                 }
                 if (m.Groups[5].Success)
                 {
@@ -194,8 +194,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 Match m = Regex.Match(contextPlaceholder, @"^(\[yearPartSTART([+-]\d{1,2})?\]\d{4})\[INSTANT\]$");
                 if (m.Success)
                 {
-                    string v1 = GetContextDatePart(m.Value, reportYear);
-                    newContextId = contextPlaceholder.Replace(m.Value, v1);
+                    string v1 = GetContextDatePart(m.Groups[1].Value, reportYear);
+                    newContextId = contextPlaceholder.Replace(m.Groups[1].Value, v1);
                     startDate = DateTime.ParseExact(v1, "yyyyMMdd", CultureInfo.CurrentCulture);
                     endDate = startDate;
                     return true;
@@ -225,11 +225,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     if (m.Groups[1].Success)//+ 或者-1
                     {
                         string deltaYearStr = m.Groups[1].Value.Replace("[yearPartSTART", "");
-                        return (reportYear + int.Parse(deltaYearStr)).ToString();
+                        return (reportYear + int.Parse(deltaYearStr)).ToString() + m.Groups[3].Value + m.Groups[4].Value;
                     }
                     else
                     {
-                        return reportYear.ToString();
+                        return reportYear.ToString() + m.Groups[3].Value + m.Groups[4].Value;
                     }
                 };
 
