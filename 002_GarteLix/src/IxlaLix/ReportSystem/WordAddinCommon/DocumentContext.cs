@@ -126,11 +126,13 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         // stored in the document survive reopening.
                         if (!variables.Any(v => v.Name == "DocID"))
                         {
-                            variables.Add("DocID", Guid.NewGuid().ToString());
+                            context.DocID = Guid.NewGuid().ToString();
+                            variables.Add("DocID", context.DocID);
                         }
                         if (!variables.Any(v => v.Name == "ReportID"))
                         {
-                            variables.Add("ReportID", Guid.NewGuid().ToString());
+                            context.ReportID = Guid.NewGuid().ToString();
+                            variables.Add("ReportID", context.ReportID);
                         }
                         var templateName = xbrlInfo.Template;
                         // The template name comes from XbrlInfo first. The attached template's
