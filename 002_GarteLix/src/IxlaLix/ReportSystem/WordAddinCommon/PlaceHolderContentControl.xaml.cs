@@ -135,9 +135,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                      
                 if (!ccEnter)
                 {
-                    // On exit both ccId and wordDoc are null. ShowPromptInTaskPane then clears
-                    // ContentControlID and HostingWordDoc until the next enter.
-                    ShowPromptInTaskPane("", "","", ccId, null);
+                    // On exit ccId is null and the current HostingWordDoc is kept.
+                    // ShowPromptInTaskPane then clears ContentControlID until the next enter.
+                    ShowPromptInTaskPane("", "","", ccId, HostingWordDoc);
                     return;
                 }
 
@@ -148,7 +148,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         // Placeholder text is shown only when the control contains no nested
                         // content controls and the pattern does not match. Any failure here leaves
                         // it empty.
-                        if (range.ContentControls.Count == 0 && (!System.Text.RegularExpressions.Regex.IsMatch(placeHolderBlock.Value, @"^BS_BalanceSheet.*[^]$")))
+                        if (range.ContentControls.Count == 0 && (!System.Text.RegularExpressions.Regex.IsMatch(placeHolderBlock.Value, @"^BS_BalanceSheet.*[\s\S]$")))
                         {
                             attribute = placeHolderBlock.Value;
                    
@@ -186,9 +186,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     ///因为可能一个指标匹配多个ContextRef
                     ///一个CC对应一个ContextRef
                     ///一个指标（ElementName）对应多个CC
-                    string ccIDTemp = mp.CCid;
+                    string ccIDTemp = mp != null ? mp.CCid : "";
                     //如果只使用了一个CC
-                    if (xbrlMp.FindMappingByEleName(mp.EleName).Count == 1)
+                    if (mp == null || xbrlMp.FindMappingByEleName(mp.EleName).Count == 1)
                     {
                         //工商（报表编码  R3003、R3004、R3002）不要求填写完ContextRef
                         ccIDTemp = "";
@@ -207,7 +207,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                             List<string> nodeEleNameList = new List<string>() { element.Name };
                           
                             XbrlPrompt xbrlPrompt = new XbrlPrompt(wordDoc);
-                            promptStr = IsImport(nodeEleNameList[0], xbrlPrompt, ccIDTemp, mp.EleName);
+                            promptStr = IsImport(nodeEleNameList[0], xbrlPrompt, ccIDTemp, mp != null ? mp.EleName : "");
                             // This climbs the presentation tree until a prompt is found. The list
                             // works as a stack: the front element is popped, the parents of that
                             // element from every link are pushed to the front, and the new front
@@ -236,7 +236,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                                 {
                                     break;
                                 }
-                                promptStr = IsImport(nodeEleNameList[0], xbrlPrompt, ccIDTemp, mp.EleName);
+                                promptStr = IsImport(nodeEleNameList[0], xbrlPrompt, ccIDTemp, mp != null ? mp.EleName : "");
                             }
 
                         }
@@ -355,8 +355,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 this.Attribute = attribute;
                 ContentControlID = ccId;
 
-                // This overwrites the document proxy set by SetHostingDocument, with null after an
-                // exit. The Update methods use whatever it holds when Save is clicked.
+                // This overwrites the document proxy set by SetHostingDocument with the one passed
+                // in. The Update methods use whatever it holds when Save is clicked.
                 HostingWordDoc = wordDoc;
             }
             catch 
@@ -396,9 +396,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         {
                             // Only the third '_'-separated segment of the context id is kept
                             // before the year tokens are replaced. An id with fewer than two
-                            // underscores throws here, and the try in ShowPromptInTaskPane
-                            // swallows it, leaving the panel partly updated.
-                            rtnContext = rtnContext.Split(new char[] { '_' })[2].Replace(
+                            // underscores is kept whole.
+                            rtnContext = (rtnContext.Split(new char[] { '_' }).ElementAtOrDefault(2) ?? rtnContext).Replace(
                                 "CUR_YEAR", Year.ToString()).Replace("PRV1_YEAR", (Year - 1).ToString()
                                 ).Replace("PRV2_YEAR", (Year - 2).ToString()).Replace("Per1_Left", Year.ToString());
                         }
@@ -407,7 +406,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                             if (rtnContext == "未关联场合")
                                 rtnContext = "编辑模式";
 
-                            rtnContext = rtnContext.Split(new char[] { '_' })[2].Replace("CUR_YEAR", "CUR_YEAR").Replace("PRV1_YEAR", "PRV1_YEAR"
+                            rtnContext = (rtnContext.Split(new char[] { '_' }).ElementAtOrDefault(2) ?? rtnContext).Replace("CUR_YEAR", "CUR_YEAR").Replace("PRV1_YEAR", "PRV1_YEAR"
                                ).Replace("PRV2_YEAR", "PRV2_YEAR");
                         }
 
