@@ -402,13 +402,13 @@ namespace PRILATO.Common.WordAddin
                         GroupName = parentCC.ID,
                         IsChecked = contentControl.Checked
                     });
-                }
 
-                node.AppendChildSubtree(string.Format(
-                    @"<Checkbox ID=""{0}"" GroupName=""{1}"" Checked=""{2}""/>",
-                    contentControl.ID,
-                    parentCC.ID,
-                    contentControl.Checked));
+                    node.AppendChildSubtree(string.Format(
+                        @"<Checkbox ID=""{0}"" GroupName=""{1}"" Checked=""{2}""/>",
+                        contentControl.ID,
+                        parentCC.ID,
+                        contentControl.Checked));
+                }
 
                 // 采用MSDN http://msdn.microsoft.com/en-us/library/ms414567.aspx 上面建议的做法，
                 // 附件自定义xml和checkbox某个属性
