@@ -75,7 +75,7 @@ namespace PRILATO.Common.WordAddin
                 var info = new CheckBoxInfo()
                 {
                     CCId = element.Name.LocalName.Replace("CC", ""),
-                    GroupName = element.Attribute(name).Value
+                    GroupName = (string)element.Attribute(name)
                 };
                 bool isChecked;
                 // A value that does not parse as a bool leaves IsChecked false.
