@@ -485,19 +485,20 @@ namespace PRILATO.Common.WordAddin
                                         }
                                         else
                                         {
-                                            for (int i = idx - 1; i >= 0; i--)
+                                            bool inserted = false;
+                                            for (int i = idx - 1; i >= 0 && !inserted; i--)
                                             {
                                                 var prev = containedCollection[i];
                                                 var matchResult = TryGetMatched(h.SubHeaders, prev);
                                                 if (matchResult != null)
                                                 {
-                                                    int curr = h.SubHeaders.IndexOf(matchResult);
+                                                    int curr = h.SubHeaders.IndexOf(matchResult) + 1;
                                                     h.SubHeaders.Insert(curr, newHeader);
-                                                    return;
+                                                    inserted = true;
                                                 }
                                             }
 
-                                            for (int i = idx + 1; i < containedCollection.Count; i++)
+                                            for (int i = idx + 1; i < containedCollection.Count && !inserted; i++)
                                             {
                                                 var prev = containedCollection[i];
                                                 var matchResult = TryGetMatched(h.SubHeaders, prev);
@@ -509,11 +510,14 @@ namespace PRILATO.Common.WordAddin
                                                         curr = 0;
                                                     }
                                                     h.SubHeaders.Insert(curr, newHeader);
-                                                    return;
+                                                    inserted = true;
                                                 }
                                             }
 
-                                            h.SubHeaders.Add(newHeader);
+                                            if (!inserted)
+                                            {
+                                                h.SubHeaders.Add(newHeader);
+                                            }
                                         }
                                     }
                                 }
