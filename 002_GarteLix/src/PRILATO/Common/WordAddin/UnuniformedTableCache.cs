@@ -71,7 +71,7 @@ namespace PRILATO.Common.WordAddin
 
                             //计算最大列数
                             var maxColumn = 0;
-                            // Physical rows, including the first row inside each row-level content
+                            // Physical rows, including every row inside each row-level content
                             // control.
                             var rows = GetTableRows(table);
 
@@ -198,7 +198,7 @@ namespace PRILATO.Common.WordAddin
                                             {
                                                 var key = SdtIdHelper.ConvertSdtIdValToCCId(rowSdtId.Val.Value);
                                                 //行占位符
-                                                cache[key] = tc;
+                                                lock (syncObj) cache[key] = tc;
                                             }
 
                                         }
@@ -206,9 +206,12 @@ namespace PRILATO.Common.WordAddin
                                 }
                             }
 
-                            foreach (var key in tc.Placeholders.Keys)
+                            lock (syncObj)
                             {
-                                cache[key] = tc;
+                                foreach (var key in tc.Placeholders.Keys)
+                                {
+                                    cache[key] = tc;
+                                }
                             }
 
                             // Equals the number of rows returned by GetTableRows.
@@ -220,8 +223,8 @@ namespace PRILATO.Common.WordAddin
         }
 
         /// <summary>
-        /// Returns direct rows plus, for each row-level content control, only the first row inside
-        /// it. Other children such as table properties and the grid are ignored.
+        /// Returns direct rows plus, for each row-level content control, every row of this table
+        /// inside it. Other children such as table properties and the grid are ignored.
         /// </summary>
         private static List<TableRow> GetTableRows(DocumentFormat.OpenXml.Wordprocessing.Table table)
         {
@@ -234,10 +237,12 @@ namespace PRILATO.Common.WordAddin
                 }
                 else if (child is SdtRow)
                 {
-                    var tr = child.Descendants<TableRow>().FirstOrDefault();
-                    if (tr != null)
+                    foreach (var tr in child.Descendants<TableRow>())
                     {
-                        rows.Add(tr);
+                        if (tr.Ancestors<DocumentFormat.OpenXml.Wordprocessing.Table>().FirstOrDefault() == table)
+                        {
+                            rows.Add(tr);
+                        }
                     }
                 }
             }
@@ -250,6 +255,7 @@ namespace PRILATO.Common.WordAddin
         internal TableCache GetTableCache(NetOffice.WordApi.Table table)
         {
             //判断是否要更新列结构
+            lock (syncObj)
             using (var range = table.Range)
             {
                 int maxColIndex, maxRowIndex;
@@ -323,6 +329,7 @@ namespace PRILATO.Common.WordAddin
             var ccId = placeholder.ID;
             TableCache tc;
             PlaceholderCache pc;
+            lock (syncObj)
             if (this.cache.TryGetValue(ccId, out tc))
             {
                 if (tc.Placeholders.TryGetValue(ccId, out pc))
@@ -390,6 +397,7 @@ namespace PRILATO.Common.WordAddin
             // be a row-level control's ID.
             var ccId = placeholder.ID;
             TableCache tc;
+            lock (syncObj)
             if (this.cache.TryGetValue(ccId, out tc))
             {
                 return tc;
