@@ -1856,6 +1856,7 @@ namespace PRILATO.Common.WordAddin
 
             var theOtherCheckBox = CheckBoxHandler.GetPairedCheckbox(contentControl);
             CustomXMLNode theOtherCustomXNode = null;
+            CustomXMLPart theOtherXmlPart = null;
             NetOffice.WordApi.XMLMapping theOtherXmlMapping = null;
             if (theOtherCheckBox != null)
             {
@@ -1863,6 +1864,7 @@ namespace PRILATO.Common.WordAddin
                 if (theOtherXmlMapping.IsMapped)
                 {
                     theOtherCustomXNode = theOtherXmlMapping.CustomXMLNode;
+                    theOtherXmlPart = theOtherXmlMapping.CustomXMLPart;
                     theOtherXmlMapping.Delete();//删除映射, 这步必须做
                 }
             }
@@ -1891,9 +1893,10 @@ namespace PRILATO.Common.WordAddin
             finally//因为删除导致要重新设置mapping，倘若不加finally，删除但没有映射结果比原因前更糟糕
             {
                 // The mapping is restored in this finally block even when setting Checked throws.
-                // The paired checkbox is mapped again against this checkbox's custom XML part, so
-                // both boxes must map into the same part.
-                var prefix = currXmlPart.NamespaceManager.LookupPrefix(@"");
+                // The paired checkbox is mapped again against this checkbox's custom XML part, or
+                // against its own part when this checkbox was not mapped.
+                var mappingPart = currXmlPart ?? theOtherXmlPart;
+                var prefix = mappingPart != null ? mappingPart.NamespaceManager.LookupPrefix(@"") : null;
                 string xpath = string.Format(@"/{0}:root/{0}:bookmark7", prefix, @"");
                 // Mapping again and writing node values changes both checkboxes. While this flag
                 // is set the checkbox event handling is skipped. The inner finally always clears
@@ -1909,7 +1912,7 @@ namespace PRILATO.Common.WordAddin
                     if (theOtherCustomXNode != null)
                     {
                         theOtherCustomXNode.NodeValue = theOtherCheckBox.Checked.ToString().ToLower();
-                        theOtherXmlMapping.SetMapping(theOtherCustomXNode.XPath, xpath, currXmlPart);
+                        theOtherXmlMapping.SetMapping(theOtherCustomXNode.XPath, xpath, mappingPart);
                     }
                 }
                 finally
@@ -2226,12 +2229,14 @@ namespace PRILATO.Common.WordAddin
                     using (Range ccRange = cc.Range)
                     {
                         // A single cache miss parses the whole document's WordOpenXML and records
-                        // every main-document control, so later lookups hit the cache.
+                        // every main-document, header and footer control, so later lookups hit the cache.
                         using (Stream packageStream = OpcHelper.GetPackageStreamFromRange(ccRange.Document.WordOpenXML))
                         {
                             using (WordprocessingDocument package = WordprocessingDocument.Open(packageStream, false))
                             {
-                                foreach (SdtId sdtId in package.MainDocumentPart.Document.Descendants<SdtId>())
+                                foreach (SdtId sdtId in package.MainDocumentPart.Document.Descendants<SdtId>()
+                                    .Concat(package.MainDocumentPart.HeaderParts.SelectMany(p => p.Header.Descendants<SdtId>()))
+                                    .Concat(package.MainDocumentPart.FooterParts.SelectMany(p => p.Footer.Descendants<SdtId>())))
                                 {
                                     OpenXmlElement parent = sdtId.Parent;
                                     // SdtId sits in sdtPr, so the nearest SdtElement ancestor is
