@@ -153,11 +153,12 @@ namespace PRILATO.Common.XbrlMapping
                             {
                                 //只有Y占位符
                                 int yColIndex = pY.Range.Cells[1].ColumnIndex;
+                                UnuniformedTableCache.TableCache adjCache = null;
                                 if (!tableX.Uniform)
                                 {
                                     UnuniformedTableCache unfCache = UnuniformedTableCache.Get(wordDoc);
                                     UnuniformedTableCache.TableCache yTableCache = unfCache.GetTableCache(pY);
-                                    // The Y column is shifted only when the grid column count
+                                    // The Y column and the row's cells are shifted only when the grid column count
                                     // equals the highest column index. In every other non-uniform
                                     // table, the raw ColumnIndex is compared with the raw indexes
                                     // of the cells in the tuple's row.
@@ -165,6 +166,7 @@ namespace PRILATO.Common.XbrlMapping
                                     {
                                         //是正方形的表格，加权偏移之后再判断是否在X那一行
                                         yColIndex = unfCache.GetAdjustedColIndex(pY, yColIndex);
+                                        adjCache = yTableCache;
                                     }
                                 }
                                 // If reading the tuple's first row throws, the search falls back
@@ -177,7 +179,7 @@ namespace PRILATO.Common.XbrlMapping
                                         //X所在的那一行，Y对应的那个单元格
                                         foreach (Cell cell in row.Cells)
                                         {
-                                            if (cell.ColumnIndex == yColIndex)
+                                            if ((adjCache != null ? adjCache.GetAdjColIndex(cell.RowIndex, cell.ColumnIndex) : cell.ColumnIndex) == yColIndex)
                                             {
                                                 WordHelper.ResetParentObject(cell, wordDoc);
                                                 return cell;
@@ -191,7 +193,7 @@ namespace PRILATO.Common.XbrlMapping
                                     Cells cells = pX.Range.Cells;
                                     foreach (Cell cell in cells)
                                     {
-                                        if (cell.ColumnIndex == yColIndex)
+                                        if ((adjCache != null ? adjCache.GetAdjColIndex(cell.RowIndex, cell.ColumnIndex) : cell.ColumnIndex) == yColIndex)
                                         {
                                             WordHelper.ResetParentObject(cell, wordDoc);
                                             return cell;
@@ -202,7 +204,7 @@ namespace PRILATO.Common.XbrlMapping
                                     // The cell after the last one is accepted only when it is
                                     // still on the same row and sits at Y's column.
                                     var nextCell = lastCell.Next;
-                                    if (nextCell != null && nextCell.RowIndex == lastCell.RowIndex && nextCell.ColumnIndex == yColIndex)
+                                    if (nextCell != null && nextCell.RowIndex == lastCell.RowIndex && (adjCache != null ? adjCache.GetAdjColIndex(nextCell.RowIndex, nextCell.ColumnIndex) : nextCell.ColumnIndex) == yColIndex)
                                     {
                                         WordHelper.ResetParentObject(nextCell, wordDoc);
                                         return nextCell;
@@ -339,10 +341,17 @@ namespace PRILATO.Common.XbrlMapping
                         //只有Y占位符
                         var xRowIndex = pair.PlaceholderXOrTuple.Range.Cells[1].RowIndex;
                         int yColIndex = pair.PlaceholderY.Range.Cells[1].ColumnIndex;
+                        UnuniformedTableCache.TableCache yTableCache = null;
+                        if (!pair.Table.Uniform)
+                        {
+                            UnuniformedTableCache unfCache = UnuniformedTableCache.Get(wordDoc);
+                            yTableCache = unfCache.GetTableCache(pair.PlaceholderY);
+                            yColIndex = unfCache.GetAdjustedColIndex(pair.PlaceholderY, yColIndex);
+                        }
                         Cell targetCell = null;
                         foreach (Cell cell in pair.PlaceholderXOrTuple.Range.Rows[1].Cells)
                         {
-                            if (cell.ColumnIndex == yColIndex)
+                            if ((yTableCache != null ? yTableCache.GetAdjColIndex(xRowIndex, cell.ColumnIndex) : cell.ColumnIndex) == yColIndex)
                             {
                                 targetCell = cell;
                             }
