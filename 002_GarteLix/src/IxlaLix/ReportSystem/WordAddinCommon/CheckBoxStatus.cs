@@ -54,7 +54,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon {
             foreach (var item in rootElement.Elements()) {
                 var ccInfo = new CheckBoxInfo {
                     CCId = item.Name.LocalName.Replace("CC", ""),
-                    GroupName = item.Attribute(elementName).Value,
+                    GroupName = (string)item.Attribute(elementName),
                     IsChecked = bool.Parse(item.Attribute(XName.Get("IsChecked")).Value)
                 };
                 result.CheckBoxs.Add(ccInfo);
