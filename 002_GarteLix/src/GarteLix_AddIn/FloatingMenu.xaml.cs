@@ -105,7 +105,7 @@ namespace GarteLix_AddIn
             };
             Application application = WordAddinBase.Instance.Application;
             // Example: a version string of "16.0" gives 16.
-            wordVersion = (int)double.Parse(application.Version);
+            wordVersion = (int)double.Parse(application.Version, System.Globalization.CultureInfo.InvariantCulture);
             application.DocumentChangeEvent += app_DocumentChangeEvent;
             application.DocumentOpenEvent += app_DocumentOpenEvent;
             application.NewDocumentEvent += app_NewDocumentEvent;

@@ -64,7 +64,7 @@ namespace PRILATO.Common.WordAddin
                 using (Window window = app.ActiveWindow)
                 {
                     // Version "16.0" parses to 16.0 and is cast to 16.
-                    if ((int)double.Parse(app.Version) >= 15)
+                    if ((int)double.Parse(app.Version, System.Globalization.CultureInfo.InvariantCulture) >= 15)
                     {
                         try
                         {
@@ -951,7 +951,7 @@ namespace PRILATO.Common.WordAddin
                 // From Word 15 on, the ribbon context window is matched by Hwnd. Older versions
                 // match by caption. The returned document is a detached proxy the caller must
                 // dispose.
-                if ((int)double.Parse(wordApp.Version) >= 15)
+                if ((int)double.Parse(wordApp.Version, System.Globalization.CultureInfo.InvariantCulture) >= 15)
                 {
                     int intPtr = context.Hwnd;
                     using (Windows windows = wordApp.Windows)
