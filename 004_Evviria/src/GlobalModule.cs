@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Drawing.Imaging;
 namespace Evviria;
 
-internal static partial class Module1
+internal static partial class NativeMethods
 {
     ///<summary>
     ///@brief Set state of annotation should have the same type with state model.

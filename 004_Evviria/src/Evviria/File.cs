@@ -28,7 +28,7 @@ namespace Evviria
             // is no other result.
             if (null == stream)
             {
-                Module1.Util_SetErrorCodeFromGSDK((int)ErrorCode.Param);
+                NativeMethods.Util_SetErrorCodeFromGSDK((int)ErrorCode.Param);
                 return;
             }
             CreateGSDKFile(stream);
@@ -42,7 +42,7 @@ namespace Evviria
         {
             if (null == file)
             {
-                Module1.Util_SetErrorCodeFromGSDK((int)ErrorCode.Param);
+                NativeMethods.Util_SetErrorCodeFromGSDK((int)ErrorCode.Param);
                 return;
             }
             CreateGSDKFile(file);
@@ -59,8 +59,8 @@ namespace Evviria
             // freeing the handler directly.
             if (0 != m_pFile)
             {
-                int iRet = Module1.FSCRT_File_Release((_FSCRT_FILE*)m_pFile);
-                Module1.Util_SetErrorCodeFromGSDK(iRet);
+                int iRet = NativeMethods.FSCRT_File_Release((_FSCRT_FILE*)m_pFile);
+                NativeMethods.Util_SetErrorCodeFromGSDK(iRet);
                 if ((int)ErrorCode.Success != iRet)
                 {
                     // On failure both handles are kept so that Release can be retried.
@@ -73,11 +73,11 @@ namespace Evviria
             // is cleaned up and then deleted.
             if (null != m_pFileRW) {
                 CFS_FileHandler* pTmpFile = m_pFileRW;
-                Module1.va(pTmpFile);
-                Module1.delete(pTmpFile);
+                NativeMethods.va(pTmpFile);
+                NativeMethods.delete(pTmpFile);
                 m_pFileRW = null;
             }
-            Module1.Util_SetErrorCodeFromGSDK((int)ErrorCode.Success);
+            NativeMethods.Util_SetErrorCodeFromGSDK((int)ErrorCode.Success);
             return true;
         }
 

@@ -580,7 +580,7 @@ public sealed class Library
     /// </summary>
     public static ErrorCode GetLastError()
     {
-        return Module1.gRet;
+        return NativeMethods.gRet;
     }
 
     /// <summary>
@@ -589,11 +589,11 @@ public sealed class Library
     /// </summary>
     public static void Unload()
     {
-        int ret = Module1.FSCRT_PDFModule_Finalize();
-        Module1.Util_SetErrorCodeFromGSDK(ret);
+        int ret = NativeMethods.FSCRT_PDFModule_Finalize();
+        NativeMethods.Util_SetErrorCodeFromGSDK(ret);
         if (0 == ret)
         {
-            Module1.FSCRT_Library_DestroyMgr();
+            NativeMethods.FSCRT_Library_DestroyMgr();
         }
     }
 
@@ -602,7 +602,7 @@ public sealed class Library
     /// </summary>
     public static void LoadSystemFonts()
     {
-        Module1.Util_SetErrorCodeFromGSDK(Module1.FSCRT_Library_LoadSystemFonts());
+        NativeMethods.Util_SetErrorCodeFromGSDK(NativeMethods.FSCRT_Library_LoadSystemFonts());
     }
 
     /// <summary>
@@ -611,7 +611,7 @@ public sealed class Library
     /// </summary>
     public static void SetAnnotIconProvider(Evviria.PDF.Annotations.AnnotIconProvider iconProvider)
     {
-        Module1.FSPDF_AnnotUtil_SetIconProvider(iconProvider);
+        NativeMethods.FSPDF_AnnotUtil_SetIconProvider(iconProvider);
     }
 }
 
@@ -682,7 +682,7 @@ public sealed class PDFPath
     {
         PDFPath pDFPath = new PDFPath();
         int ret = 0;
-        CFSPDFPath* memory = (CFSPDFPath*)Module1.@new((uint)sizeof(System.IntPtr));
+        CFSPDFPath* memory = (CFSPDFPath*)NativeMethods.@new((uint)sizeof(System.IntPtr));
         CFSPDFPath* nativePath = null;
         // constructed stays false only if the call below throws. The finally block then deletes
         // the raw block so it does not leak, and the exception still propagates.
@@ -691,7 +691,7 @@ public sealed class PDFPath
         {
             if (memory != null)
             {
-                nativePath = Module1.vy(memory);
+                nativePath = NativeMethods.vy(memory);
             }
             constructed = true;
         }
@@ -699,7 +699,7 @@ public sealed class PDFPath
         {
             if (!constructed)
             {
-                Module1.delete((void*)memory);
+                NativeMethods.delete((void*)memory);
             }
         }
         pDFPath.m_handle = (long)nativePath;
@@ -709,7 +709,7 @@ public sealed class PDFPath
         {
             ret = -5;
         }
-        Module1.Util_SetErrorCodeFromGSDK(ret);
+        NativeMethods.Util_SetErrorCodeFromGSDK(ret);
         PDFPath result;
         if (0 == ret)
         {
@@ -732,14 +732,14 @@ public sealed class PDFPath
         bool result;
         if (0L == handle)
         {
-            Module1.gRet = ErrorCode.InvaildHandle;
+            NativeMethods.gRet = ErrorCode.InvaildHandle;
             result = false;
         }
         else
         {
-            Module1.wb(handle);
+            NativeMethods.wb(handle);
             this.m_handle = 0L;
-            Module1.Util_SetErrorCodeFromGSDK(0);
+            NativeMethods.Util_SetErrorCodeFromGSDK(0);
             result = true;
         }
         return result;
@@ -753,12 +753,12 @@ public sealed class PDFPath
         long handle = this.m_handle;
         if (0L == handle)
         {
-            Module1.gRet = ErrorCode.InvaildHandle;
+            NativeMethods.gRet = ErrorCode.InvaildHandle;
         }
         else
         {
-            Module1.wd(handle);
-            Module1.Util_SetErrorCodeFromGSDK(0);
+            NativeMethods.wd(handle);
+            NativeMethods.Util_SetErrorCodeFromGSDK(0);
         }
     }
 
@@ -772,13 +772,13 @@ public sealed class PDFPath
         bool result;
         if (0L == handle)
         {
-            Module1.gRet = ErrorCode.InvaildHandle;
+            NativeMethods.gRet = ErrorCode.InvaildHandle;
             result = false;
         }
         else
         {
-            int ret = Module1.wg(handle, pathPoint);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.wg(handle, pathPoint);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             result = (0 == ret);
         }
         return result;
@@ -794,13 +794,13 @@ public sealed class PDFPath
         bool result;
         if (0L == handle)
         {
-            Module1.gRet = ErrorCode.InvaildHandle;
+            NativeMethods.gRet = ErrorCode.InvaildHandle;
             result = false;
         }
         else
         {
-            int ret = Module1.wh(handle, index);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.wh(handle, index);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             result = (0 == ret);
         }
         return result;
@@ -837,13 +837,13 @@ public sealed class Font
         bool result;
         if (0L == handle)
         {
-            Module1.gRet = ErrorCode.InvaildHandle;
+            NativeMethods.gRet = ErrorCode.InvaildHandle;
             result = false;
         }
         else
         {
-            int ret = Module1.FSCRT_Font_Release(handle);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSCRT_Font_Release(handle);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             result = (0 == ret);
         }
         return result;
@@ -961,7 +961,7 @@ namespace PDF
             long handle = this.m_handle;
             if (0L != handle)
             {
-                Module1.FSCRT_Memory_Free(handle);
+                NativeMethods.FSCRT_Memory_Free(handle);
             }
             this.m_handle = 0L;
             this.m_annotIndex = -1;
@@ -970,7 +970,7 @@ namespace PDF
             this.m_fileName = null;
             this.m_pageIndex = -1;
             this.m_relationship = null;
-            Module1.Util_SetErrorCodeFromGSDK(0);
+            NativeMethods.Util_SetErrorCodeFromGSDK(0);
             return true;
         }
 
@@ -980,7 +980,7 @@ namespace PDF
         /// </summary>
         public EmbeddedGotoActionTarget GetNext()
         {
-            Module1.Util_SetErrorCodeFromGSDK(0);
+            NativeMethods.Util_SetErrorCodeFromGSDK(0);
             return this.NextTarget;
         }
 

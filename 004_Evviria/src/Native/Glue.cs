@@ -10,7 +10,7 @@ using System.Text;
 
 namespace Evviria
 {
-    static partial class Module1
+    static partial class NativeMethods
     {
         /// <summary>The stand-in engine library (libEvviriaNative.so beside Evviria.dll).</summary>
         internal const string EvviriaNativeLibrary = "EvviriaNative";

@@ -1,6 +1,6 @@
 // Bodies that the public classes call but that were not in the first commit: Document.LoadPageImp
 // and CreateAttachmentImp, Page.GetRenderBitmapData, Signature.VerifyImp and SignImp,
-// File.CreateGSDKFile. Each goes through the engine's C interface (Module1 externs).
+// File.CreateGSDKFile. Each goes through the engine's C interface (NativeMethods externs).
 using System;
 using System.IO;
 
@@ -12,12 +12,12 @@ namespace Evviria.PDF
         {
             if (0 == pointer)
             {
-                Module1.gRet = ErrorCode.InvaildHandle;
+                NativeMethods.gRet = ErrorCode.InvaildHandle;
                 return null;
             }
             _FSCRT_PAGE* nativePage = null;
-            int ret = Module1.FSPDF_Doc_GetPage((_FSCRT_DOCUMENT*)pointer, index, &nativePage);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Doc_GetPage((_FSCRT_DOCUMENT*)pointer, index, &nativePage);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Success != ret)
             {
                 return null;
@@ -27,10 +27,10 @@ namespace Evviria.PDF
             if (0 != ((uint)PageLoadFlags.Annot & loadFlag) && !page.LoadAnnotsWithPage())
             {
                 page.Close();
-                Module1.gRet = ErrorCode.Error;
+                NativeMethods.gRet = ErrorCode.Error;
                 return null;
             }
-            Module1.Util_SetErrorCodeFromGSDK((int)ErrorCode.Success);
+            NativeMethods.Util_SetErrorCodeFromGSDK((int)ErrorCode.Success);
             return page;
         }
 
@@ -38,12 +38,12 @@ namespace Evviria.PDF
         {
             if (0 == pointer)
             {
-                Module1.gRet = ErrorCode.InvaildHandle;
+                NativeMethods.gRet = ErrorCode.InvaildHandle;
                 return null;
             }
             if (null == fileInfo || !fileInfo.Exists)
             {
-                Module1.Util_SetErrorCodeFromGSDK((int)ErrorCode.Param);
+                NativeMethods.Util_SetErrorCodeFromGSDK((int)ErrorCode.Param);
                 return null;
             }
             _FSCRT_DOCUMENT* doc = (_FSCRT_DOCUMENT*)pointer;
@@ -51,8 +51,8 @@ namespace Evviria.PDF
             if (null == m_attachments)
             {
                 _FSPDF_ATTACHMENTS* attachments = null;
-                ret = Module1.FSPDF_Doc_LoadAttachments(doc, &attachments);
-                Module1.Util_SetErrorCodeFromGSDK(ret);
+                ret = NativeMethods.FSPDF_Doc_LoadAttachments(doc, &attachments);
+                NativeMethods.Util_SetErrorCodeFromGSDK(ret);
                 if ((int)ErrorCode.Success != ret)
                 {
                     return null;
@@ -60,38 +60,38 @@ namespace Evviria.PDF
                 m_attachments = attachments;
             }
             _FSPDF_ATTACHMENT* attachment = null;
-            ret = Module1.FSPDF_Attachment_Create(doc, &attachment);
+            ret = NativeMethods.FSPDF_Attachment_Create(doc, &attachment);
             if ((int)ErrorCode.Success == ret)
             {
                 _FSCRT_BSTR path;
-                Module1.FSCRT_BStr_Init(&path);
-                Module1.Tools_StringToBStr(fileInfo.FullName, &path);
+                NativeMethods.FSCRT_BStr_Init(&path);
+                NativeMethods.Tools_StringToBStr(fileInfo.FullName, &path);
                 _FSCRT_FILE* file = null;
-                ret = Module1.FSCRT_File_CreateFromFileName(&path, (uint)FileMode.ReadOnly, &file);
-                Module1.FSCRT_BStr_Clear(&path);
+                ret = NativeMethods.FSCRT_File_CreateFromFileName(&path, (uint)FileMode.ReadOnly, &file);
+                NativeMethods.FSCRT_BStr_Clear(&path);
                 if ((int)ErrorCode.Success == ret)
                 {
-                    ret = Module1.FSPDF_Attachment_SetFile(attachment, file);
-                    Module1.FSCRT_File_Release(file);
+                    ret = NativeMethods.FSPDF_Attachment_SetFile(attachment, file);
+                    NativeMethods.FSCRT_File_Release(file);
                 }
                 if ((int)ErrorCode.Success == ret)
                 {
                     _FSCRT_BSTR name;
-                    Module1.FSCRT_BStr_Init(&name);
-                    Module1.Tools_StringToBStr(fileInfo.Name, &name);
-                    ret = Module1.FSPDF_Attachment_SetFileName(attachment, &name, 0);
-                    Module1.FSCRT_BStr_Clear(&name);
+                    NativeMethods.FSCRT_BStr_Init(&name);
+                    NativeMethods.Tools_StringToBStr(fileInfo.Name, &name);
+                    ret = NativeMethods.FSPDF_Attachment_SetFileName(attachment, &name, 0);
+                    NativeMethods.FSCRT_BStr_Clear(&name);
                 }
                 if ((int)ErrorCode.Success == ret)
                 {
-                    ret = Module1.FSPDF_Attachments_InsertAttachment(m_attachments, index, attachment);
+                    ret = NativeMethods.FSPDF_Attachments_InsertAttachment(m_attachments, index, attachment);
                 }
                 if ((int)ErrorCode.Success != ret)
                 {
-                    Module1.FSPDF_Attachment_Release(doc, attachment);
+                    NativeMethods.FSPDF_Attachment_Release(doc, attachment);
                 }
             }
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Success != ret)
             {
                 return null;
@@ -115,7 +115,7 @@ namespace Evviria.PDF
         /// </summary>
         private unsafe int GetRenderBitmapData(PixelSource pxsrc, Matrix displayMatrix, uint renderFlags)
         {
-            int ret = Module1.Util_CheckValid_PixelSource(pxsrc, 3u);
+            int ret = NativeMethods.Util_CheckValid_PixelSource(pxsrc, 3u);
             if ((int)ErrorCode.Success != ret)
             {
                 return ret;
@@ -124,7 +124,7 @@ namespace Evviria.PDF
             {
                 return (int)ErrorCode.InvaildHandle;
             }
-            int format = Module1.Util_TransformMacros2GSDK_BitmapFormat(pxsrc.Format);
+            int format = NativeMethods.Util_TransformMacros2GSDK_BitmapFormat(pxsrc.Format);
             int bpp = System.Drawing.Image.GetPixelFormatSize(pxsrc.Format);
             int stride = (pxsrc.Width * bpp + 31) / 32 * 4;
             bool fill = false;
@@ -140,21 +140,21 @@ namespace Evviria.PDF
             fixed (byte* buffer = pxsrc.PixelBuffer)
             {
                 _FSCRT_BITMAP* bitmap = null;
-                ret = Module1.FSCRT_Bitmap_Create(pxsrc.Width, pxsrc.Height, format, buffer, stride, &bitmap);
+                ret = NativeMethods.FSCRT_Bitmap_Create(pxsrc.Width, pxsrc.Height, format, buffer, stride, &bitmap);
                 if ((int)ErrorCode.Success != ret)
                 {
                     return ret;
                 }
                 if (fill)
                 {
-                    Module1.FSCRT_Bitmap_FillRect(bitmap, 0xFFFFFFFFu, null);
+                    NativeMethods.FSCRT_Bitmap_FillRect(bitmap, 0xFFFFFFFFu, null);
                 }
                 _FSCRT_RENDERER* renderer = null;
                 _FSPDF_RENDERCONTEXT* context = null;
-                ret = Module1.FSCRT_Renderer_CreateOnBitmap(bitmap, &renderer);
+                ret = NativeMethods.FSCRT_Renderer_CreateOnBitmap(bitmap, &renderer);
                 if ((int)ErrorCode.Success == ret)
                 {
-                    ret = Module1.FSPDF_RenderContext_Create(&context);
+                    ret = NativeMethods.FSPDF_RenderContext_Create(&context);
                 }
                 if ((int)ErrorCode.Success == ret)
                 {
@@ -163,26 +163,26 @@ namespace Evviria.PDF
                         a = displayMatrix.A, b = displayMatrix.B, c = displayMatrix.C,
                         d = displayMatrix.D, e = displayMatrix.E, f = displayMatrix.F,
                     };
-                    Module1.FSPDF_RenderContext_SetMatrix(context, &matrix);
-                    Module1.FSPDF_RenderContext_SetFlags(context, renderFlags);
+                    NativeMethods.FSPDF_RenderContext_SetMatrix(context, &matrix);
+                    NativeMethods.FSPDF_RenderContext_SetFlags(context, renderFlags);
                     _FSCRT_PROGRESS* progress = null;
-                    ret = Module1.FSPDF_RenderContext_StartPage(context, renderer, (_FSCRT_PAGE*)pointer, 0, &progress);
+                    ret = NativeMethods.FSPDF_RenderContext_StartPage(context, renderer, (_FSCRT_PAGE*)pointer, 0, &progress);
                     if ((int)ErrorCode.Success == ret && null != progress)
                     {
-                        ret = Module1.FSCRT_Progress_Continue(progress, null);
-                        Module1.FSCRT_Progress_Release(progress);
+                        ret = NativeMethods.FSCRT_Progress_Continue(progress, null);
+                        NativeMethods.FSCRT_Progress_Release(progress);
                         ret = 2 == ret ? (int)ErrorCode.Success : ret;
                     }
                 }
                 if (null != context)
                 {
-                    Module1.FSPDF_RenderContext_Release(context);
+                    NativeMethods.FSPDF_RenderContext_Release(context);
                 }
                 if (null != renderer)
                 {
-                    Module1.FSCRT_Renderer_Release(renderer);
+                    NativeMethods.FSCRT_Renderer_Release(renderer);
                 }
-                Module1.FSCRT_Bitmap_Release(bitmap);
+                NativeMethods.FSCRT_Bitmap_Release(bitmap);
             }
             return ret;
         }
@@ -194,18 +194,18 @@ namespace Evviria.PDF
         {
             if (0 == m_pSignature)
             {
-                Module1.gRet = ErrorCode.InvaildHandle;
+                NativeMethods.gRet = ErrorCode.InvaildHandle;
                 return false;
             }
             _FSCRT_PROGRESS* progress = null;
-            int ret = Module1.FSPDF_Signature_StartVerify((_FSPDF_SIGNATURE*)m_pSignature, &progress);
+            int ret = NativeMethods.FSPDF_Signature_StartVerify((_FSPDF_SIGNATURE*)m_pSignature, &progress);
             if ((int)ErrorCode.Success == ret && null != progress)
             {
-                ret = Module1.FSCRT_Progress_Continue(progress, null);
-                Module1.FSCRT_Progress_Release(progress);
+                ret = NativeMethods.FSCRT_Progress_Continue(progress, null);
+                NativeMethods.FSCRT_Progress_Release(progress);
             }
-            Module1.Util_SetErrorCodeFromGSDK(ret);
-            return ErrorCode.Success == Module1.gRet;
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
+            return ErrorCode.Success == NativeMethods.gRet;
         }
 
         /// <summary>Signs into a file made on the stream; returns the engine code.</summary>
@@ -219,14 +219,14 @@ namespace Evviria.PDF
             file.Create(savefileStream);
             if (0 == file.pointer)
             {
-                return (int)Module1.gRet;
+                return (int)NativeMethods.gRet;
             }
             _FSCRT_PROGRESS* progress = null;
-            int ret = Module1.FSPDF_Signature_StartSign((_FSPDF_SIGNATURE*)m_pSignature, (_FSCRT_FILE*)file.pointer, &progress);
+            int ret = NativeMethods.FSPDF_Signature_StartSign((_FSPDF_SIGNATURE*)m_pSignature, (_FSCRT_FILE*)file.pointer, &progress);
             if ((int)ErrorCode.Success == ret && null != progress)
             {
-                ret = Module1.FSCRT_Progress_Continue(progress, null);
-                Module1.FSCRT_Progress_Release(progress);
+                ret = NativeMethods.FSCRT_Progress_Continue(progress, null);
+                NativeMethods.FSCRT_Progress_Release(progress);
             }
             file.Release();
             return ret;
@@ -240,15 +240,15 @@ namespace Evviria
     {
         private unsafe void CreateGSDKFile(Stream stream)
         {
-            CFS_FileHandler* handler = Module1.CreateFileHandler();
-            Module1.GetfileStream(handler, stream);
+            CFS_FileHandler* handler = NativeMethods.CreateFileHandler();
+            NativeMethods.GetfileStream(handler, stream);
             Bind(handler);
         }
 
         private unsafe void CreateGSDKFile(FileInfo file)
         {
-            CFS_FileHandler* handler = Module1.CreateFileHandler();
-            Module1.GetfileInfo(handler, file);
+            CFS_FileHandler* handler = NativeMethods.CreateFileHandler();
+            NativeMethods.GetfileInfo(handler, file);
             Bind(handler);
         }
 
@@ -256,13 +256,13 @@ namespace Evviria
         private unsafe void Bind(CFS_FileHandler* handler)
         {
             _FSCRT_FILE* file = null;
-            int ret = Module1.FSCRT_File_Create((_FSCRT_FILEHANDLER*)handler, &file);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSCRT_File_Create((_FSCRT_FILEHANDLER*)handler, &file);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Success != ret)
             {
-                Module1.ComRelease(handler);
-                Module1.va(handler);
-                Module1.delete(handler);
+                NativeMethods.ComRelease(handler);
+                NativeMethods.va(handler);
+                NativeMethods.delete(handler);
                 return;
             }
             m_pFile = (long)file;

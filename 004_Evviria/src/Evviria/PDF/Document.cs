@@ -27,19 +27,19 @@ namespace Evviria.PDF
             // A closed or never-opened document reports an invalid handle.
             if (0 == pointer)
             {
-                Module1.gRet = ErrorCode.InvaildHandle;
+                NativeMethods.gRet = ErrorCode.InvaildHandle;
                 return;
             }
 
             // Attachments are released before the document is closed, and they are released even
             // if the close then fails.
             if (null != m_attachments) {
-                Module1.FSPDF_Attachments_Release(m_attachments);
+                NativeMethods.FSPDF_Attachments_Release(m_attachments);
                 m_attachments = null;
             }
 
-            int ret = Module1.FSPDF_Doc_Close((_FSCRT_DOCUMENT*)pointer);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Doc_Close((_FSCRT_DOCUMENT*)pointer);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             // When the close fails, the file and the handle are kept, so Close can be called
             // again.
             if ((int)ErrorCode.Success != ret)
@@ -48,7 +48,7 @@ namespace Evviria.PDF
             }
             // The file object is released only after the document has closed successfully.
             if (null != m_file) {
-                Module1.FSCRT_File_Release(m_file);
+                NativeMethods.FSCRT_File_Release(m_file);
                 m_file = null;
             }
             pointer = 0;
@@ -93,8 +93,8 @@ namespace Evviria.PDF
             // Annot is bit 2; for example, a loadFlag of 3 (TextOnly|Annot) triggers a probe with
             // a zero page, which must return invalid parameter before the page loads.
             if (0 != ((uint)PageLoadFlags.Annot & loadFlag)) {
-                int ret = Module1.FSPDF_Page_LoadAnnots(null);
-                Module1.Util_SetErrorCodeFromGSDK(ret);
+                int ret = NativeMethods.FSPDF_Page_LoadAnnots(null);
+                NativeMethods.Util_SetErrorCodeFromGSDK(ret);
                 if ((int)ErrorCode.Param != ret)
                 {
                     return null;

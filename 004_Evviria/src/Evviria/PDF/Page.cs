@@ -28,13 +28,13 @@ namespace Evviria.PDF
             // native code.
             if (0 == pointer)
             {
-                Module1.gRet = ErrorCode.InvaildHandle;
+                NativeMethods.gRet = ErrorCode.InvaildHandle;
                 return;
             }
             // Annotations are unloaded before the page is cleared. The unload result is ignored,
             // and only the clear result is recorded.
-            Module1.FSPDF_Page_UnloadAnnots((_FSCRT_PAGE*)pointer);
-            Module1.Util_SetErrorCodeFromGSDK(Module1.FSPDF_Page_Clear((_FSCRT_PAGE*)pointer));
+            NativeMethods.FSPDF_Page_UnloadAnnots((_FSCRT_PAGE*)pointer);
+            NativeMethods.Util_SetErrorCodeFromGSDK(NativeMethods.FSPDF_Page_Clear((_FSCRT_PAGE*)pointer));
             // The handle is zeroed even if the clear fails, so the page cannot be closed twice.
             pointer = 0;
         }
@@ -70,10 +70,10 @@ namespace Evviria.PDF
             // rendering.
             if (null != pxsrc && null != displayMatrix) {
                 int ret = GetRenderBitmapData(pxsrc, displayMatrix, renderFlags);
-                Module1.Util_SetErrorCodeFromGSDK(ret);
+                NativeMethods.Util_SetErrorCodeFromGSDK(ret);
                 return ((int)ErrorCode.Success == ret);
             }
-            Module1.Util_SetErrorCodeFromGSDK((int)ErrorCode.Param);
+            NativeMethods.Util_SetErrorCodeFromGSDK((int)ErrorCode.Param);
             return false;
         }
 
@@ -84,8 +84,8 @@ namespace Evviria.PDF
             // The load happens at most once. After a failure the flag stays false, so the next
             // call tries again.
             if (false == m_bIsAnnotLoaded) {
-                int ret = Module1.FSPDF_Page_LoadAnnots((_FSCRT_PAGE*)pointer);
-                Module1.Util_SetErrorCodeFromGSDK(ret);
+                int ret = NativeMethods.FSPDF_Page_LoadAnnots((_FSCRT_PAGE*)pointer);
+                NativeMethods.Util_SetErrorCodeFromGSDK(ret);
                 if ((int)ErrorCode.Success != ret)
                 {
                     return false;

@@ -47,8 +47,8 @@ namespace Evviria.PDF
             // Calling with all-zero arguments probes the native entry point. Only an
             // invalid-parameter result counts as usable; any other code, including success, ends
             // the call with that code recorded.
-            int ret = Module1.FSPDF_Signature_StartSign(null, null, null);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Signature_StartSign(null, null, null);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param != ret)
             {
                 return false;
@@ -57,11 +57,11 @@ namespace Evviria.PDF
             // and reported as an invalid handle.
             if (0 == m_pSignature)
             {
-                Module1.gRet = ErrorCode.InvaildHandle;
+                NativeMethods.gRet = ErrorCode.InvaildHandle;
                 return false;
             }
             ret = SignImp(savefileStream, pause);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             return ((int)ErrorCode.Success == ret ? true : false);
         }
 
@@ -77,25 +77,25 @@ namespace Evviria.PDF
         {
             // A null handle is passed on purpose. Any result other than invalid parameter means
             // the call is not available, and that code stays as the error.
-            int ret = Module1.FSPDF_Signature_ClearData(null);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Signature_ClearData(null);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param != ret) {
                 return;
             }
             if (0 == m_pSignature)
             {
-                Module1.gRet = ErrorCode.InvaildHandle;
+                NativeMethods.gRet = ErrorCode.InvaildHandle;
                 return;
             }
             // Native data is cleared first; the value is re-initialised only after that succeeds.
-            ret = Module1.FSPDF_Signature_ClearData((_FSPDF_SIGNATURE*)m_pSignature);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            ret = NativeMethods.FSPDF_Signature_ClearData((_FSPDF_SIGNATURE*)m_pSignature);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Success != ret) {
                 return;
             }
             // The return code of InitValue is not recorded, so the error code still shows the
             // clear result.
-            Module1.FSPDF_Signature_InitValue((_FSPDF_SIGNATURE*)m_pSignature);
+            NativeMethods.FSPDF_Signature_InitValue((_FSPDF_SIGNATURE*)m_pSignature);
         }
 
         /// <summary>
@@ -111,7 +111,7 @@ namespace Evviria.PDF
         {
             // All string getters read by key through the shared helper, using the SigString
             // numbering that the native side expects.
-            return Module1.Util_GetStringfromGSDK(m_pSignature, (int)SigString.Filter);
+            return NativeMethods.Util_GetStringfromGSDK(m_pSignature, (int)SigString.Filter);
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace Evviria.PDF
         /// OOM, unsupported, etc.</exception>
         public String GetPreferredSubFilter()
         {
-            return Module1.Util_GetStringfromGSDK(m_pSignature, (int)SigString.SubFilter);
+            return NativeMethods.Util_GetStringfromGSDK(m_pSignature, (int)SigString.SubFilter);
         }
 
         /// <summary>
@@ -141,13 +141,13 @@ namespace Evviria.PDF
         {
             // Every string setter uses the same pattern: a probe with null arguments must return
             // invalid parameter before the real write happens.
-            int ret = Module1.FSPDF_Signature_SetFilter(null, null);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Signature_SetFilter(null, null);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             // No zero-handle check is made here, unlike SetAnnotFlags; a zero m_pSignature is
             // passed to the helper unchanged.
             if ((int)ErrorCode.Param == ret)
             {
-                Module1.Util_SetString2GSDK(m_pSignature, (int)SigString.Filter, filter);
+                NativeMethods.Util_SetString2GSDK(m_pSignature, (int)SigString.Filter, filter);
             }
         }
 
@@ -162,11 +162,11 @@ namespace Evviria.PDF
         /// invalid parameter, OOM, unsupported, document is protected under certificate model, etc.</exception>
         public unsafe void SetPreferredSubFilter(String subfilter)
         {
-            int ret = Module1.FSPDF_Signature_SetSubFilter(null, null);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Signature_SetSubFilter(null, null);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param == ret)
             {
-                Module1.Util_SetString2GSDK(m_pSignature, (int)SigString.SubFilter, subfilter);
+                NativeMethods.Util_SetString2GSDK(m_pSignature, (int)SigString.SubFilter, subfilter);
             }
         }
 
@@ -180,20 +180,20 @@ namespace Evviria.PDF
         {
             // The probe passes a zero handle and zero flags, and only an invalid-parameter reply
             // allows the call to go on.
-            int ret = Module1.FSPDF_Signature_SetFlags(null, 0u);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Signature_SetFlags(null, 0u);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param != ret) {
                 return;           
             }
             if (0 == m_pSignature)
             {
-                Module1.gRet = ErrorCode.InvaildHandle;
+                NativeMethods.gRet = ErrorCode.InvaildHandle;
                 return;
             }
             // The flags are passed unchanged; they are not checked against the Annotations.Flags
             // values.
-            ret = Module1.FSPDF_Signature_SetFlags((_FSPDF_SIGNATURE*)m_pSignature, flags);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            ret = NativeMethods.FSPDF_Signature_SetFlags((_FSPDF_SIGNATURE*)m_pSignature, flags);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
         }
 
         /// <summary>
@@ -207,7 +207,7 @@ namespace Evviria.PDF
         /// OOM, unsupported, etc.</exception>
         public String GetSigner()
         {
-            return Module1.Util_GetStringfromGSDK(m_pSignature, (int)SigString.Signer);
+            return NativeMethods.Util_GetStringfromGSDK(m_pSignature, (int)SigString.Signer);
         }
 
         /// <summary>
@@ -223,11 +223,11 @@ namespace Evviria.PDF
         {
             // The write goes ahead only when the null-argument probe reports invalid parameter;
             // other codes are left as the error.
-            int ret = Module1.FSPDF_Signature_SetSigner(null, null);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Signature_SetSigner(null, null);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param == ret)
             {
-                Module1.Util_SetString2GSDK(m_pSignature, (int)SigString.Signer, signer);
+                NativeMethods.Util_SetString2GSDK(m_pSignature, (int)SigString.Signer, signer);
             }
         }
 
@@ -239,7 +239,7 @@ namespace Evviria.PDF
         /// OOM, unsupported, etc.</exception>
         public String GetLocation()
         {
-            return Module1.Util_GetStringfromGSDK(m_pSignature, (int)SigString.Location);
+            return NativeMethods.Util_GetStringfromGSDK(m_pSignature, (int)SigString.Location);
         }
 
         /// <summary>
@@ -252,11 +252,11 @@ namespace Evviria.PDF
         {
             // Same probe-then-write order as the other setters; a null location goes to the helper
             // as given.
-            int ret = Module1.FSPDF_Signature_SetLocation(null, null);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Signature_SetLocation(null, null);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param == ret)
             {
-                Module1.Util_SetString2GSDK(m_pSignature, (int)SigString.Location, location);
+                NativeMethods.Util_SetString2GSDK(m_pSignature, (int)SigString.Location, location);
             }
         }
 
@@ -271,7 +271,7 @@ namespace Evviria.PDF
         /// OOM, unsupported, etc.</exception>
         public String GetReason()
         {
-            return Module1.Util_GetStringfromGSDK(m_pSignature, (int)SigString.Reason);
+            return NativeMethods.Util_GetStringfromGSDK(m_pSignature, (int)SigString.Reason);
         }
 
         /// <summary>
@@ -287,11 +287,11 @@ namespace Evviria.PDF
         {
             // The probe decides whether the reason is written; its result code stays recorded as
             // the error.
-            int ret = Module1.FSPDF_Signature_SetReason(null, null);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Signature_SetReason(null, null);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param == ret)
             {
-                Module1.Util_SetString2GSDK(m_pSignature, (int)SigString.Reason, reason);
+                NativeMethods.Util_SetString2GSDK(m_pSignature, (int)SigString.Reason, reason);
             }
         }
 
@@ -306,7 +306,7 @@ namespace Evviria.PDF
         /// OOM, unsupported, etc.</exception>
         public String GetContactInfo()
         {
-            return Module1.Util_GetStringfromGSDK(m_pSignature, (int)SigString.ContactInfo);
+            return NativeMethods.Util_GetStringfromGSDK(m_pSignature, (int)SigString.ContactInfo);
         }
 
         /// <summary>
@@ -321,11 +321,11 @@ namespace Evviria.PDF
         public unsafe void SetContactInfo(String contactInfo)
         {
             // The contact info is written only after the probe returns invalid parameter.
-            int ret = Module1.FSPDF_Signature_SetContactInfo(null, null);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Signature_SetContactInfo(null, null);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param == ret)
             {
-                Module1.Util_SetString2GSDK(m_pSignature, (int)SigString.ContactInfo, contactInfo);
+                NativeMethods.Util_SetString2GSDK(m_pSignature, (int)SigString.ContactInfo, contactInfo);
             }
         }
 
@@ -337,7 +337,7 @@ namespace Evviria.PDF
         /// OOM, unsupported, etc.</exception>
         public String GetDistinguishedName()
         {
-            return Module1.Util_GetStringfromGSDK(m_pSignature, (int)SigString.DN);
+            return NativeMethods.Util_GetStringfromGSDK(m_pSignature, (int)SigString.DN);
         }
 
         /// <summary>
@@ -350,11 +350,11 @@ namespace Evviria.PDF
         {
             // The probe with null arguments comes first; the distinguished name is written under
             // key 13.
-            int ret = Module1.FSPDF_Signature_SetDistinguishedName(null, null);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Signature_SetDistinguishedName(null, null);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param == ret)
             {
-                Module1.Util_SetString2GSDK(m_pSignature, (int)SigString.DN, dn);
+                NativeMethods.Util_SetString2GSDK(m_pSignature, (int)SigString.DN, dn);
             }
         }
 
@@ -366,7 +366,7 @@ namespace Evviria.PDF
         /// OOM, unsupported, etc.</exception>
         public String GetText()
         {
-            return Module1.Util_GetStringfromGSDK(m_pSignature, (int)SigString.Text);
+            return NativeMethods.Util_GetStringfromGSDK(m_pSignature, (int)SigString.Text);
         }
 
         /// <summary>
@@ -379,11 +379,11 @@ namespace Evviria.PDF
         {
             // The text is written under key 14 only after the probe succeeds with invalid
             // parameter.
-            int ret = Module1.FSPDF_Signature_SetText(null, null);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Signature_SetText(null, null);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             if ((int)ErrorCode.Param == ret)
             {
-                Module1.Util_SetString2GSDK(m_pSignature, (int)SigString.Text, text);
+                NativeMethods.Util_SetString2GSDK(m_pSignature, (int)SigString.Text, text);
             }
         }
 

@@ -21,10 +21,10 @@ namespace Evviria.PDF
             // The link handle is released before the text page handle.
             if (0 != (m_pTextLink))
             {
-                int ret = Module1.FSPDF_TextLink_Release((_FSPDF_TEXTLINK*)m_pTextLink);
+                int ret = NativeMethods.FSPDF_TextLink_Release((_FSPDF_TEXTLINK*)m_pTextLink);
                 if ((int)ErrorCode.Success != ret)
                 {
-                    Module1.Util_SetErrorCodeFromGSDK(ret);
+                    NativeMethods.Util_SetErrorCodeFromGSDK(ret);
                     // Returning here leaves the page handle unreleased; a later call retries from
                     // the link step.
                     return false;
@@ -36,16 +36,16 @@ namespace Evviria.PDF
             // successful release.
             if (0 != (m_pTextPage))
             {
-                int ret = Module1.FSPDF_TextPage_Release((_FSPDF_TEXTPAGE*)m_pTextPage);
+                int ret = NativeMethods.FSPDF_TextPage_Release((_FSPDF_TEXTPAGE*)m_pTextPage);
                 if ((int)ErrorCode.Success != ret)
                 {
-                    Module1.Util_SetErrorCodeFromGSDK(ret);
+                    NativeMethods.Util_SetErrorCodeFromGSDK(ret);
                     return false;
                 }
 
                 m_pTextPage = 0;
             }
-            Module1.Util_SetErrorCodeFromGSDK((int)ErrorCode.Success);
+            NativeMethods.Util_SetErrorCodeFromGSDK((int)ErrorCode.Success);
             return true;
         }
 

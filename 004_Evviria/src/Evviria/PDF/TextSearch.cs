@@ -22,17 +22,17 @@ namespace Evviria.PDF
             // release and still report success.
             if (0 != (m_pTextSearch))
             {
-                int ret = Module1.FSPDF_TextSearch_Release((_FSPDF_TEXTSEARCH*)m_pTextSearch);
+                int ret = NativeMethods.FSPDF_TextSearch_Release((_FSPDF_TEXTSEARCH*)m_pTextSearch);
                 if ((int)ErrorCode.Success != ret)
                 {
-                    Module1.Util_SetErrorCodeFromGSDK(ret);
+                    NativeMethods.Util_SetErrorCodeFromGSDK(ret);
                     return false;
                 }
 
                 // The handle is kept when the native release fails, so the caller can retry.
                 m_pTextSearch = 0;
             }
-            Module1.Util_SetErrorCodeFromGSDK((int)ErrorCode.Success);
+            NativeMethods.Util_SetErrorCodeFromGSDK((int)ErrorCode.Success);
             return true;
         }
 

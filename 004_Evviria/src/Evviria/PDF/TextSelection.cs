@@ -22,10 +22,10 @@ namespace Evviria.PDF
             // empty object succeeds without a native call.
             if (0 != (m_pTextSelection))
             {
-                int ret = Module1.FSPDF_TextSelection_Release((_FSPDF_TEXTSELECTION*)m_pTextSelection);
+                int ret = NativeMethods.FSPDF_TextSelection_Release((_FSPDF_TEXTSELECTION*)m_pTextSelection);
                 if ((int)ErrorCode.Success != ret)
                 {
-                    Module1.Util_SetErrorCodeFromGSDK(ret);
+                    NativeMethods.Util_SetErrorCodeFromGSDK(ret);
                     return false;
                 }
 
@@ -35,7 +35,7 @@ namespace Evviria.PDF
             }
             // The shared error code is reset to success on every successful path, including the
             // no-handle case.
-            Module1.Util_SetErrorCodeFromGSDK((int)ErrorCode.Success);
+            NativeMethods.Util_SetErrorCodeFromGSDK((int)ErrorCode.Success);
             return true;
         }
 

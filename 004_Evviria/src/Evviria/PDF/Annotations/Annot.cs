@@ -1,6 +1,6 @@
 // Annotation classes and icon-provider types that the wrapper's lines name
 // (Util_CreateAnnotObject, the IMarkup signatures, FSPDF_AnnotUtil_SetIconProvider and the icon
-// provider callbacks in Evviria/Module1.cs).
+// provider callbacks in Evviria/NativeMethods.cs).
 using System;
 using System.Runtime.InteropServices;
 
@@ -22,70 +22,70 @@ namespace Evviria.PDF.Annotations
         [return: MarshalAs(UnmanagedType.U1)]
         public bool IsMarkup()
         {
-            return 0 != Module1.Util_IsMarkupAnnot(GetType(), 0);
+            return 0 != NativeMethods.Util_IsMarkupAnnot(GetType(), 0);
         }
 
         public new AnnotType GetType()
         {
-            return Module1.FSPDF_AnnotUtil_GetType(m_pAnnot, 1);
+            return NativeMethods.FSPDF_AnnotUtil_GetType(m_pAnnot, 1);
         }
 
         public unsafe string GetContents()
         {
-            return Module1.Util_GetAnnotString(m_pAnnot, Module1.FSPDF_Annot_GetContents);
+            return NativeMethods.Util_GetAnnotString(m_pAnnot, NativeMethods.FSPDF_Annot_GetContents);
         }
 
         public unsafe void SetContents(string content)
         {
-            Module1.Util_SetAnnotString(m_pAnnot, content, Module1.FSPDF_Annot_SetContents);
+            NativeMethods.Util_SetAnnotString(m_pAnnot, content, NativeMethods.FSPDF_Annot_SetContents);
         }
 
         public unsafe DateTime GetModifiedTime()
         {
             _FSCRT_DATETIMEZONE dt = default(_FSCRT_DATETIMEZONE);
-            int ret = Module1.FSPDF_Annot_GetModifiedDateTime((_FSCRT_ANNOT*)m_pAnnot, &dt);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
-            return 0 == ret ? Module1.Util_DateTimeFromGSDK(dt) : null;
+            int ret = NativeMethods.FSPDF_Annot_GetModifiedDateTime((_FSCRT_ANNOT*)m_pAnnot, &dt);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
+            return 0 == ret ? NativeMethods.Util_DateTimeFromGSDK(dt) : null;
         }
 
         public unsafe void SetModifiedTime(DateTime modifiedTime)
         {
             if (null == modifiedTime)
             {
-                Module1.Util_SetErrorCodeFromGSDK(-9);
+                NativeMethods.Util_SetErrorCodeFromGSDK(-9);
                 return;
             }
-            _FSCRT_DATETIMEZONE dt = Module1.Util_DateTime2GSDK(modifiedTime);
-            Module1.Util_SetErrorCodeFromGSDK(Module1.FSPDF_Annot_SetModifiedDateTime((_FSCRT_ANNOT*)m_pAnnot, &dt));
+            _FSCRT_DATETIMEZONE dt = NativeMethods.Util_DateTime2GSDK(modifiedTime);
+            NativeMethods.Util_SetErrorCodeFromGSDK(NativeMethods.FSPDF_Annot_SetModifiedDateTime((_FSCRT_ANNOT*)m_pAnnot, &dt));
         }
 
         public unsafe uint GetFlags()
         {
             uint flags = 0;
-            Module1.Util_SetErrorCodeFromGSDK(Module1.FSPDF_Annot_GetFlags((_FSCRT_ANNOT*)m_pAnnot, &flags));
+            NativeMethods.Util_SetErrorCodeFromGSDK(NativeMethods.FSPDF_Annot_GetFlags((_FSCRT_ANNOT*)m_pAnnot, &flags));
             return flags;
         }
 
         public void SetFlags(uint flags)
         {
-            Module1.FSPDF_AnnotUtil_SetFlags(m_pAnnot, flags);
+            NativeMethods.FSPDF_AnnotUtil_SetFlags(m_pAnnot, flags);
         }
 
         public unsafe string GetName()
         {
-            return Module1.Util_GetAnnotString(m_pAnnot, Module1.FSPDF_Annot_GetName);
+            return NativeMethods.Util_GetAnnotString(m_pAnnot, NativeMethods.FSPDF_Annot_GetName);
         }
 
         public unsafe void SetName(string name)
         {
-            Module1.Util_SetAnnotString(m_pAnnot, name, Module1.FSPDF_Annot_SetName);
+            NativeMethods.Util_SetAnnotString(m_pAnnot, name, NativeMethods.FSPDF_Annot_SetName);
         }
 
         public unsafe RectF GetRect()
         {
             _FSCRT_RECTF rect = default(_FSCRT_RECTF);
-            int ret = Module1.FSPDF_Annot_GetRect((_FSCRT_ANNOT*)m_pAnnot, &rect);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Annot_GetRect((_FSCRT_ANNOT*)m_pAnnot, &rect);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             return 0 == ret ? new RectF(rect.left, rect.top, rect.right, rect.bottom) : null;
         }
 
@@ -94,20 +94,20 @@ namespace Evviria.PDF.Annotations
         {
             if (null == rect)
             {
-                Module1.Util_SetErrorCodeFromGSDK(-9);
+                NativeMethods.Util_SetErrorCodeFromGSDK(-9);
                 return false;
             }
             _FSCRT_RECTF r = new _FSCRT_RECTF { left = rect.Left, top = rect.Top, right = rect.Right, bottom = rect.Bottom };
-            int ret = Module1.FSPDF_Annot_Move((_FSCRT_ANNOT*)m_pAnnot, &r);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Annot_Move((_FSCRT_ANNOT*)m_pAnnot, &r);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             return 0 == ret;
         }
 
         public unsafe BorderInfo GetBorderInfo()
         {
             _FSPDF_ANNOTBORDER border = default(_FSPDF_ANNOTBORDER);
-            int ret = Module1.FSPDF_Annot_GetBorder((_FSCRT_ANNOT*)m_pAnnot, &border);
-            Module1.Util_SetErrorCodeFromGSDK(ret);
+            int ret = NativeMethods.FSPDF_Annot_GetBorder((_FSCRT_ANNOT*)m_pAnnot, &border);
+            NativeMethods.Util_SetErrorCodeFromGSDK(ret);
             return 0 == ret ? new BorderInfo { Width = border.width, Style = (BorderStyle)border.style } : null;
         }
 
@@ -115,11 +115,11 @@ namespace Evviria.PDF.Annotations
         {
             if (null == border)
             {
-                Module1.Util_SetErrorCodeFromGSDK(-9);
+                NativeMethods.Util_SetErrorCodeFromGSDK(-9);
                 return;
             }
             _FSPDF_ANNOTBORDER b = new _FSPDF_ANNOTBORDER { width = border.Width, style = (int)border.Style };
-            Module1.Util_SetErrorCodeFromGSDK(Module1.FSPDF_Annot_SetBorder((_FSCRT_ANNOT*)m_pAnnot, &b));
+            NativeMethods.Util_SetErrorCodeFromGSDK(NativeMethods.FSPDF_Annot_SetBorder((_FSCRT_ANNOT*)m_pAnnot, &b));
         }
     }
 

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 namespace Evviria;
 
-internal static partial class Module1
+internal static partial class NativeMethods
 {
     /// <summary>
     /// Each static here is a managed static, so every app domain in the process gets its own copy,

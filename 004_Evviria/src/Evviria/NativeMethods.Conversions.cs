@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace Evviria
 {
-    static partial class Module1
+    static partial class NativeMethods
     {
         /// <summary>
         /// Resets the BSTR before filling it. A null string leaves it initialised and empty, and
@@ -12,16 +12,16 @@ namespace Evviria
         /// </summary>
         unsafe internal static CFSBstr* ClearBStr(CFSBstr* a, string str)
         {
-            Module1.FSCRT_BStr_Init((_FSCRT_BSTR*)a);
+            NativeMethods.FSCRT_BStr_Init((_FSCRT_BSTR*)a);
             if (null != str)
             {
-                Module1.Tools_StringToBStr(str, (_FSCRT_BSTR*)a);
+                NativeMethods.Tools_StringToBStr(str, (_FSCRT_BSTR*)a);
             }
             return a;
         }
         unsafe internal static void FreeBStr(CFSBstr* a)
         {
-            Module1.FSCRT_BStr_Clear((_FSCRT_BSTR*)a);
+            NativeMethods.FSCRT_BStr_Clear((_FSCRT_BSTR*)a);
         }
 
 
@@ -178,7 +178,7 @@ namespace Evviria
             if (null == IAnnot)
             {
                 long annotPoint = (long)annot;
-                Evviria.PDF.Annotations.AnnotType annotType = Module1.FSPDF_AnnotUtil_GetType(annotPoint, 1);
+                Evviria.PDF.Annotations.AnnotType annotType = NativeMethods.FSPDF_AnnotUtil_GetType(annotPoint, 1);
 
                 switch (annotType)
                 {
@@ -328,7 +328,7 @@ namespace Evviria
                 return -1;
             }
 
-            Module1.FSCRT_BStr_Init(bstrFilter);
+            NativeMethods.FSCRT_BStr_Init(bstrFilter);
             if ((null == typeFilter) || (typeFilter.Count < 1))
             {
                 return 0;
@@ -362,7 +362,7 @@ namespace Evviria
 
             if (null != str)
             {
-                Module1.Tools_StringToBStr(str, bstrFilter);
+                NativeMethods.Tools_StringToBStr(str, bstrFilter);
             }
 
             return 0;
@@ -372,7 +372,7 @@ namespace Evviria
             int iRet = 0;
             if (null != annot)
             {
-                iRet = Util_IsMarkupAnnot(Module1.FSPDF_AnnotUtil_GetType((long)annot, bNeedSetLastError), bJudgeSupportPopup);
+                iRet = Util_IsMarkupAnnot(NativeMethods.FSPDF_AnnotUtil_GetType((long)annot, bNeedSetLastError), bJudgeSupportPopup);
             }
 
             return iRet;
@@ -530,8 +530,8 @@ namespace Evviria
 
                     // The out string is initialised before it is filled, so any earlier contents
                     // of the caller's BSTR are not reused.
-                    Module1.FSCRT_BStr_Init(str);
-                    Module1.Tools_StringToBStr(tmpInfo.IDName, str);
+                    NativeMethods.FSCRT_BStr_Init(str);
+                    NativeMethods.Tools_StringToBStr(tmpInfo.IDName, str);
 
                     *((int*)ver) = (int)tmpInfo.Version;
 
