@@ -1,251 +1,403 @@
-using GalaSoft.MvvmLight.Ioc;
-using NetOffice.OfficeApi;
-using NetOffice.OfficeApi.Tools;
+using PRILATO.Common.Utils.Logger;
 using NetOffice.WordApi;
-using NetOffice.Tools;
-using NetOffice.OfficeApi.Enums;
+using NetOffice.WordApi.Enums;
+using NetOffice.WordApi.Tools;
 using System;
-using System.Collections.Generic;
-using System.Linq;
+using System.Drawing;
+using System.Globalization;
+using System.IO.IsolatedStorage;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Policy;
+using System.Threading;
 
 namespace PRILATO.Common.WordAddin
 {
-    internal class TaskPaneManager<TPane>
+    [ComVisible(true), 
+    ClassInterface(ClassInterfaceType.AutoDual)]
+    public abstract class WordAddinBase : COMAddin
     {
-        private static List<CustomTaskPane> taskPanes;
+        public abstract string ProgId { get; }
 
-        private static Object syncRoot;
-
-        private static CustomPaneAttribute customPaneAttr;
-
-        static TaskPaneManager()
+        private static WordAddinBase apl;
+        public static WordAddinBase Instance
         {
-            taskPanes = new List<CustomTaskPane>();
-            syncRoot = new object();
-            customPaneAttr = null;
-            var attrs = typeof(TPane).GetCustomAttributes(typeof(CustomPaneAttribute), false);
-            if (attrs.Length > 0)
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return apl; }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private set { apl = value; }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public WordAddinBase()
+        {
+            // Must be assigned first, because WordAppLockScreen reaches Application through
+            // Instance. Each construction replaces the previous value, so the most recently
+            // constructed add-in wins.
+            Instance = this;
+            // Runs during construction, before the connection handler is subscribed.
+            PrepareAppDomainEvidence();
+            OnConnection += WordAddinBase_OnConnection;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void WordAddinBase_OnConnection(object application, NetOffice.Tools.ext_ConnectMode connectMode, object addInInst, ref Array custom)
+        {
+            LogHelper.LogInfoMsg("控件加载,当前系统位数为{0},操作系统={1},系统语言={2}",
+                Environment.Is64BitProcess, 
+                Environment.OSVersion.VersionString, 
+                CultureInfo.CurrentCulture.DisplayName);
+            // Application is read here, after the host has connected, and not in the constructor.
+            LogHelper.LogInfoMsg("当前word实例可见性={0},<{1}>", Application.Visible.ToString(), Application.Version);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void PrepareAppDomainEvidence()
+        {
+            var ev = Thread.GetDomain().Evidence;
+
+            try
             {
-                // AllowMultiple is false and inherited attributes are not read, so this is the one
-                // attribute declared on TPane itself.
-                customPaneAttr = attrs.FirstOrDefault() as CustomPaneAttribute;
+                // This call is only a probe. If it succeeds, the domain evidence is left
+                // untouched; only a failure here leads to replacing the evidence.
+                IsolatedStorageFile.GetUserStoreForDomain();
+            }
+            catch (Exception)
+            {
+                // Manually set Domain evidence
+                try
+                {
+                    var domainEvidence = new Evidence();
+                    // AddHost, not AddHostEvidence<T>: the same host evidence, and Mono has only this form.
+                    domainEvidence.AddHost(new Zone(SecurityZone.MyComputer));
+
+                    AppDomain currentDomain = Thread.GetDomain();
+                    // Overwrites the domain's private "_Evidence" field with evidence that holds
+                    // only the MyComputer zone, so that the domain-scoped isolated store can be
+                    // resolved. If the field is not found, the resulting exception lands in the
+                    // inner catch and is ignored.
+                    currentDomain.GetType().GetField("_Evidence", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .SetValue(currentDomain, domainEvidence);
+
+                    ev = Thread.GetDomain().Evidence;
+
+                    // Retries the store after the evidence swap. Any failure is swallowed, so this
+                    // method never throws out of the constructor.
+                    IsolatedStorageFile.GetUserStoreForDomain();
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
+        /// <summary>
+        /// TaskPanes Collection
+        /// </summary>
+        public new NetOffice.OfficeApi.Tools.CustomTaskPaneCollection TaskPanes
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return base.TaskPanes; }
+        }
+
+        /// <summary>
+        /// Factory for creation CustomTaskPane instances
+        /// </summary>
+        public new NetOffice.OfficeApi.ICTPFactory TaskPaneFactory
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return base.TaskPaneFactory; }
+        }
+
+        /// <summary>
+        /// Current word application
+        /// </summary>
+        public new Application Application
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return base.Application; }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void OnRibbonAction(NetOffice.OfficeApi.IRibbonControl control)
+        {
+            // Every ribbon callback is routed by control.Id to a registered handler. When no
+            // handler exists, actions show a message and getters return a default value.
+            var handler = RibbonHandlerManager.GetHandler(control.Id);
+            if (handler != null)
+            {
+                try
+                {
+                    handler.OnRibbonAction(control, null);
+                }
+                catch (Exception ex)
+                {
+                    // Only this action callback logs handler exceptions; every other callback
+                    // swallows them silently.
+                    LogHelper.LogErrMsg(ex);
+                }
             }
             else
             {
-                // With no attribute on TPane, the pane gets width 400 and no title. Height
-                // int.MinValue is the marker that ConstructTaskPane reads as "leave the height
-                // alone".
-                customPaneAttr = new CustomPaneAttribute()
-                {
-                    Title = null,
-                    Width = 400,
-                    Height = int.MinValue
-                };
+                // Only the two action callbacks tell the user that a handler is missing.
+                MessageBoxHelper.Show(string.Format(@"找不到按钮{0}的处理方法", control.Id));
             }
-            // This runs once per TPane type, so each pane type subscribes its handlers once.
-            // Opening, creating or closing a document then hides those panes whose window shows no
-            // document or shows that document.
-            DocumentCloseListener.DocumentClosed += DocumentCloseListener_DocumentClosed;
-            WordAddinBase.Instance.Application.NewDocumentEvent += Application_NewDocumentEvent;
-            WordAddinBase.Instance.Application.DocumentOpenEvent += Application_DocumentOpenEvent;
         }
 
-        private static void Application_DocumentOpenEvent(Document Doc)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void OnToggleRibbonAction(NetOffice.OfficeApi.IRibbonControl control, bool pressed)
         {
-            foreach (var item in taskPanes)
+            var handler = RibbonHandlerManager.GetHandler(control.Id);
+            if (handler != null)
             {
                 try
                 {
-                    using (NetOffice.WordApi.Window windowInTaskPane = item.Window as NetOffice.WordApi.Window)
-                    {
-                        // A pane whose window throws on access is left as it is.
-                        if (windowInTaskPane.Document == null || windowInTaskPane.Document == Doc)
-                        {
-                            item.Visible = false;
-                        }
-                    }
+                    // A toggle passes its pressed state as the second argument, where a plain
+                    // action passes null.
+                    handler.OnRibbonAction(control, pressed);
                 }
-                catch
+                catch (Exception)
                 {
                 }
             }
+            else
+            {
+                MessageBoxHelper.Show(string.Format(@"找不到按钮{0}的处理方法", control.Id));
+            }
         }
 
-        /// <summary>
-        /// 关闭task
-        /// </summary>
-        private static void Application_NewDocumentEvent(Document Doc)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Bitmap GetImage(NetOffice.OfficeApi.IRibbonControl control)
         {
-            foreach (var item in taskPanes)
+            // Returns null, meaning no image, on a missing handler or an exception.
+            var handler = RibbonHandlerManager.GetHandler(control.Id);
+            if (handler != null)
             {
                 try
                 {
-                    using (NetOffice.WordApi.Window windowInTaskPane = item.Window as NetOffice.WordApi.Window)
-                    {
-                        if (windowInTaskPane.Document == null || windowInTaskPane.Document == Doc)
-                        {
-                            item.Visible = false;
-                        }
-                    }
+                    return handler.GetImage(control);
                 }
-                catch
+                catch (Exception)
                 {
                 }
             }
-        }
-
-        /// <summary>
-        /// 关闭task
-        /// </summary>
-        private static void DocumentCloseListener_DocumentClosed(Document wordDoc)
-        {
-            foreach (var item in taskPanes)
-            {
-                try
-                {
-                    using (NetOffice.WordApi.Window windowInTaskPane = item.Window as NetOffice.WordApi.Window)
-                    {
-                        if (windowInTaskPane.Document == null || windowInTaskPane.Document == wordDoc)
-                        {
-                            item.Visible = false;
-                        }
-                    }
-                }
-                catch
-                {
-                }
-            }
-        }
-
-        /// <summary>
-        /// 获取或新建任务面板
-        /// </summary>
-        public static CustomTaskPane GetTaskPane(Document wordDoc)
-        {
-            if (wordDoc == null)
+            else
             {
                 return null;
             }
-            // Lookup and creation share one lock, so two calls for the same window cannot both
-            // create a pane.
-            lock (syncRoot)
-            {
-                foreach (var item in taskPanes)
-                {
-                    // A pane whose window can no longer be read is skipped, and the search goes
-                    // on.
-                    try
-                    {
-                        using (NetOffice.WordApi.Window windowInTaskPane = item.Window as NetOffice.WordApi.Window)
-                        {
-                            // There is one pane per window. A match means the pane sits on the
-                            // document's active window, so a document open in two windows gets the
-                            // pane of whichever window is active.
-                            if (windowInTaskPane == wordDoc.ActiveWindow)
-                            {
-                                return item;
-                            }
-                        }
-                    }
-                    catch
-                    {
-                    }
-                }
-                var taskPane = ConstructTaskPane(wordDoc);
-                // Only a created pane is cached, so a null result is tried again on the next call.
-                if (taskPane != null)
-                {
-                    taskPanes.Add(taskPane);
-                }
-                return taskPane;
-            }
+            return null;
         }
 
-        /// <summary>
-        /// ConstructTaskPane
-        /// </summary>
-        private static CustomTaskPane ConstructTaskPane(Document wordDoc)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool GetEnabled(NetOffice.OfficeApi.IRibbonControl control)
         {
-            // Without a pane factory no pane can be built, and GetTaskPane returns null.
-            if (WordAddinBase.Instance.TaskPaneFactory == null)
-                return null;
-            var taskPaneInfo = WordAddinBase.Instance.TaskPanes.Add(typeof(TPane),
-                TaskPaneManager<TPane>.customPaneAttr.Title);
-            // The pane is created hidden; callers show it when it is needed.
-            taskPaneInfo.Visible = false;
-            taskPaneInfo.DockPosition = customPaneAttr.DockPosition;
-            taskPaneInfo.Arguments = new object[] { WordAddinBase.Instance };
-            taskPaneInfo.DockPositionRestrict = MsoCTPDockPositionRestrict.msoCTPDockPositionRestrictNone;
-            var taskPane = WordAddinBase.Instance.TaskPaneFactory.CreateCTP(
-                taskPaneInfo.Type.FullName,
-                TaskPaneManager<TPane>.customPaneAttr.Title,
-                wordDoc.ActiveWindow) as CustomTaskPane;
-            taskPaneInfo.Pane = taskPane;
-            taskPane.DockPosition = customPaneAttr.DockPosition;
-            taskPaneInfo.AssignEvents();
-            taskPaneInfo.IsLoaded = true;
-            // int.MinValue means unset, and the pane keeps the size Office gives it.
-            if (customPaneAttr.Width != int.MinValue)
-            {
-                taskPaneInfo.Pane.Width = customPaneAttr.Width;
-            }
-            if (customPaneAttr.Height != int.MinValue)
-            {
-                taskPaneInfo.Pane.Height = customPaneAttr.Height;
-            }
-            return taskPaneInfo.Pane;
-        }
-
-        /// <summary>
-        /// 释放所有
-        /// </summary>
-        public static void DisposeAll()
-        {
-            foreach (var item in taskPanes)
+            // A missing handler or a failing handler leaves the control disabled.
+            var handler = RibbonHandlerManager.GetHandler(control.Id);
+            if (handler != null)
             {
                 try
                 {
-                    // One pane failing to hide does not stop the rest, and the list is cleared
-                    // either way, so later calls build new panes.
-                    item.Visible = false;
+                    return handler.GetEnabled(control);
                 }
-                catch
+                catch (Exception)
                 {
                 }
             }
-            taskPanes.Clear();
+            else
+            {
+                return false;
+            }
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool GetPressed(NetOffice.OfficeApi.IRibbonControl control)
+        {
+            // A missing handler or a failing handler reports the control as not pressed.
+            var handler = RibbonHandlerManager.GetHandler(control.Id);
+            if (handler != null)
+            {
+                try
+                {
+                    return handler.GetPressed(control);
+                }
+                catch (Exception)
+                {
+                }
+            }
+            else
+            {
+                return false;
+            }
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public string GetLabel(NetOffice.OfficeApi.IRibbonControl control)
+        {
+            var handler = RibbonHandlerManager.GetHandler(control.Id);
+            if (handler != null)
+            {
+                try
+                {
+                    return handler.GetLabel(control);
+                }
+                catch (Exception)
+                {
+                }
+            }
+            else
+            {
+                return null;
+            }
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool GetVisible(NetOffice.OfficeApi.IRibbonControl control)
+        {
+            // A missing handler or a failing handler hides the control.
+            var handler = RibbonHandlerManager.GetHandler(control.Id);
+            if (handler != null)
+            {
+                try
+                {
+                    return handler.GetVisible(control);
+                }
+                catch (Exception)
+                {
+                }
+            }
+            else
+            {
+                return false;
+            }
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void OnComboboxSelectionChange(NetOffice.OfficeApi.IRibbonControl control, string text)
+        {
+            // Unlike the action callbacks, an unknown id here is ignored without a message.
+            var handler = RibbonHandlerManager.GetHandler(control.Id);
+            if (handler != null)
+            {
+                try
+                {
+                    handler.OnComboboxSelectionChange(control, text);
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int OnComboboxGetItemCount(NetOffice.OfficeApi.IRibbonControl control)
+        {
+            // A failure or a missing handler reports an empty list with 0 items.
+            var handler = RibbonHandlerManager.GetHandler(control.Id);
+            if (handler != null)
+            {
+                try
+                {
+                    return handler.OnComboboxGetItemCount(control);
+                }
+                catch (Exception)
+                {
+                }
+            }
+            else
+            {
+                return 0;
+            }
+            return 0;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public string OnComboboxGetItemLabel(NetOffice.OfficeApi.IRibbonControl control, int index)
+        {
+            var handler = RibbonHandlerManager.GetHandler(control.Id);
+            if (handler != null)
+            {
+                try
+                {
+                    return handler.OnComboboxGetItemLabel(control, index);
+                }
+                catch (Exception)
+                {
+                }
+            }
+            else
+            {
+                return null;
+            }
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public string OnComboboxGetText(NetOffice.OfficeApi.IRibbonControl control)
+        {
+            var handler = RibbonHandlerManager.GetHandler(control.Id);
+            if (handler != null)
+            {
+                try
+                {
+                    return handler.OnComboboxGetText(control);
+                }
+                catch (Exception)
+                {
+                }
+            }
+            else
+            {
+                return null;
+            }
+            return null;
         }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    internal class CustomPaneAttribute : Attribute
+    /// <summary>
+    /// Use in a using block. Dispose restores the cursor and ScreenUpdating to the values captured
+    /// at construction. With nested locks, the inner one captures false and restores false, and
+    /// only the outer one restores true.
+    /// </summary>
+    class WordAppLockScreen: IDisposable
     {
-        private string title;
-
-        private int height;
-
+        private NetOffice.WordApi.System system;
         /// <summary>
-        /// default 400
+        /// 原始光标类型
         /// </summary>
-        private int width;
+        private WdCursorType oriCursorType;
+        /// <summary>
+        /// 原始屏幕更新状态
+        /// </summary>
+        private bool oriScreenUpdating;
 
-        private MsoCTPDockPosition dockPosition;
-
-        private MsoCTPDockPositionRestrict dockPositionRestrict;
-
-        public CustomPaneAttribute()
-            : base()
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public WordAppLockScreen()
         {
-            this.DockPosition = MsoCTPDockPosition.msoCTPDockPositionRight;
-            this.DockPositionRestrict = MsoCTPDockPositionRestrict.msoCTPDockPositionRestrictNone;
-            this.Width = 400;
-            this.Height = int.MinValue;
+            Application app = WordAddinBase.Instance.Application;
+            // The System object is cached so that Dispose resets the cursor on the same object
+            // whose value it captured.
+            system = app.System;
+            oriCursorType = system.Cursor;
+            oriScreenUpdating = app.ScreenUpdating;
+
+            //锁屏
+            system.Cursor = WdCursorType.wdCursorWait;
+            app.ScreenUpdating = false;
         }
 
-        public string Title { get => title; set => title = value; }
-        public int Height { get => height; set => height = value; }
-        public int Width { get => width; set => width = value; }
-        public MsoCTPDockPosition DockPosition { get => dockPosition; set => dockPosition = value; }
-        public MsoCTPDockPositionRestrict DockPositionRestrict { get => dockPositionRestrict; set => dockPositionRestrict = value; }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Dispose()
+        {
+            Application app = WordAddinBase.Instance.Application;
+            //解锁屏
+            system.Cursor = this.oriCursorType;
+            app.ScreenUpdating = oriScreenUpdating;
+        }
     }
 }
