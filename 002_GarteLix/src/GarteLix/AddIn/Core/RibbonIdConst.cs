@@ -1,7 +1,7 @@
 namespace GarteLix.Addin.Core
 {
     /// <summary>
-    /// Ribbon control ids of the handlers in RibbonHandlers/PvovUfVDGokoeRF220_1.cs. The same ids
+    /// Ribbon control ids of the handlers in RibbonHandlers/PaneAndRangeHandlers.cs. The same ids
     /// stand in Ribbon.xml.
     /// </summary>
     internal static class RibbonIdConst
