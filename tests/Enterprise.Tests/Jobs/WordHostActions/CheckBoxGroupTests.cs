@@ -15,7 +15,7 @@ namespace Enterprise.Tests.Jobs
         [Fact]
         public void RebuiltGroup_HoldsBothBoxesWithTheirLabels_AndTheCheckedOne()
         {
-            using (var job = new G1Job())
+            using (var job = new SampleReportJob())
             {
                 Range at = job.Doc.Range(2, 2);
                 string err;

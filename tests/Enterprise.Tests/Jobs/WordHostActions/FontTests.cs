@@ -3,7 +3,7 @@ using Xunit;
 namespace Enterprise.Tests.Jobs
 {
     /// <summary>
-    /// R29 and E5 on the sample report: the bold button follows what the text shows, and a value
+    /// On the sample report: the bold button follows what the text shows, and a value
     /// formatted when the cursor leaves its cell keeps the cell's formatting.
     /// </summary>
     [Collection(Enterprise.Tests.ContextReport.ContextDoc.Collection)]
@@ -12,7 +12,7 @@ namespace Enterprise.Tests.Jobs
         [Fact]
         public void R29_AHeadingBoldByItsStyle_IsUnboldedByOneClick()
         {
-            using (var job = new G1Job())
+            using (var job = new SampleReportJob())
             {
                 // "一、公司基本情况", bold by its Heading1 style.
                 job.Host.Run("--select-at", "7");
@@ -25,7 +25,7 @@ namespace Enterprise.Tests.Jobs
         [Fact]
         public void E5_LeavingACellItFormats_KeepsTheBoldSetThere()
         {
-            using (var job = new G1Job())
+            using (var job = new SampleReportJob())
             {
                 var cell = job.Doc.Tables[1].Cell(2, 2).Range;
                 job.App.Selection.SetRange(cell.Start, cell.Start);

@@ -5,7 +5,7 @@ using Xunit;
 namespace Enterprise.Tests.Jobs
 {
     /// <summary>
-    /// R19 (the PasteTable button) and R31 (Ctrl+V on a report): a range copied from Excel is on the
+    /// The PasteTable button and Ctrl+V on a report: a range copied from Excel is on the
     /// clipboard as "HTML Format"; its values fill the report's table from the cell the cursor is in.
     /// </summary>
     [Collection(Enterprise.Tests.ContextReport.ContextDoc.Collection)]
@@ -18,7 +18,7 @@ namespace Enterprise.Tests.Jobs
         [InlineData("--mso", "Paste")]
         public void AnExcelRangeOnTheClipboard_FillsTheReportsTableCells(string action, string id)
         {
-            using (var job = new G1Job())
+            using (var job = new SampleReportJob())
             {
                 string html = Path.Combine(job.Dir, "range.html");
                 File.WriteAllText(html, "Version:0.9\r\nStartHTML:0000000105\r\n<html><head><meta name=ProgId content=Excel.Sheet></head><body>"

@@ -6,7 +6,7 @@ using Xunit;
 namespace Enterprise.Tests.Jobs
 {
     /// <summary>
-    /// E4: F12 on a document with no file raises DocumentBeforeSave with SaveAsUI; the add-in shows
+    /// F12 on a document with no file raises DocumentBeforeSave with SaveAsUI; the add-in shows
     /// its own *.bds dialog and cancels Word's, so the path Word's dialog was given is not written.
     /// </summary>
     [Collection(Enterprise.Tests.ContextReport.ContextDoc.Collection)]
@@ -30,7 +30,7 @@ namespace Enterprise.Tests.Jobs
                     type.GetMethod("BeginInvoke", new[] { typeof(Delegate) }).Invoke(form, new object[] { close });
                 }
             }, null, 300, 300);
-            using (var job = new G1Job(app => app.Documents.Add()))
+            using (var job = new SampleReportJob(app => app.Documents.Add()))
             {
                 string path = Path.Combine(job.Dir, "f12.docx");
                 job.Host.Run("--type", "x");

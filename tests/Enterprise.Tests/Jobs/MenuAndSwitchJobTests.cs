@@ -14,12 +14,12 @@ using Xunit;
 namespace Enterprise.Tests.Jobs
 {
     /// <summary>
-    /// Group 4 jobs (menus, help, fonts, document labels, repurposed Paste and Delete, the caret
+    /// Jobs (menus, help, fonts, document labels, repurposed Paste and Delete, the caret
     /// leaving a mapped item, check-box and dropdown switches) run as WordHost joins the add-in to
     /// the Word stand-in, on copies of the shipped sample report (DEMOAR).
     /// </summary>
     [Collection(Enterprise.Tests.ContextReport.ContextDoc.Collection)]
-    public class G4JobTests
+    public class MenuAndSwitchJobTests
     {
         private static readonly string Sample = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
             "..", "..", "..", "..", "..", "002_GarteLix", "example", "samples", "report.docx"));
@@ -179,8 +179,8 @@ namespace Enterprise.Tests.Jobs
                 ContentControl yes = Cc(doc, "Item.MaterialLitigation");
                 Assert.True(Has(doc, "XBRL.NoLitigation") && !Has(doc, "XBRL.Litigation"));
 
-                // A click writes the box's bound CheckboxStatus node (E2), which unticks 否 and
-                // switches the sections from the template's building blocks (E3).
+                // A click writes the box's bound CheckboxStatus node, which unticks 否 and
+                // switches the sections from the template's building blocks.
                 yes.Checked = true;
                 Assert.False(No(doc, yes).Checked);
                 Assert.True(Has(doc, "XBRL.Litigation") && !Has(doc, "XBRL.NoLitigation"));
@@ -234,10 +234,10 @@ namespace Enterprise.Tests.Jobs
         }
     }
 
-    /// <summary>E12: the update timer's tick against the stand-in service (it rewrites UpgradeUrl.xml
+    /// <summary>The update timer's tick against the stand-in service (it rewrites UpgradeUrl.xml
     /// beside the add-in, hence the collection).</summary>
     [Collection(Enterprise.Tests.Service.StandInService.FilesBesideTheAddIn)]
-    public class G4UpdateTickTests
+    public class UpdateTickTests
     {
         [Fact]
         public void UpdateTick_StopsTheTimerOnANewVersion_AndKeepsItOnTheSame()

@@ -16,20 +16,19 @@ using W = DocumentFormat.OpenXml.Wordprocessing;
 namespace Enterprise.Tests.Jobs
 {
     /// <summary>
-    /// Group 2's jobs: importing an XBRL instance (R2), an earlier instance keeping data (R3),
-    /// financial statements from .xlsx (R4), converting a plain document into a report (R7) and
-    /// the job file read when a document opens (E1), on the shipped DEMOAR sample with the add-in
-    /// connected as WordHost connects it. Each test calls the step a dialog feeds instead of the
-    /// dialog.
+    /// Importing an XBRL instance, an earlier instance keeping data, financial statements from
+    /// .xlsx, converting a plain document into a report and the job file read when a document
+    /// opens, on the shipped DEMOAR sample with the add-in connected as WordHost connects it. Each
+    /// test calls the step a dialog feeds instead of the dialog.
     /// </summary>
     [Collection(Enterprise.Tests.ContextReport.ContextDoc.Collection)]
-    public class G2ImportTests : IDisposable
+    public class ImportJobTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "g2jobs_" + Guid.NewGuid().ToString("N"));
         private readonly Application app = new Application();
         private Host host;
 
-        public G2ImportTests()
+        public ImportJobTests()
         {
             Directory.CreateDirectory(dir);
         }
@@ -59,7 +58,7 @@ namespace Enterprise.Tests.Jobs
             return target;
         }
 
-        /// <summary>Opens a copy of the sample report, then connects the add-in (E1 runs for it).</summary>
+        /// <summary>Opens a copy of the sample report, then connects the add-in (the open job runs for it).</summary>
         private Document OpenReport()
         {
             var doc = app.Documents.Open(Copy("report.docx"));
@@ -202,7 +201,7 @@ namespace Enterprise.Tests.Jobs
         public void OpenJob_AReportOfAnOlderVersionIsUpgradedOnYes_IntoANewFileWithItsValues()
         {
             string old = Copy("report_v0.9.docx");
-            using (var job = new G1Job(a => a.Documents.Open(old), "Yes"))
+            using (var job = new SampleReportJob(a => a.Documents.Open(old), "Yes"))
             {
                 Assert.StartsWith("检测到该定期报告有新的版本，是否升级？", Assert.Single(job.Messages));
                 var doc = job.App.ActiveDocument;
@@ -240,7 +239,7 @@ namespace Enterprise.Tests.Jobs
         [Fact]
         public void OpenJob_BuildReportPutsTheChosenStatementsPartAtItsBookmark()
         {
-            using (var job = new G1Job())
+            using (var job = new SampleReportJob())
             {
                 // SetXbrlInfo has saved the job's statement type; the mapping's ExtDocParts name the
                 // template's building block for it.
@@ -257,7 +256,7 @@ namespace Enterprise.Tests.Jobs
         [Fact]
         public void Open_AReportThatLostTheTemplatesCheckBoxesOffersTheRepair()
         {
-            using (var job = new G1Job(a => a.Documents.Open(Copy("report_lost_checkboxes.docx"))))
+            using (var job = new SampleReportJob(a => a.Documents.Open(Copy("report_lost_checkboxes.docx"))))
             {
                 // The box is closed (not Yes): nothing is repaired.
                 Assert.Equal(new[] { PRILATO.Common.Utils.StringHelper.Get("CheckboxMissingFromOpen") }, job.Messages);

@@ -10,11 +10,11 @@ using Xunit;
 namespace Enterprise.Tests.Jobs
 {
     /// <summary>
-    /// Group 6, E7: a report closed in a visible Word is recorded in the recent-file history once
+    /// A report closed in a visible Word is recorded in the recent-file history once
     /// its document window is destroyed, if it was saved.
     /// </summary>
     [Collection(Enterprise.Tests.ContextReport.ContextDoc.Collection)]
-    public class G6HistoryTests
+    public class HistoryTests
     {
         [Theory]
         [InlineData(true, 1L)]
@@ -24,7 +24,7 @@ namespace Enterprise.Tests.Jobs
             string dir = Path.Combine(Path.GetTempPath(), "g6_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             string copy = Path.Combine(dir, "report.docx");
-            File.Copy(G1Job.Sample("report.docx"), copy);
+            File.Copy(SampleReportJob.Sample("report.docx"), copy);
             var app = new Application { Visible = true };
             app.Documents.Open(copy);
             var host = new Host(app);

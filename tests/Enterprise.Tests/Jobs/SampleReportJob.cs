@@ -14,7 +14,7 @@ namespace Enterprise.Tests.Jobs
     /// connected by WordHost's host. Message boxes the job shows are read and closed as a user
     /// would close them (Close, which is neither Yes nor OK), or answered with the answer given.
     /// </summary>
-    internal sealed class G1Job : IDisposable
+    internal sealed class SampleReportJob : IDisposable
     {
         public readonly Application App = new Application();
         public readonly Host Host;
@@ -25,7 +25,7 @@ namespace Enterprise.Tests.Jobs
         private readonly HashSet<object> seen = new HashSet<object>();
         private readonly string answer;
 
-        public G1Job(Func<Application, Document> open = null, string answer = null)
+        public SampleReportJob(Func<Application, Document> open = null, string answer = null)
         {
             this.answer = answer;
             Dir = Path.Combine(Path.GetTempPath(), "g1job_" + Guid.NewGuid().ToString("N"));

@@ -14,12 +14,12 @@ using Xunit;
 namespace Enterprise.Tests.Jobs
 {
     /// <summary>
-    /// Group 3 jobs (report settings, clear, delete range, panes, pastes, save-as, close history,
+    /// Jobs (report settings, clear, delete range, panes, pastes, save-as, close history,
     /// add-control bans) run as WordHost joins the add-in to the Word stand-in, on copies of the
     /// shipped sample report (DEMOAR).
     /// </summary>
     [Collection(Enterprise.Tests.ContextReport.ContextDoc.Collection)]
-    public class G3JobTests
+    public class EditingJobTests
     {
         private static readonly string Sample = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
             "..", "..", "..", "..", "..", "002_GarteLix", "example", "samples", "report.docx"));

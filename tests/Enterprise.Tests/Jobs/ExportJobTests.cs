@@ -18,11 +18,11 @@ using Word = NetOffice.WordApi;
 namespace Enterprise.Tests.Jobs
 {
     /// <summary>
-    /// Group 1: export report (R1), Excel template (R5), clean Word copy (R6), summary supplement
-    /// (R8) and fill blanks (R9), run on the shipped sample report through GarteLixAddin.
+    /// Export report, Excel template, clean Word copy, summary supplement and fill blanks, run on
+    /// the shipped sample report through GarteLixAddin.
     /// </summary>
     [Collection(Enterprise.Tests.ContextReport.ContextDoc.Collection)]
-    public class G1ExportTests
+    public class ExportJobTests
     {
         private static string Md5(byte[] bytes)
         {
@@ -43,7 +43,7 @@ namespace Enterprise.Tests.Jobs
         [Fact]
         public void ExportReport_WritesPdfXbrlAndWordIntoTheDatedFolder_WithCrossedDigests()
         {
-            using (var job = new G1Job())
+            using (var job = new SampleReportJob())
             {
                 job.Click("bnExportingDoc");
 
@@ -75,7 +75,7 @@ namespace Enterprise.Tests.Jobs
         [Fact]
         public void ExportReport_StopsWhenTheUserDoesNotSaveTheChanges()
         {
-            using (var job = new G1Job())
+            using (var job = new SampleReportJob())
             {
                 job.Doc.Saved = false;
                 job.Click("bnExportingDoc");
@@ -88,7 +88,7 @@ namespace Enterprise.Tests.Jobs
         [Fact]
         public void ExportReport_AFactThatIsNotANumberFailsValidation_AndTheUserMayStop()
         {
-            using (var job = new G1Job())
+            using (var job = new SampleReportJob())
             {
                 var employees = CC(job.Doc, "Item.NumberOfEmployees");
                 employees.LockContents = false;
@@ -105,7 +105,7 @@ namespace Enterprise.Tests.Jobs
         [Fact]
         public void ExportReport_TheMappingsExistenceRuleFailsAnEmptyCompanyName()
         {
-            using (var job = new G1Job())
+            using (var job = new SampleReportJob())
             {
                 var name = CC(job.Doc, "Item.CompanyName");
                 name.LockContents = false;
@@ -121,7 +121,7 @@ namespace Enterprise.Tests.Jobs
         [Fact]
         public void ExportTemplate_IsOfferedForReportsWithATemplate_AndCopiesTheShippedFile()
         {
-            using (var job = new G1Job())
+            using (var job = new SampleReportJob())
             {
                 const string id = "DeploySolution.ExportFinancialStatementTemplate";
                 Assert.True(Enabled(id, job.Doc));
@@ -140,7 +140,7 @@ namespace Enterprise.Tests.Jobs
         [Fact]
         public void ExportCleanWord_TheCopyHasNoControlsOrBindings_AndTheReportKeepsThem()
         {
-            using (var job = new G1Job())
+            using (var job = new SampleReportJob())
             {
                 string target = Path.Combine(job.Dir, "clean.htn");
                 ExportToCleanDoc.Export(job.Doc, target, false);
@@ -162,7 +162,7 @@ namespace Enterprise.Tests.Jobs
         [Fact]
         public void Summary_MakesANewDocumentFromTheReportsFacts_WithoutControls()
         {
-            using (var job = new G1Job())
+            using (var job = new SampleReportJob())
             {
                 foreach (string place in new[] { "Item.NumberOfEmployees", "Item.NumberOfEmployees.Again" })
                 {
@@ -185,7 +185,7 @@ namespace Enterprise.Tests.Jobs
         [Fact]
         public void Summary_IsNumberedAfterTheReport()
         {
-            using (var job = new G1Job())
+            using (var job = new SampleReportJob())
             {
                 var info = new XbrlInfo(job.Doc);
                 info.GongGaoBianHao = "2025-009";
@@ -199,7 +199,7 @@ namespace Enterprise.Tests.Jobs
         [Fact]
         public void FillBlank_SaysWhenNothingIsBlank_ListsABlankFact_AndFillsIt()
         {
-            using (var job = new G1Job())
+            using (var job = new SampleReportJob())
             {
                 job.Click("cmFillBlank");
                 Assert.Equal(new[] { "没有任何空白项需要替换。" }, job.Messages);

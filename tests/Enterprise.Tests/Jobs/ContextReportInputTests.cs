@@ -5,18 +5,18 @@ using Xunit;
 namespace Enterprise.Tests.Jobs
 {
     /// <summary>
-    /// E9 on a context report of the shipped report code, whose context has the demo taxonomy,
+    /// Input validation and optional-paragraph updates on a context report of the shipped report code, whose context has the demo taxonomy,
     /// with the add-in connected as WordHost connects it.
     /// </summary>
     [Collection(ContextDoc.Collection)]
-    public class G4ContextReportInputTests
+    public class ContextReportInputTests
     {
         [Fact]
         public void LeavingAMappedNumberHoldingText_SaysTheInputIsWrong_AndKeepsTheCursorInIt()
         {
             NetOffice.WordApi.ContentControl revenue = null;
             // The control is made before the add-in connects: it deletes controls a user adds.
-            using (var job = new G1Job(app =>
+            using (var job = new SampleReportJob(app =>
             {
                 var doc = app.Documents.Add();
                 doc.Content.Text = "abc\r其他";
