@@ -22,7 +22,7 @@ namespace GarteLix.Addin
 
 			var mapping = DocumentInfo.Get(wordDoc).Mapping;
 			// A document given its report info by a job without a mapping (the plain document of
-			// the E1 convert job) has no concepts to bind.
+			// the convert job run on open) has no concepts to bind.
 			if (mapping == null) return;
 			using (var xmlParts = wordDoc.CustomXMLParts.SelectByNamespace(ReportConsts.XbrlInfoNamespace))
 			{
