@@ -43,36 +43,36 @@ namespace GarteLix.Addin
                     IsSavingDoc = true;
                     try
                     {
-                    // Applies to documents with no existing file on disk, such as new ones.
-                    if (string.IsNullOrEmpty(Doc.Name) || string.IsNullOrEmpty(Doc.FullName) || !File.Exists(Doc.FullName))
-                    {
-                        SaveFileDialog dialog = new SaveFileDialog();
-                        dialog.AddExtension = true;
-                        dialog.DefaultExt = "bds";
-                        dialog.OverwritePrompt = true;
-                        dialog.CheckFileExists = false;
-                        dialog.InitialDirectory = Doc.Path;
-                        dialog.Filter = "Html Report file(*.bds)|*.bds";
-                        string defaultName = DocSavingHandler.GetDefaultDocName(Doc);
-                        if (!string.IsNullOrEmpty(defaultName))
+                        // Applies to documents with no existing file on disk, such as new ones.
+                        if (string.IsNullOrEmpty(Doc.Name) || string.IsNullOrEmpty(Doc.FullName) || !File.Exists(Doc.FullName))
                         {
-                            dialog.FileName = string.Format("{0}", defaultName);
-                        }
-                        if (dialog.ShowDialog() == DialogResult.OK)
-                        {
-                            if (WordVersion >= 14)
+                            SaveFileDialog dialog = new SaveFileDialog();
+                            dialog.AddExtension = true;
+                            dialog.DefaultExt = "bds";
+                            dialog.OverwritePrompt = true;
+                            dialog.CheckFileExists = false;
+                            dialog.InitialDirectory = Doc.Path;
+                            dialog.Filter = "Html Report file(*.bds)|*.bds";
+                            string defaultName = DocSavingHandler.GetDefaultDocName(Doc);
+                            if (!string.IsNullOrEmpty(defaultName))
                             {
-                                Doc.SaveAs2(dialog.FileName);
+                                dialog.FileName = string.Format("{0}", defaultName);
                             }
-                            else
+                            if (dialog.ShowDialog() == DialogResult.OK)
                             {
-                                Doc.SaveAs(dialog.FileName, WdSaveFormat.wdFormatDocumentDefault);
+                                if (WordVersion >= 14)
+                                {
+                                    Doc.SaveAs2(dialog.FileName);
+                                }
+                                else
+                                {
+                                    Doc.SaveAs(dialog.FileName, WdSaveFormat.wdFormatDocumentDefault);
+                                }
                             }
+                            // Word's own dialog is cancelled even when the user cancels this one, so
+                            // it never shows for these documents.
+                            Cancel = true;
                         }
-                        // Word's own dialog is cancelled even when the user cancels this one, so
-                        // it never shows for these documents.
-                        Cancel = true;
-                    }
                     }
                     finally
                     {
