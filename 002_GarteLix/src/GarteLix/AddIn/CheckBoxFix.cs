@@ -218,7 +218,6 @@ namespace GarteLix.Addin
 
                                             ContentControl cc;
                                             if ( ccs.TryGetValue(ccid, out cc) )
-
                                             using ( var r = cc.Range )
                                             {
                                                 //解析复选框标签
