@@ -73,6 +73,25 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
+        public void ExportReport_AnAmountEnteredInTenThousandsIsWrittenInYuan()
+        {
+            using (var job = new SampleReportJob())
+            {
+                DocumentInfo.Get(job.Doc).FormatSettings.Settings.Add(new CustomFormatSettings.CustomFormatItem
+                {
+                    Concept = new System.Xml.XmlQualifiedName("Revenue", "http://xbrl.demo.local/taxonomy/2024-01-01/demo"),
+                    Unit = PRILATO.Common.XbrlMapping.ItemUnit.万元
+                });
+                WordHelper.SetCellValue(job.Doc.Tables[1].Cell(2, 2), "1200");
+                job.Doc.Saved = true;
+                job.Click("bnExportingDoc");
+
+                string folder = Path.Combine(job.Dir, "report_" + DateTime.Now.ToString("yyyy-MM-dd"));
+                Assert.Contains(">12000000.00</demo:Revenue>", File.ReadAllText(Directory.GetFiles(folder, "*.xbrl").Single()));
+            }
+        }
+
+        [Fact]
         public void ExportReport_StopsWhenTheUserDoesNotSaveTheChanges()
         {
             using (var job = new SampleReportJob())
