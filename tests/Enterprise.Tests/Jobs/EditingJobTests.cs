@@ -122,6 +122,22 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
+        public void DuplicateTupleRows_TheBlankCopyStandsOnTheChosenSide()
+        {
+            foreach (var position in new[] { PRILATO.Common.WordAddin.DuplicateBlockPosition.Below, PRILATO.Common.WordAddin.DuplicateBlockPosition.Above })
+            {
+                Run("report", (app, doc, host, addin) =>
+                {
+                    doc.ContentControls.Cast<ContentControl>().First(c => c.Tag == "Placeholder.Revenue").DuplicateTupleRows(position);
+                    bool below = position == PRILATO.Common.WordAddin.DuplicateBlockPosition.Below;
+                    Assert.Equal(below ? "12,000,000.00" : "", Cell(doc, 2, 2));
+                    Assert.Equal(below ? "" : "12,000,000.00", Cell(doc, 3, 2));
+                    Assert.Equal("营业收入", Cell(doc, 3, 1));
+                });
+            }
+        }
+
+        [Fact]
         public void R12_DeleteRange_CaretAsksNothing_SelectionGoesWithItsLockedControls_PlaceholderControlGoesWhole()
         {
             Run("report", (app, doc, host, addin) =>

@@ -383,10 +383,10 @@ namespace GarteLix.Addin
 
                         // 第4步：清理遗留的数据元素；清理的范围为从selRowIndex到finalRowIndex
                         Range noclearRange = null;
-                        // Below clears the count copies and leaves the original row's data in the
-                        // last row. Otherwise the first copy keeps its data and the next count
-                        // rows, including the original, are cleared.
-                        if (position == DuplicateBlockPosition.Below)
+                        // Above clears the count copies and leaves the original row's data in the
+                        // last row. Below keeps the data in the first row and clears the next count
+                        // rows, including the original, so the blank rows stand below it.
+                        if (position == DuplicateBlockPosition.Above)
                         {
                             noclearRange = GetRowsRange(table, selRowIndex, finalRowIndev);
                         }
