@@ -73,6 +73,22 @@ namespace Enterprise.Tests.Jobs
         }
 
         [Fact]
+        public void ExportReport_WithoutTheCompanyNameControl_TheNameComesFromTheReportInfo()
+        {
+            using (var job = new SampleReportJob())
+            {
+                var name = CC(job.Doc, "Item.CompanyName");
+                name.LockContentControl = false;
+                name.Delete(true);
+                job.Doc.Saved = true;
+                job.Click("bnExportingDoc");
+
+                string folder = Path.Combine(job.Dir, "report_" + DateTime.Now.ToString("yyyy-MM-dd"));
+                Assert.Contains(">演示科技股份有限公司</demo:CompanyName>", File.ReadAllText(Directory.GetFiles(folder, "*.xbrl").Single()));
+            }
+        }
+
+        [Fact]
         public void ExportReport_AnAmountEnteredInTenThousandsIsWrittenInYuan()
         {
             using (var job = new SampleReportJob())

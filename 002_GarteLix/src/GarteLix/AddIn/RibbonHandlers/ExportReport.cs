@@ -1523,7 +1523,7 @@ namespace GarteLix.Addin.RibbonHandlers
                             factDate = latestDurationCtx.Period.EndDate;
                         }
                         
-                        xbrlInstance.Facts.Add(new Item(xbrlInstance, dei_CompName, latestDurationCtx, factDate.ToString("yyyy-MM-dd"), null, null, null, null, null));
+                        xbrlInstance.Facts.Add(new Item(xbrlInstance, dei_CompName, latestDurationCtx, xbrlInfo.CompanyName, null, null, null, null, null));
                     }
                 }
             }
