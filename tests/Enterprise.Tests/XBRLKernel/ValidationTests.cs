@@ -72,6 +72,14 @@ namespace Enterprise.Tests.Kernel
         }
 
         [Fact]
+        public void EquationValuesAreShownWithTheFactsDecimals()
+        {
+            var revenue = (KItem)Instance("1234.5", "600.00", "500.00").Facts[0];
+            Assert.Equal("1,234.50", new GarteLix.Addin.Controls.DataVerificationResultViewModel.CountItemForVipModel("营业收入", Ctx, revenue.Value, null, revenue).Value);
+            Assert.Equal("1,235", new GarteLix.Addin.Controls.DataVerificationResultViewModel.CountItemForVipModel("营业收入", Ctx, revenue.Value, null).Value);
+        }
+
+        [Fact]
         public void Fundamental2008EquationComparesBothSidesPerContext()
         {
             var equation = new Equation(Instance("1000.00", "600.00", "500.00"), "demo:Revenue - demo:OperatingCosts = demo:OperatingProfit");

@@ -109,6 +109,10 @@ namespace GarteLix.Addin.Controls
                     new RepeatItemsModel(i, xbrlInstance, info, factMap)
                     ).ToList();
             }
+            else
+            {
+                this.RepeatItems = null;
+            }
 
             if (validationResult.AllAssertionResults != null)
             {
@@ -117,6 +121,11 @@ namespace GarteLix.Addin.Controls
                 this.AssertionResults = validationResult.AllAssertionResults.Select(i =>
                    new AssertionResultModel(xbrlInstance, i, factMap)
                    ).ToList();
+            }
+            else
+            {
+                // A result without assertions clears the previous run's list and counts.
+                this.AssertionResults = null;
             }
 
             if (validationResult.InvalidItems != null)
@@ -950,7 +959,7 @@ namespace GarteLix.Addin.Controls
                 }
                 if (a)
                 {
-                    this.Value = data.ToString("#,##0." + c.ToString());
+                    this.Value = data.ToString("#,##0." + new string('0', c));
                 }
                 else
                 {
