@@ -249,6 +249,11 @@ namespace GarteLix_AddIn
 
         private void app_DocumentChangeEvent()
         {
+            // With screen updating off, a menu action is mid-edit and its target must survive.
+            if (!WordAddinBase.Instance.Application.ScreenUpdating)
+            {
+                return;
+            }
             ContentControl selectedContentControl = GetSelectedContentControl();
             bool flag = true;
             
@@ -1540,14 +1545,15 @@ namespace GarteLix_AddIn
             {
                 try
                 {
+                    // The targeted control may have been deleted above, so the active document is used.
                     if (flag)
                     {
-                        using (Document document2 = targetedContentControl.Range.Document)
+                        using (Document document2 = application.ActiveDocument)
                         {
                             document2.TrackRevisions = true;
                         }
                     }
-                    targetedContentControl.Range.Document.UndoClear();
+                    application.ActiveDocument.UndoClear();
                 }
                 catch
                 {
