@@ -192,14 +192,13 @@ namespace GarteLix.Addin
                         var fromEm = ems.FirstOrDefault(e => e.Ele.Name == fromEle.Name);
                         if (fromEm == null)
                         {
-                            var fromLocalLabel = tax.GetZhLabel(fromEle, arc.PreferredLabel);
-                            // A model first created as a source keeps Order 0. The arc's order
-                            // belongs to the target.
+                            var fromLocalLabel = tax.GetZhLabel(fromEle);
+                            // A model first created as a source keeps Order 0 and the standard
+                            // label. The arc's order and preferred label belong to the target.
                             fromEm = new ElementModel
                                          {
                                              Ele = fromEle,
-                                             ZhLabel = fromLocalLabel,
-                                             PreferredLabel = arc.PreferredLabel
+                                             ZhLabel = fromLocalLabel
                                          };
                             ems.Add(fromEm);
                             // One entry is added per new model, so a link appears once for each
