@@ -1545,7 +1545,8 @@ namespace GarteLix_AddIn
             {
                 try
                 {
-                    // The targeted control may have been deleted above, so the active document is used.
+                    // The targeted control may have been deleted above, so the active document
+                    // is used.
                     if (flag)
                     {
                         using (Document document2 = application.ActiveDocument)
